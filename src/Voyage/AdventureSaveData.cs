@@ -1,0 +1,19 @@
+using System;
+
+namespace LordaTix.Voyage
+{
+    [Serializable]
+    public sealed class AdventureSaveData
+    {
+        /// <summary>
+        /// Fields added or changed later can be told apart from saves written under an older
+        /// format.
+        /// </summary>
+        public int Version = 2;
+        public int StopIndex;
+        public int StepIndex;
+        public int MaxReachedStopIndex;
+        public bool AwaitingContinue;
+        public bool Complete;
+    }
+}
