@@ -78,6 +78,9 @@ namespace LordaTix.Core
         public int Turn => turnCount;
         public bool RunOver => runOver;
 
+        /// <summary>Name of the gameplay scene, as listed in the build settings.</summary>
+        public const string GameplaySceneName = SceneNames.Gameplay;
+
         // Orthogonal neighbour offsets for the shockwave cross.
         private static readonly int[] ShockOffsetsX = { -1, 1, 0, 0 };
         private static readonly int[] ShockOffsetsY = { 0, 0, -1, 1 };

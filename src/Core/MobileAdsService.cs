@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using LordaTix.Data;
-using LordaTix.Logic;
 using LordaTix.UI;
 using UnityEngine;
 using UnityEngine.SceneManagement;

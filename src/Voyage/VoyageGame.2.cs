@@ -787,13 +787,13 @@ namespace LordaTix.Voyage
             // Hides the world targets while a moment is shown, so only the moment's controls can
             // be clicked.
             hotspots.gameObject.SetActive(false);
-            bool cinematic = step.Shot != AdventureShot.None;
+            bool cinematic = step.Shot != AdventureShot.Wide;
             focusRoot.gameObject.SetActive(cinematic);
             if (cinematic)
             {
                 closeup.Shot = step.Shot == AdventureShot.Food ? VoyageShot.Food
                     : step.Shot == AdventureShot.Water ? VoyageShot.Water
-                    : step.Shot == AdventureShot.Shore ? VoyageShot.Shore : VoyageShot.Ship;
+                    : step.Shot == AdventureShot.Shore ? VoyageShot.Shore : VoyageShot.Lookout;
                 closeup.Speaker = step.Speaker;
                 closeup.Chapter = progress.StopIndex;
                 // These two step ids switch on extra close-up details.
@@ -843,13 +843,13 @@ namespace LordaTix.Voyage
             float w = world.rect.width, h = world.rect.height; if (w < 1 || h < 1) return;
             // Without a close-up, the bubble points at the speaker's spot on the boat. Otherwise
             // it points at the head anchor in the close-up art.
-            Vector2 focus = step.Shot == AdventureShot.None
+            Vector2 focus = step.Shot == AdventureShot.Wide
                 ? landscape.BoatPosition + new Vector2(step.Speaker == "T" ? -.06f : step.Speaker == "Alex" ? .056f : -.019f, .096f)
                 : closeup.SpeakerHeadAnchor;
             float bw = Mathf.Min(720, w * .64f), bh = Mathf.Min(225, h * .4f);
             // Keeps the bubble 12 units inside the sides. At w=1000 the width is 640, so the
             // centre x is held between 332 and 668.
-            float left = Mathf.Clamp(focus.x * w + bw * (step.Shot == AdventureShot.None ? .4f : .59f), bw / 2 + 12, w - bw / 2 - 12);
+            float left = Mathf.Clamp(focus.x * w + bw * (step.Shot == AdventureShot.Wide ? .4f : .59f), bw / 2 + 12, w - bw / 2 - 12);
             float top = Mathf.Min(focus.y * h + bh * .44f + 18, h - bh / 2 - 8);
             Center(bubbleRoot, new Vector2(left / w, top / h), bw, bh);
             // The tail tip is given in bubble-local 0..1. Its height is limited to .02-.18 so the

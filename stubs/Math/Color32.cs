@@ -1,0 +1,37 @@
+// Stand-in for Unity's Color32: an RGBA colour of bytes, converting to and from Color.
+using System;
+
+namespace UnityEngine
+{
+    public struct Color32 : IEquatable<Color32>
+    {
+        public byte r;
+        public byte g;
+        public byte b;
+        public byte a;
+
+        public Color32(byte r, byte g, byte b, byte a) { this.r = r; this.g = g; this.b = b; this.a = a; }
+
+        /// <summary>Each channel clamped to [0,1], scaled by 255 and rounded.</summary>
+        public static implicit operator Color32(Color c) =>
+            new Color32(ToByte(c.r), ToByte(c.g), ToByte(c.b), ToByte(c.a));
+
+        public static implicit operator Color(Color32 c) =>
+            new Color(c.r / 255f, c.g / 255f, c.b / 255f, c.a / 255f);
+
+        static byte ToByte(float v) => (byte)Math.Round(Mathf.Clamp01(v) * 255f);
+
+        public static Color32 Lerp(Color32 x, Color32 y, float t)
+        {
+            t = Mathf.Clamp01(t);
+            return new Color32((byte)(x.r + (y.r - x.r) * t), (byte)(x.g + (y.g - x.g) * t),
+                               (byte)(x.b + (y.b - x.b) * t), (byte)(x.a + (y.a - x.a) * t));
+        }
+
+        public bool Equals(Color32 o) => r == o.r && g == o.g && b == o.b && a == o.a;
+        public override bool Equals(object other) => other is Color32 c && Equals(c);
+        public override int GetHashCode() => (r << 24) | (g << 16) | (b << 8) | a;
+
+        public override string ToString() => "RGBA(" + r + ", " + g + ", " + b + ", " + a + ")";
+    }
+}

@@ -1,0 +1,76 @@
+// Stand-in for Unity's on-screen hit testing, as a driver for the player (not a Unity API): find a UI object by name, its screen centre, the hits at a point.
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+
+namespace UnityEngine
+{
+    public static partial class Host
+    {
+        /// <summary>
+        /// The first active object with this name under a live (active, enabled) canvas, preferring one that a tap at
+        /// its centre would reach, then one with a Selectable, then one with a Graphic. Null if there is none.
+        /// </summary>
+        public static GameObject FindOnScreen(string name)
+        {
+            GameObject best = null;
+            int bestScore = -1;
+            foreach (GameObject go in Objects)
+            {
+                if (go.name != name || !go.activeInHierarchy || !(go.transform is RectTransform) || LiveCanvas(go) == null) continue;
+                int score = 0;
+                if (go.GetComponent<Selectable>() != null) score += 2;
+                if (go.GetComponent<Graphic>() != null) score += 1;
+                GameObject hit = HitAt(ScreenCentre(go));
+                if (hit != null && (hit == go || IsChildOfOrSelf(hit.transform, go.transform))) score += 4;
+                if (score > bestScore) { best = go; bestScore = score; }
+            }
+            return best;
+        }
+
+        static Canvas LiveCanvas(GameObject go)
+        {
+            for (Transform t = go.transform; t != null; t = t.parent)
+            {
+                Canvas c = t.GetComponent<Canvas>();
+                if (c != null && c.isActiveAndEnabled) return c;
+            }
+            return null;
+        }
+
+        static bool IsChildOfOrSelf(Transform t, Transform ancestor)
+        {
+            for (; t != null; t = t.parent) if (t == ancestor) return true;
+            return false;
+        }
+
+        /// <summary>Centre of the object's rect in screen pixels (origin bottom-left); a world object goes through the main camera.</summary>
+        public static Vector2 ScreenCentre(GameObject go)
+        {
+            if (go == null) return Vector2.zero;
+            if (go.transform is RectTransform rt)
+            {
+                var corners = new Vector3[4];
+                rt.GetWorldCorners(corners);
+                Vector3 centre = (corners[0] + corners[2]) * 0.5f;
+                Canvas c = LiveCanvas(go);
+                Camera cam = c != null && c.renderMode != RenderMode.ScreenSpaceOverlay ? c.worldCamera : null;
+                return cam != null ? (Vector2)cam.WorldToScreenPoint(centre) : new Vector2(centre.x, centre.y);
+            }
+            Camera main = Camera.main;
+            return main != null ? (Vector2)main.WorldToScreenPoint(go.transform.position) : (Vector2)go.transform.position;
+        }
+
+        /// <summary>Every UI object a raycast at a screen point hits, topmost first (what a tap there would reach first).</summary>
+        public static List<GameObject> HitsAt(Vector2 screenPoint)
+        {
+            var results = new List<RaycastResult>();
+            EventSystem.Raycast(new PointerEventData(EventSystem.current) { position = screenPoint }, results);
+            return results.Select(r => r.gameObject).ToList();
+        }
+
+        /// <summary>The topmost UI object at a screen point, or null.</summary>
+        public static GameObject HitAt(Vector2 screenPoint) => HitsAt(screenPoint).FirstOrDefault();
+    }
+}
