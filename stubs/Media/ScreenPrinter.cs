@@ -20,15 +20,21 @@ namespace UnityEngine
         /// Canvases go by sorting order, then world objects by sorting order, then the OnGUI draws.
         /// Things that are inactive, disabled, fully transparent, or outside the screen or their masks are left out.
         /// </summary>
-        public static string ScreenText()
+        public static string ScreenText() => ScreenPrinter.Text();
+
+        /// <summary>Prints the screen through Print.</summary>
+        public static void Show() => Print(ScreenText());
+    }
+
+    /// <summary>Builds the lines of Host.ScreenText.</summary>
+    internal static class ScreenPrinter
+    {
+        internal static string Text()
         {
             var lines = new List<string>();
             var screen = new Rect(0f, 0f, Screen.width, Screen.height);
 
-            var canvases = Objects.Where(g => g.activeInHierarchy)
-                .Select(g => g.GetComponent<Canvas>())
-                .Where(c => c != null && c.isActiveAndEnabled && ParentCanvas(c.transform) == null)
-                .OrderBy(c => c.sortingOrder).ToList();
+            var canvases = Canvas.RootCanvases;
             var labels = new HashSet<TMP_Text>();
             foreach (Canvas c in canvases) PrintTree(c.transform, c, 1f, screen, lines, labels);
 
@@ -36,7 +42,7 @@ namespace UnityEngine
             if (cam != null)
             {
                 var world = new List<(int order, string line)>();
-                foreach (GameObject go in Objects)
+                foreach (GameObject go in Host.Objects)
                 {
                     if (!go.activeInHierarchy) continue;
                     foreach (Component comp in go.components)
@@ -67,9 +73,6 @@ namespace UnityEngine
             }
             return string.Join("\n", lines);
         }
-
-        /// <summary>Prints the screen through Print.</summary>
-        public static void Show() => Print(ScreenText());
 
         /// <summary>Depth-first over a canvas's hierarchy, with CanvasGroup alpha and mask clipping carried down.</summary>
         static void PrintTree(Transform t, Canvas canvas, float alpha, Rect clip, List<string> lines, HashSet<TMP_Text> labels)

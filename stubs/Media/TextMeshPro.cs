@@ -1,4 +1,4 @@
-// Stand-in for TextMeshPro: text components (UI and world), font assets and settings, with rough text measuring.
+// Stand-in for Unity's TextMeshPro (TMPro): text components for UI and world, font assets and settings, with rough text measuring.
 using System;
 using System.Collections.Generic;
 using System.Text.RegularExpressions;
@@ -61,7 +61,7 @@ namespace TMPro
     /// wide (plus character spacing) and each line 1.2 x fontSize tall (plus line spacing), wrapping words to the
     /// rect's width when wrapping is on.
     /// </summary>
-    public abstract class TMP_Text : MaskableGraphic
+    public abstract class TMP_Text : MaskableGraphic, ILayoutSized
     {
         const float CharWidth = 0.55f, LineHeight = 1.2f;
         static readonly Regex Tag = new Regex(@"<[^<>]*>");
@@ -107,23 +107,6 @@ namespace TMPro
             if ((fontStyle & FontStyles.UpperCase) != 0) s = s.ToUpperInvariant();
             else if ((fontStyle & FontStyles.LowerCase) != 0) s = s.ToLowerInvariant();
             return s;
-        }
-
-        /// <summary>The size the text is measured at: the largest that fits the rect when auto-sizing, else fontSize.</summary>
-        internal float EffectiveFontSize
-        {
-            get
-            {
-                if (!enableAutoSizing) return fontSize;
-                Rect r = rectTransform != null ? rectTransform.rect : default;
-                if (r.width <= 0f || r.height <= 0f) return fontSizeMax;
-                for (float size = fontSizeMax; size > fontSizeMin; size -= 1f)
-                {
-                    Vector2 m = Measure(size, Wraps ? r.width : 0f);
-                    if (m.x <= r.width + 0.01f && m.y <= r.height + 0.01f) return size;
-                }
-                return fontSizeMin;
-            }
         }
 
         bool Wraps => m_wrapping == TextWrappingModes.Normal || m_wrapping == TextWrappingModes.PreserveWhitespace;

@@ -7,7 +7,7 @@ using LordaTix.Core;
 using LordaTix.Cosmetics;
 using LordaTix.Data;
 using LordaTix.Layout;
-using LordaTix.UI;
+using LordaTix.Player;
 using UnityEngine;
 using Xunit;
 
@@ -280,28 +280,28 @@ namespace LordaTix.Tests
         }
 
         [Fact]
-        public void LayoutAssetCapturesTheBootstrapsTransformsAndAppliesThemByKey()
+        public void LayoutAssetIsAppliedAtGameplayStartAndCapturedBack()
         {
             TestHost.Bare();
+            SceneTable.Register();
+            Host.LoadScene(SceneNames.Gameplay);
+            var boot = UnityEngine.Object.FindAnyObjectByType<LordaTixBootstrap>();
             var asset = ScriptableObject.CreateInstance<LordaTixLayoutAsset>();
-            var boot = new GameObject("Bootstrap").AddComponent<LordaTixBootstrap>();
+            asset.Set("UIManager", new Vector3(0f, 5f, 0f), Quaternion.identity, new Vector3(2f, 2f, 1f));
             typeof(LordaTixBootstrap).GetField("layoutAsset", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(boot, asset);
-            boot.boardView = new GameObject("Board").AddComponent<HeatTileBoardView>();
-            boot.uiManager = new GameObject("UI").AddComponent<UIManager>();
-            boot.boardView.transform.localPosition = new Vector3(1f, 2f, 0f);
-            boot.boardView.transform.localScale = new Vector3(2f, 2f, 1f);
+            Host.Step(); // Start applies the layout before it wires the views
+            Assert.Equal(new Vector3(0f, 5f, 0f), boot.uiManager.transform.localPosition);
+            Assert.Equal(new Vector3(2f, 2f, 1f), boot.uiManager.transform.localScale);
+            boot.uiManager.transform.localPosition = new Vector3(1f, 1f, 0f);
             boot.CaptureLayout();
-            Assert.Equal(new[] { "Board", "UIManager" }, asset.entries.Select(e => e.key));
-            asset.Set("UIManager", new Vector3(0f, 5f, 0f), Quaternion.identity, Vector3.one); // overwritten in place
-            Assert.Equal(2, asset.entries.Count);
+            Assert.Equal(new[] { "UIManager", "Board" }, asset.entries.Select(e => e.key)); // updated in place, then added
+            Assert.Equal(new Vector3(1f, 1f, 0f), asset.entries[0].position);
+            Assert.Equal(new Vector3(0f, -1.93f, 0f), asset.entries[1].position);
             var target = new GameObject("Target").transform;
-            asset.ApplyTo(target, "Board");
-            Assert.Equal(new Vector3(1f, 2f, 0f), target.localPosition);
-            Assert.Equal(new Vector3(2f, 2f, 1f), target.localScale);
-            asset.ApplyTo(target, "Missing"); // leaves the target as it is
-            Assert.Equal(new Vector3(1f, 2f, 0f), target.localPosition);
+            asset.ApplyTo(target, "Missing"); // a missing key leaves the target as it is
+            Assert.Equal(Vector3.one, target.localScale);
             asset.ApplyTo(target, "UIManager");
-            Assert.Equal(new Vector3(0f, 5f, 0f), target.localPosition);
+            Assert.Equal(new Vector3(2f, 2f, 1f), target.localScale);
         }
     }
 }

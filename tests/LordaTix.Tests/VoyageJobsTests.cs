@@ -38,13 +38,13 @@ namespace LordaTix.Tests
         {
             AdventureStep step = Progress.CurrentStep;
             Click("World " + step.Target);
-            Host.Wait(step.Action == AdventureAction.Talk ? .1f : step.Action == AdventureAction.Gather ? 1.4f : 3.4f);
+            Host.Wait(step.Action == AdventureAction.Talk ? .6f : step.Action == AdventureAction.Gather ? 1.4f : 3.4f);
         }
 
         [Fact]
         public void Job15_MainMenuChoicesAndKeyboard()
         {
-            StringWriter output = Open(newJourney: false);
+            Open(newJourney: false);
             string menu = Text();
             foreach (string choice in new[] { "New journey", "How to play", "Settings", "Credits", "Quit game" }) Assert.Contains($"button {choice} ", menu);
             Assert.DoesNotContain("Continue journey", menu);
@@ -54,15 +54,12 @@ namespace LordaTix.Tests
             Host.KeyPress(KeyCode.DownArrow); Host.KeyPress(KeyCode.RightArrow); Assert.Equal("Settings", Selected());
             Host.KeyPress(KeyCode.LeftArrow); Host.KeyPress(KeyCode.Return);
             Assert.Contains("Follow the glow.", Text());
-            ScrollRect scroll = Object.FindAnyObjectByType<ScrollRect>();
-            Host.KeyPress(KeyCode.PageDown); Assert.True(scroll.verticalNormalizedPosition < 1f);
-            Host.KeyPress(KeyCode.PageUp); Assert.Equal(1f, scroll.verticalNormalizedPosition, 3);
             Host.KeyPress(KeyCode.Escape); Assert.Contains("button Credits ", Text());
             Click("Credits"); Assert.Contains("Made for our language class", Text());
             Host.KeyPress(KeyCode.Escape); Host.KeyPress(KeyCode.Return);   // Esc back to the menu, Enter on New journey
             Assert.Contains("Check the provisions.", Text());
 
-            Open(keepPrefs: true, newJourney: false);                       // over a save: Continue first, New asks
+            StringWriter output = Open(keepPrefs: true, newJourney: false); // over a save: Continue first, New asks
             Assert.Contains("Continue journey", Text());
             Click("New journey"); Assert.Contains("Start a new journey?", Text());
             Click("Cancel"); Assert.Contains("Saved at Pikes Peak", Text());
@@ -73,7 +70,7 @@ namespace LordaTix.Tests
         [Fact]
         public void Job16_TheJourneyRunsEveryStepAndStopToTheEnding()
         {
-            StringWriter output = Open();
+            Open();
             foreach (AdventureStop stop in AdventureContent.Stops)
             {
                 Assert.Contains(stop.Location.ToUpperInvariant(), Text());
@@ -132,6 +129,9 @@ namespace LordaTix.Tests
             Click("Words");
             Assert.Contains("Words for the way", Text());
             Assert.Contains("\"/funi/\"", Text());
+            ScrollRect scroll = Object.FindAnyObjectByType<ScrollRect>();
+            Host.KeyPress(KeyCode.PageDown); Assert.Equal(.5f, scroll.verticalNormalizedPosition, 3);
+            Host.KeyPress(KeyCode.PageUp); Assert.Equal(1f, scroll.verticalNormalizedPosition, 3);
             Host.KeyPress(KeyCode.Escape);
             Assert.DoesNotContain("Words for the way", Text());
             Click("Route");
@@ -152,11 +152,13 @@ namespace LordaTix.Tests
             Click("Settings");
             Assert.Contains("\"Sound: On\"", Text());
             Assert.Contains("Voice volume  85%", Text());
-            Click("Sound"); Click("−"); Click("+"); Click("+"); Click("Fullscreen"); Host.Step();
+            Click("−");
+            Assert.Contains("Voice volume  80%", Text());                // snapped to tenths
+            Click("Sound"); Click("+"); Click("Fullscreen"); Host.Step();
             string settings = Text();
             Assert.Contains("\"Sound: Off\"", settings);
             Assert.Contains("\"Sound off\"", settings);
-            Assert.Contains("Voice volume  95%", settings);
+            Assert.Contains("Voice volume  90%", settings);
             Assert.Contains(fullscreen ? "Use fullscreen" : "Use a window", settings);
             Assert.NotEqual(fullscreen, UnityEngine.Screen.fullScreen);
 
@@ -164,7 +166,7 @@ namespace LordaTix.Tests
             Click("Settings");
             settings = Text();
             Assert.Contains("\"Sound: Off\"", settings);
-            Assert.Contains("Voice volume  95%", settings);
+            Assert.Contains("Voice volume  90%", settings);
             Assert.Contains(fullscreen ? "Use fullscreen" : "Use a window", settings);
             Click("Sound"); Click("Fullscreen"); Host.Step();
             Assert.Equal(fullscreen, UnityEngine.Screen.fullScreen);
