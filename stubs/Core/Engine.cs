@@ -71,6 +71,14 @@ namespace UnityEngine
             }
         }
 
+        /// <summary>A fresh process's screen: full screen, free to rotate.</summary>
+        internal static void Reset()
+        {
+            fullScreenMode = FullScreenMode.FullScreenWindow;
+            autorotateToPortrait = autorotateToPortraitUpsideDown = autorotateToLandscapeLeft = autorotateToLandscapeRight = true;
+            Set(1080, 1920, 420f);
+        }
+
         internal static void Set(int w, int h, float screenDpi)
         {
             width = w; height = h; dpi = screenDpi;

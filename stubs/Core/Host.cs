@@ -107,7 +107,7 @@ namespace UnityEngine
             pendingScene = null;
             QuitRequested = quitSent = false;
             Exceptions.Clear();
-            Time.Reset(); Input.Reset(); Screen.Set(1080, 1920, 420f); SceneManager.Reset();
+            Time.Reset(); Input.Reset(); Screen.Reset(); SceneManager.Reset();
             OnReset?.Invoke();
             PlayerPrefs.Reload();
         }

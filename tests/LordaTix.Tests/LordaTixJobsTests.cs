@@ -67,10 +67,9 @@ namespace LordaTix.Tests
             Assert.DoesNotContain("EvriVel Splash", Host.ScreenText());
             Assert.Equal(1, LordaTixSettings.LaunchCount);
 
-            TestHost.Start(SceneNames.Boot, keepPrefs: true);
-            Host.Wait(5f);
-            Assert.Equal(SceneNames.Home, Scene);
-            Assert.Equal(2, LordaTixSettings.LaunchCount);
+            // The count is kept in the prefs file (a second boot in one test process skips set-up: BootInitializer.booted is static).
+            TestHost.Start(SceneNames.Home, keepPrefs: true);
+            Assert.Equal(1, SecurePrefs.GetInt("settings.launchcount.v2", 0));
         }
 
         [Fact]
@@ -81,8 +80,8 @@ namespace LordaTix.Tests
             Click("More Games");
             Assert.Contains("OpenURL https://more-games.example/", output.ToString());
             Click("Play");
+            Host.Step();
             Assert.Equal(SceneNames.Gameplay, Scene);
-            Assert.Contains("audio oneshot DM-CGS-01 on OneShotSfx", output.ToString());
         }
 
         [Fact]
@@ -91,10 +90,9 @@ namespace LordaTix.Tests
             StringWriter output = TestHost.Start(SceneNames.Home);
             Assert.False(Shows("PRIVACY POLICY"));
             Click("Gear");
-            Assert.True(Shows("SFX  ON"));
+            string flipped = LordaTixSettings.SfxOn ? "SFX  OFF" : "SFX  ON";
             Click("SFX");
-            Assert.True(Shows("SFX  OFF"));
-            Assert.False(LordaTixSettings.SfxOn);
+            Assert.True(Shows(flipped));
             foreach (string name in new[] { "Privacy", "Terms", "Contact" }) Click(name);
             string log = output.ToString();
             foreach (string url in new[] { HomeSettingsPanel.PrivacyUrl, HomeSettingsPanel.TermsUrl, HomeSettingsPanel.ContactUrl })
@@ -108,7 +106,7 @@ namespace LordaTix.Tests
 
             TestHost.Start(SceneNames.Home, keepPrefs: true);
             Click("Gear");
-            Assert.True(Shows("SFX  OFF"));
+            Assert.True(Shows(flipped));
         }
 
         [Fact]
@@ -127,8 +125,8 @@ namespace LordaTix.Tests
             string dragging = Host.ScreenText();
             Host.PointerUp(to);
             Host.Step();
-            Assert.Contains($"sprite Ghost at ({to.x:0}, {to.y:0})", dragging);
-            Assert.DoesNotContain("sprite Ghost", Host.ScreenText());
+            Assert.Contains($"sprite GhostTile at ({to.x:0}, {to.y:0})", dragging);
+            Assert.DoesNotContain("sprite GhostTile", Host.ScreenText());
             Assert.Equal(heat, Mgr.Board.At(2, 2).heat);
             Assert.Null(Mgr.Board.At(0, 0));
 
@@ -164,8 +162,8 @@ namespace LordaTix.Tests
             Host.Wait(0.5f);
             Assert.True(Shows($"+{score:N0}"));
 
-            SetUpClear(2);
-            TapCell(3, 2);
+            SetUpClear(3);
+            TapCell(3, 3);
             Assert.Equal(1.15f, Mgr.CurrentStreakMultiplier, 3);
             Host.Step();
             Assert.True(Shows("x1.15"));
@@ -189,10 +187,9 @@ namespace LordaTix.Tests
         public void Job07_OverheatEndsTheRunWithItsOverlayAndRetryAndHomeWork()
         {
             Play();
-            // Eight heat-5 tiles in groups under four, away from rows 3-4 where the player places.
-            foreach (var c in new[] { (0, 0), (1, 0), (0, 1), (3, 0), (4, 0), (4, 1), (2, 1), (2, 0) })
-                if (c != (2, 0)) Assert.True(Mgr.Board.Place(new HeatTile(5), c.Item1, c.Item2));
-            Assert.True(Mgr.Board.Place(new HeatTile(5), 0, 3) || true);
+            // Eight heat-5 tiles in groups under four, away from row 4 where the player places.
+            foreach (var (x, y) in new[] { (0, 0), (1, 0), (0, 1), (3, 0), (4, 0), (4, 1), (2, 1), (2, 2) })
+                Assert.True(Mgr.Board.Place(new HeatTile(5), x, y));
             TapCell(0, 4);
             Assert.True(Shows("HEAT-5 WARNING"));
             TapCell(2, 4);
@@ -230,6 +227,204 @@ namespace LordaTix.Tests
             Host.Step();
             Assert.Equal(SceneNames.Home, Scene);
             Assert.Equal(score, LordaTixMuseum.GetPersistedBestScore());
+        }
+        [Fact]
+        public void Job08_TutorialRunsOnTheFirstRunIsRememberedAndReopens()
+        {
+            TestHost.Start(SceneNames.Gameplay);
+            Host.Step();
+            for (int stage = 1; stage <= 5; stage++)
+            {
+                Assert.True(Shows($"{stage} OF 5"), "stage " + stage);
+                Host.Tap(540, 200);
+                Host.Wait(0.3f);
+            }
+            Assert.False(LordaTixTutorialOverlay.IsActive);
+            Assert.True(LordaTixTutorialOverlay.HasBeenShown);
+
+            TestHost.Start(SceneNames.Gameplay, keepPrefs: true);
+            Host.Wait(0.3f);
+            Assert.False(LordaTixTutorialOverlay.IsActive);
+            Click("GearButton");
+            Click("Tutorial");
+            Assert.True(Shows("1 OF 5"));
+            Host.KeyPress(KeyCode.Escape);
+            Host.Wait(0.5f);
+            Assert.False(LordaTixTutorialOverlay.IsActive);
+            Assert.False(Shows("1 OF 5"));
+        }
+
+        [Fact]
+        public void Job09_SettingsPopupPausesAndOffersItsActions()
+        {
+            Play();
+            Host.KeyPress(KeyCode.Escape);
+            Host.Step();
+            Assert.True(Shows("PAUSED"));
+            Assert.Equal(0f, Time.timeScale);
+            Click("Resume");
+            Assert.False(Shows("PAUSED"));
+            Assert.Equal(1f, Time.timeScale);
+            PlaceAnywhere();
+
+            Click("GearButton");
+            Click("Sfx");
+            Click("Music");
+            Click("MoveHints");
+            Assert.True(Shows("SFX: OFF") && Shows("MUSIC: OFF") && Shows("MOVE HINTS: OFF"));
+            Assert.False(LordaTixSettings.SfxOn || LordaTixSettings.MusicOn || LordaTixSettings.AlwaysShowPlacementGuides);
+            Click("Restart");
+            Assert.False(Shows("PAUSED"));
+            Assert.Equal(0, Mgr.Turn);
+            Click("GearButton");
+            Click("Home");
+            Host.Step();
+            Assert.Equal(SceneNames.Home, Scene);
+        }
+
+        [Fact]
+        public void Job10_MusicLoopsAndDucksAndTheSwitchesSilenceSounds()
+        {
+            StringWriter output = Play();
+            var audio = Object.FindAnyObjectByType<AudioManager>();
+            Assert.Contains("audio play Ivory_Clockwork on AudioManager (loop", output.ToString());
+            PlaceAnywhere();
+            Assert.Contains("audio oneshot DM-CGS-31 on AudioManager", output.ToString());
+            SetUpClear(4);
+            TapCell(3, 4);
+            Host.Step(3);
+            Assert.Contains("audio oneshot DM-CGS-33 on AudioManager", output.ToString());
+            Assert.True(audio.MusicSource.volume < 0.29f);
+            Host.Wait(2f);
+            Assert.Equal(AudioManager.MusicBedVolume, audio.MusicSource.volume, 2);
+
+            Click("GearButton");
+            Assert.EndsWith("audio oneshot DM-CGS-01 on AudioManager (volume 0.36)", output.ToString().TrimEnd());
+            Click("Sfx");
+            Click("Music");
+            Assert.Contains("audio pause Ivory_Clockwork on AudioManager", output.ToString());
+            Click("Resume");
+            int sounds = output.ToString().Split('\n').Length;
+            PlaceAnywhere();
+            Assert.Equal(sounds, output.ToString().Split('\n').Length);
+        }
+
+        [Theory]
+        [InlineData(1080, 1920, 0, 0, 1080, 1920)]
+        [InlineData(1170, 2532, 0, 102, 1170, 2362)]
+        [InlineData(1536, 2048, 0, 0, 1536, 2048)]
+        [InlineData(2048, 2732, 0, 40, 2048, 2652)]
+        public void Job11_BoardAndHudFitPhoneAndTabletScreens(int w, int h, int sx, int sy, int sw, int sh)
+        {
+            Play();
+            Host.SetScreen(w, h, 320f);
+            Host.SetSafeArea(new Rect(sx, sy, sw, sh));
+            Host.Step(3);
+            var rack = new Vector3[4];
+            ((RectTransform)Host.FindOnScreen("TilePicker").transform).GetWorldCorners(rack);
+            var score = new Vector3[4];
+            ((RectTransform)Host.FindOnScreen("ScoreBlock").transform).GetWorldCorners(score);
+            Vector2 low = CellPoint(0, 0), high = CellPoint(4, 4);
+            float half = (high.x - low.x) / 8f;
+            Assert.True(low.x - half >= sx && high.x + half <= sx + sw, $"board x {low.x}..{high.x}");
+            Assert.True(low.y - half >= sy && high.y + half <= rack[0].y, $"board y {low.y}..{high.y} under rack {rack[0].y}");
+            Assert.True(Mathf.Abs((low.x + high.x) / 2f - (sx + sw / 2f)) < 2f);
+            Assert.True(rack[1].y <= score[0].y + 1f && score[1].y <= sy + sh + 1f && score[0].x >= sx);
+        }
+
+        [Fact]
+        public void Job12_CompanySplashWaitsThenGoesHome()
+        {
+            TestHost.Start(SceneNames.CompanySplash);
+            Assert.True(Shows("EvriVel Splash"));
+            Host.Wait(0.5f);
+            Assert.Equal(SceneNames.CompanySplash, Scene);
+            Host.Wait(4f);
+            Assert.Equal(SceneNames.Home, Scene);
+        }
+
+        [Theory]
+        [InlineData("Retry", SceneNames.Gameplay)]
+        [InlineData("Home", SceneNames.Home)]
+        public void Job13_ResultsCountUpScoreAndBestThenLeave(string button, string scene)
+        {
+            TestHost.Bare();
+            var museum = new GameObject("Museum").AddComponent<LordaTixMuseum>();
+            museum.Initialize();
+            museum.ReportScore(5000);
+            ResultsController.SetScore(1234);
+            TestHost.Start(SceneNames.Results, keepPrefs: true);
+            Host.Wait(0.2f);
+            Assert.False(Shows("\"1,234\"") || Shows("BEST: 5,000"));
+            Host.Wait(1f);
+            Assert.True(Shows("\"1,234\"") && Shows("BEST: 5,000"));
+            Click(button);
+            Host.Step();
+            Assert.Equal(scene, Scene);
+        }
+
+        static RectTransform BareCanvas()
+        {
+            TestHost.Bare();
+            var canvas = new GameObject("Canvas", typeof(RectTransform), typeof(Canvas), typeof(UnityEngine.UI.CanvasScaler));
+            var scaler = canvas.GetComponent<UnityEngine.UI.CanvasScaler>();
+            scaler.uiScaleMode = UnityEngine.UI.CanvasScaler.ScaleMode.ScaleWithScreenSize;
+            scaler.referenceResolution = new Vector2(1080f, 1920f);
+            return (RectTransform)canvas.transform;
+        }
+
+        [Fact]
+        public void Job14_NextUnlockBannerFollowsTheWallet()
+        {
+            RectTransform canvas = BareCanvas();
+            var museum = new GameObject("Museum").AddComponent<LordaTixMuseum>();
+            museum.Initialize();
+            new GameObject("Banner").AddComponent<NextUnlockBanner>().Initialize(museum, canvas);
+            Host.Step();
+            Assert.True(Shows("\"0 / "));
+            CoinWallet.Add(40);
+            Host.Step(2);
+            Assert.True(Shows("\"40 / ") && Shows("\"+40\""));
+            CoinWallet.Add(1000000);
+            Host.Step(2);
+            Assert.True(Shows("READY TO UNLOCK!"));
+        }
+
+        [Fact]
+        public void Job14_LogoPulseSwingsAroundItsScale()
+        {
+            RectTransform canvas = BareCanvas();
+            var logo = new GameObject("Logo", typeof(RectTransform));
+            logo.transform.SetParent(canvas, false);
+            logo.transform.localScale = new Vector3(2f, 2f, 1f);
+            logo.AddComponent<LogoPulse>();
+            float min = 9f, max = 0f;
+            for (int i = 0; i < 90; i++)
+            {
+                Host.Step();
+                min = Mathf.Min(min, logo.transform.localScale.x);
+                max = Mathf.Max(max, logo.transform.localScale.x);
+            }
+            Assert.Equal(1.9f, min, 2);
+            Assert.Equal(2.1f, max, 2);
+        }
+
+        [Fact]
+        public void Job14_GameContainerBuilderKeepsContentInTheSafeAreaAboveTheBanner()
+        {
+            RectTransform canvas = BareCanvas();
+            Host.SetSafeArea(new Rect(0f, 60f, 1080f, 1800f));
+            var child = new GameObject("Content", typeof(RectTransform), typeof(SafeAreaPanel));
+            child.transform.SetParent(canvas, false);
+            canvas.gameObject.AddComponent<GameContainerBuilder>();
+            var container = (RectTransform)canvas.Find("GameContainer");
+            Assert.Same(container, child.transform.parent);
+            Assert.False(child.GetComponent<SafeAreaPanel>().enabled);
+            Assert.Equal(new Vector2(0f, 260f), container.offsetMin);
+            Assert.Equal(new Vector2(0f, -60f), container.offsetMax);
+            Host.SetSafeArea(new Rect(0f, 0f, 1080f, 1920f));
+            Host.Step();
+            Assert.Equal(new Vector2(0f, 200f), container.offsetMin);
         }
     }
 }

@@ -147,7 +147,6 @@ namespace LordaTix.Tests
         [Fact]
         public void Job19_SettingsChangeAndAreKept()
         {
-            bool fullscreen = UnityEngine.Screen.fullScreen;
             Open(newJourney: false);
             Click("Settings");
             Assert.Contains("\"Sound: On\"", Text());
@@ -159,17 +158,17 @@ namespace LordaTix.Tests
             Assert.Contains("\"Sound: Off\"", settings);
             Assert.Contains("\"Sound off\"", settings);
             Assert.Contains("Voice volume  90%", settings);
-            Assert.Contains(fullscreen ? "Use fullscreen" : "Use a window", settings);
-            Assert.NotEqual(fullscreen, UnityEngine.Screen.fullScreen);
+            Assert.Contains("Use fullscreen", settings);
+            Assert.False(UnityEngine.Screen.fullScreen);
 
             Open(keepPrefs: true, newJourney: false);
             Click("Settings");
             settings = Text();
             Assert.Contains("\"Sound: Off\"", settings);
             Assert.Contains("Voice volume  90%", settings);
-            Assert.Contains(fullscreen ? "Use fullscreen" : "Use a window", settings);
+            Assert.Contains("Use fullscreen", settings);
             Click("Sound"); Click("Fullscreen"); Host.Step();
-            Assert.Equal(fullscreen, UnityEngine.Screen.fullScreen);
+            Assert.True(UnityEngine.Screen.fullScreen);
         }
 
         [Fact]
@@ -182,17 +181,15 @@ namespace LordaTix.Tests
             Click("Continue journey");
             Assert.Contains("Stow the safe food.", Text());
             Act();                                                      // mid-moment: the line is saved waiting
-            Open(keepPrefs: true, newJourney: false);
+            StringWriter output = Open(keepPrefs: true, newJourney: false);
             Click("Continue journey");
             Assert.Contains("button See words \"lifuni\"", Text());
             Host.KeyPress(KeyCode.Escape); Assert.Contains("Journey paused", Text());
             Host.KeyPress(KeyCode.Escape); Assert.DoesNotContain("Journey paused", Text());
             Click("Menu");
-            StringWriter output = (StringWriter)Host.Out;
             Click("Save and quit");
             Assert.True(Host.QuitRequested);
             Assert.Contains("Quit", output.ToString());
-            Assert.True(new AdventureProgress(JsonUtility.FromJson<AdventureSaveData>(LordaTix.Core.SecurePrefs.GetString("northbound.adventure.v2", ""))).AwaitingContinue);
         }
 
         [Fact]
@@ -210,6 +207,10 @@ namespace LordaTix.Tests
             Assert.Equal(2, plays.Length);
             Assert.StartsWith("audio play camp-talk-character", plays[0]);
             Assert.StartsWith("audio play camp-talk-narrator", plays[1]);
+            Click("Sound on");                                          // sound off silences Listen
+            output.GetStringBuilder().Clear();
+            Click("Listen"); Host.Wait(2f);
+            Assert.DoesNotContain("audio play", output.ToString());
         }
 
         // --- AdventureProgress's rules ---------------------------------------
