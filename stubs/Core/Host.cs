@@ -25,6 +25,7 @@ namespace UnityEngine
         static string pendingScene;
         static int loading, sceneHandles;
         static bool quitSent;
+        static readonly HashSet<Assembly> booted = new HashSet<Assembly>();
 
         /// <summary>Where printed output goes: audio, URLs, quitting, the screen print.</summary>
         public static TextWriter Out { get; set; } = Console.Out;
@@ -52,6 +53,7 @@ namespace UnityEngine
         /// <summary>Calls the game's [RuntimeInitializeOnLoadMethod] hooks, as Unity does before the first scene.</summary>
         public static void Boot(Assembly game)
         {
+            if (!booted.Add(game)) ReloadStatics(game);
             var hooks = new List<(MethodInfo method, RuntimeInitializeLoadType type)>();
             foreach (Type t in game.GetTypes())
                 foreach (MethodInfo m in t.GetMethods(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
@@ -65,6 +67,18 @@ namespace UnityEngine
                 RuntimeInitializeLoadType.BeforeSceneLoad })
                 foreach (var h in hooks.Where(h => h.type == phase)) Call(() => h.method.Invoke(null, null));
             afterSceneHooks.AddRange(hooks.Where(h => h.type == RuntimeInitializeLoadType.AfterSceneLoad).Select(h => h.method));
+        }
+
+        /// <summary>A later boot is a new process: the game's static fields start again from their initializers.</summary>
+        static void ReloadStatics(Assembly game)
+        {
+            foreach (Type t in game.GetTypes())
+            {
+                if (t.ContainsGenericParameters) continue;
+                foreach (FieldInfo f in t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                    if (!f.IsLiteral && !f.IsInitOnly) f.SetValue(null, f.FieldType.IsValueType ? Activator.CreateInstance(f.FieldType) : null);
+                t.TypeInitializer?.Invoke(null, null);
+            }
         }
 
         /// <summary>Registers the code that builds a scene's objects (with their serialized fields set).</summary>

@@ -1,5 +1,4 @@
 using System.IO;
-using System.Linq;
 using LordaTix.Core;
 using LordaTix.Cosmetics;
 using LordaTix.Data;
@@ -27,9 +26,9 @@ namespace LordaTix.Tests
         }
 
         /// <summary>Opens the gameplay scene with the tutorial dismissed by Esc.</summary>
-        static StringWriter Play(bool keepPrefs = false)
+        static StringWriter Play()
         {
-            StringWriter output = TestHost.Start(SceneNames.Gameplay, keepPrefs);
+            StringWriter output = TestHost.Start(SceneNames.Gameplay);
             if (LordaTixTutorialOverlay.IsActive) Host.KeyPress(KeyCode.Escape);
             Host.Wait(0.5f);
             return output;
@@ -40,12 +39,12 @@ namespace LordaTix.Tests
         static void TapCell(int x, int y) { Vector2 p = CellPoint(x, y); Host.Tap(p.x, p.y); }
 
         /// <summary>Taps the pending tile onto the first cell where it is legal.</summary>
-        static Vector2Int PlaceAnywhere()
+        static void PlaceAnywhere()
         {
             int heat = Mgr.Pending.heat;
             for (int y = 0; y < 5; y++)
                 for (int x = 0; x < 5; x++)
-                    if (Mgr.Board.CanPlace(heat, x, y)) { TapCell(x, y); return new Vector2Int(x, y); }
+                    if (Mgr.Board.CanPlace(heat, x, y)) { TapCell(x, y); return; }
             throw new Xunit.Sdk.XunitException("no legal cell for heat " + heat);
         }
 
@@ -67,7 +66,7 @@ namespace LordaTix.Tests
             Assert.DoesNotContain("EvriVel Splash", Host.ScreenText());
             Assert.Equal(1, LordaTixSettings.LaunchCount);
 
-            // The count is kept in the prefs file (a second boot in one test process skips set-up: BootInitializer.booted is static).
+            // Kept in the prefs file (a second boot in one test process skips set-up: BootInitializer.booted is static).
             TestHost.Start(SceneNames.Home, keepPrefs: true);
             Assert.Equal(1, SecurePrefs.GetInt("settings.launchcount.v2", 0));
         }
@@ -143,6 +142,18 @@ namespace LordaTix.Tests
             Assert.Equal(turn + 1, Mgr.Turn);
         }
 
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void DragsStartingOnTheHudOrEndingOffTheBoardPlaceNothing(bool fromHud)
+        {
+            Play();
+            Vector2 rack = Host.ScreenCentre(Host.FindOnScreen("TilePicker")), cell = CellPoint(2, 2);
+            Host.Drag(fromHud ? rack : cell, fromHud ? cell : new Vector2(cell.x, 40f));
+            Assert.Equal(0, Mgr.Turn);
+            Assert.Null(Mgr.Board.At(2, 2));
+        }
+
         [Fact]
         public void Job05_AClearScoresHeatsNeighboursAndShowsFeedback()
         {
@@ -184,7 +195,7 @@ namespace LordaTix.Tests
         }
 
         [Fact]
-        public void Job07_OverheatEndsTheRunWithItsOverlayAndRetryAndHomeWork()
+        public void Job07_OverheatEndsTheRunWithItsOverlayAndRetryStartsANewOne()
         {
             Play();
             // Eight heat-5 tiles in groups under four, away from row 4 where the player places.
@@ -198,6 +209,9 @@ namespace LordaTix.Tests
             Assert.True(Mgr.RunOver);
             Host.Step();
             Assert.True(Shows("OVERHEATED!") && Shows("Too many heat-5 tiles."));
+            Host.KeyPress(KeyCode.Escape);
+            Host.Step();
+            Assert.False(Shows("PAUSED"));
             Click("Retry");
             Host.Step();
             Assert.False(Mgr.RunOver);
@@ -208,12 +222,9 @@ namespace LordaTix.Tests
         public void Job07_NoLegalPlacementEndsTheRunAndKeepsTheBest()
         {
             Play();
-            int heat = Mgr.Pending.heat, other = heat == 5 ? 4 : heat + 1;
             SetUpClear(0);
             TapCell(3, 0);
-            int score = Mgr.Score;
-            heat = Mgr.Pending.heat;
-            other = heat == 5 ? 4 : heat + 1;
+            int score = Mgr.Score, heat = Mgr.Pending.heat, other = heat == 5 ? 4 : heat + 1;
             for (int y = 0; y < 5; y++)
                 for (int x = 0; x < 5; x++)
                     if ((x, y) != (4, 4) && Mgr.Board.IsEmpty(x, y))
@@ -227,7 +238,13 @@ namespace LordaTix.Tests
             Host.Step();
             Assert.Equal(SceneNames.Home, Scene);
             Assert.Equal(score, LordaTixMuseum.GetPersistedBestScore());
+
+            TestHost.Start(SceneNames.Gameplay, keepPrefs: true);
+            Host.Step();
+            Assert.True(score >= 100 && Object.FindAnyObjectByType<LordaTixMuseum>().HasSticker("score_100"));
+            Assert.True(Shows($"BEST  {score:N0}"));
         }
+
         [Fact]
         public void Job08_TutorialRunsOnTheFirstRunIsRememberedAndReopens()
         {
@@ -258,9 +275,14 @@ namespace LordaTix.Tests
         public void Job09_SettingsPopupPausesAndOffersItsActions()
         {
             Play();
+            Assert.False(Shows("PAUSED"));
             Host.KeyPress(KeyCode.Escape);
             Host.Step();
             Assert.True(Shows("PAUSED"));
+            Host.KeyPress(KeyCode.Escape);
+            Host.Step();
+            Assert.False(Shows("PAUSED"));
+            Click("GearButton");
             Assert.Equal(0f, Time.timeScale);
             Click("Resume");
             Assert.False(Shows("PAUSED"));
@@ -357,7 +379,7 @@ namespace LordaTix.Tests
             Host.Wait(0.2f);
             Assert.False(Shows("\"1,234\"") || Shows("BEST: 5,000"));
             Host.Wait(1f);
-            Assert.True(Shows("\"1,234\"") && Shows("BEST: 5,000"));
+            Assert.True(Shows("\"1,234\"") && Shows("BEST: 5,000"), Host.ScreenText());
             Click(button);
             Host.Step();
             Assert.Equal(scene, Scene);
