@@ -66,9 +66,9 @@ namespace LordaTix.Tests
             Assert.DoesNotContain("EvriVel Splash", Host.ScreenText());
             Assert.Equal(1, LordaTixSettings.LaunchCount);
 
-            // Kept in the prefs file (a second boot in one test process skips set-up: BootInitializer.booted is static).
-            TestHost.Start(SceneNames.Home, keepPrefs: true);
-            Assert.Equal(1, SecurePrefs.GetInt("settings.launchcount.v2", 0));
+            TestHost.Start(SceneNames.Boot, keepPrefs: true);
+            Host.Wait(5f);
+            Assert.Equal(2, LordaTixSettings.LaunchCount);
         }
 
         [Fact]
@@ -81,6 +81,7 @@ namespace LordaTix.Tests
             Click("Play");
             Host.Step();
             Assert.Equal(SceneNames.Gameplay, Scene);
+            Assert.Contains("audio oneshot DM-CGS-01 on OneShotSfx", output.ToString());
         }
 
         [Fact]
@@ -89,9 +90,10 @@ namespace LordaTix.Tests
             StringWriter output = TestHost.Start(SceneNames.Home);
             Assert.False(Shows("PRIVACY POLICY"));
             Click("Gear");
-            string flipped = LordaTixSettings.SfxOn ? "SFX  OFF" : "SFX  ON";
+            Assert.True(Shows("SFX  ON"));
             Click("SFX");
-            Assert.True(Shows(flipped));
+            Assert.True(Shows("SFX  OFF"));
+            Assert.False(LordaTixSettings.SfxOn);
             foreach (string name in new[] { "Privacy", "Terms", "Contact" }) Click(name);
             string log = output.ToString();
             foreach (string url in new[] { HomeSettingsPanel.PrivacyUrl, HomeSettingsPanel.TermsUrl, HomeSettingsPanel.ContactUrl })
@@ -105,7 +107,7 @@ namespace LordaTix.Tests
 
             TestHost.Start(SceneNames.Home, keepPrefs: true);
             Click("Gear");
-            Assert.True(Shows(flipped));
+            Assert.True(Shows("SFX  OFF"));
         }
 
         [Fact]
@@ -148,8 +150,8 @@ namespace LordaTix.Tests
         public void DragsStartingOnTheHudOrEndingOffTheBoardPlaceNothing(bool fromHud)
         {
             Play();
-            Vector2 rack = Host.ScreenCentre(Host.FindOnScreen("TilePicker")), cell = CellPoint(2, 2);
-            Host.Drag(fromHud ? rack : cell, fromHud ? cell : new Vector2(cell.x, 40f));
+            Vector2 gear = Host.ScreenCentre(Host.FindOnScreen("GearButton")), cell = CellPoint(2, 2);
+            Host.Drag(fromHud ? gear : cell, fromHud ? cell : new Vector2(cell.x, 40f));
             Assert.Equal(0, Mgr.Turn);
             Assert.Null(Mgr.Board.At(2, 2));
         }
@@ -374,12 +376,14 @@ namespace LordaTix.Tests
             var museum = new GameObject("Museum").AddComponent<LordaTixMuseum>();
             museum.Initialize();
             museum.ReportScore(5000);
-            ResultsController.SetScore(1234);
             TestHost.Start(SceneNames.Results, keepPrefs: true);
+            // As the gameplay scene does: the score goes through the hook right before the scene loads.
+            ResultsController.SetScore(1234);
+            SceneManager.LoadScene(SceneNames.Results);
             Host.Wait(0.2f);
             Assert.False(Shows("\"1,234\"") || Shows("BEST: 5,000"));
             Host.Wait(1f);
-            Assert.True(Shows("\"1,234\"") && Shows("BEST: 5,000"), Host.ScreenText());
+            Assert.True(Shows("\"1,234\"") && Shows("BEST: 5,000"));
             Click(button);
             Host.Step();
             Assert.Equal(scene, Scene);
