@@ -75,7 +75,7 @@ namespace UnityEngine
             {
                 foreach (FieldInfo f in c.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
-                    if (f.IsInitOnly || f.IsLiteral || f.IsNotSerialized) continue;
+                    if (f.IsInitOnly || f.IsLiteral || f.IsDefined(typeof(NonSerializedAttribute), false)) continue;
                     if (!f.IsPublic && !f.IsDefined(typeof(SerializeField), true)) continue;
                     if (!IsSupported(f.FieldType, true)) continue;
                     fields.Add(f);
