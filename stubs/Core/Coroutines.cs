@@ -6,21 +6,17 @@ namespace UnityEngine
 {
     public class YieldInstruction { }
 
-    /// <summary>A running coroutine: a stack of enumerators, waiting on a frame, a time, or another coroutine.</summary>
+    /// <summary>A running coroutine: a stack of enumerators, resumed a frame after each yield.</summary>
     public sealed class Coroutine : YieldInstruction
     {
         internal readonly MonoBehaviour owner;
-        internal readonly IEnumerator root;
         readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
         int resumeFrame;
-        float resumeTime = -1f;
-        Coroutine awaited;
         internal bool finished;
 
         internal Coroutine(MonoBehaviour owner, IEnumerator routine)
         {
             this.owner = owner;
-            root = routine;
             stack.Push(routine);
         }
 
@@ -30,16 +26,11 @@ namespace UnityEngine
             owner.coroutines.Remove(this);
         }
 
-        internal bool Ready =>
-            !finished && Time.frameCount >= resumeFrame
-            && (resumeTime < 0f || Time.time >= resumeTime)
-            && (awaited == null || awaited.finished);
+        internal bool Ready => !finished && Time.frameCount >= resumeFrame;
 
         /// <summary>Runs the routine until its next yield, as StartCoroutine and each resume do.</summary>
         internal void Advance()
         {
-            resumeTime = -1f;
-            awaited = null;
             while (!finished)
             {
                 IEnumerator top = stack.Peek();
@@ -60,8 +51,6 @@ namespace UnityEngine
                     continue;
                 }
                 resumeFrame = Time.frameCount + 1;
-                if (current is WaitForSeconds seconds) resumeTime = Time.time + seconds.seconds;
-                else if (current is Coroutine other) awaited = other;
                 return;
             }
         }
@@ -72,19 +61,13 @@ namespace UnityEngine
         public abstract bool keepWaiting { get; }
         public object Current => null;
         public bool MoveNext() => keepWaiting;
-        public virtual void Reset() { }
-    }
-
-    public sealed class WaitForSeconds : YieldInstruction
-    {
-        internal readonly float seconds;
-        public WaitForSeconds(float seconds) { this.seconds = seconds; }
+        public void Reset() { }
     }
 
     /// <summary>Waits on the unscaled clock; reusable, as each wait starts when it is first asked.</summary>
     public class WaitForSecondsRealtime : CustomYieldInstruction
     {
-        public float waitTime { get; set; }
+        readonly float waitTime;
         float until = -1f;
 
         public WaitForSecondsRealtime(float time) { waitTime = time; }
@@ -99,7 +82,5 @@ namespace UnityEngine
                 return wait;
             }
         }
-
-        public override void Reset() { until = -1f; }
     }
 }

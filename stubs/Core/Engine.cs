@@ -10,7 +10,7 @@ namespace UnityEngine
         public static float unscaledDeltaTime { get; internal set; }
         public static float time { get; internal set; }
         public static float unscaledTime { get; internal set; }
-        public static float realtimeSinceStartup => unscaledTime;
+        internal static float realtimeSinceStartup => unscaledTime;
         public static int frameCount { get; internal set; }
         public static float timeScale { get; set; } = 1f;
 
@@ -100,7 +100,6 @@ namespace UnityEngine
 
     public struct Touch
     {
-        public int fingerId { get; set; }
         public Vector2 position { get; set; }
         public TouchPhase phase { get; set; }
     }
@@ -158,7 +157,7 @@ namespace UnityEngine
         public static void LogWarning(object message, Object context) => Host.Log("Warning: ", message);
         public static void LogError(object message) => Host.Log("Error: ", message);
         public static void LogError(object message, Object context) => Host.Log("Error: ", message);
-        public static void LogException(Exception e) { Host.Exceptions.Add(e); Host.Log("Exception: ", e); }
+        internal static void LogException(Exception e) { Host.Exceptions.Add(e); Host.Log("Exception: ", e); }
     }
 
     public static class Application

@@ -18,7 +18,7 @@ namespace UnityEngine.Events
         public void AddListener(UnityAction call) => listeners.Add(call);
         public void RemoveListener(UnityAction call) => listeners.Remove(call);
 
-        public void Invoke()
+        internal void Invoke()
         {
             foreach (UnityAction call in listeners.ToArray()) call();
         }

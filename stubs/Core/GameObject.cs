@@ -28,7 +28,6 @@ namespace UnityEngine
 
         public Transform transform => (Transform)components[0];
         public int layer { get; set; }
-        public Scene scene => transform.root.gameObject.ownScene;
         public bool activeSelf => active;
         public bool activeInHierarchy => active && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);
 
@@ -147,7 +146,7 @@ namespace UnityEngine
             }
         }
 
-        public bool isActiveAndEnabled => isEnabled && go != null && go.activeInHierarchy;
+        internal bool isActiveAndEnabled => isEnabled && go != null && go.activeInHierarchy;
     }
 
     public class MonoBehaviour : Behaviour
@@ -172,12 +171,6 @@ namespace UnityEngine
         {
             if (routine == null) return;
             routine.Stop();
-        }
-
-        public void StopCoroutine(IEnumerator routine)
-        {
-            foreach (Coroutine c in coroutines.ToArray())
-                if (c.root == routine) c.Stop();
         }
 
         public void StopAllCoroutines()

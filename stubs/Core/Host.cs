@@ -84,8 +84,6 @@ namespace UnityEngine
         /// <summary>Registers the code that builds a scene's objects (with their serialized fields set).</summary>
         public static void RegisterScene(string name, Action build) => scenes[name] = build;
 
-        public static bool HasScene(string name) => scenes.ContainsKey(name);
-
         /// <summary>Loads a scene now: the old scene's objects go, the new ones wake, sceneLoaded fires.</summary>
         public static void LoadScene(string name)
         {

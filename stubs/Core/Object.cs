@@ -27,7 +27,6 @@ namespace UnityEngine
 
         public virtual string name { get => objectName; set => objectName = value ?? ""; }
         public HideFlags hideFlags { get; set; }
-        public int GetInstanceID() => instanceId;
         internal bool IsAlive => !destroyed;
 
         /// <summary>Destroys at the end of the frame, or once t seconds of game time have passed.</summary>

@@ -13,8 +13,6 @@ namespace UnityEngine.SceneManagement
         internal Scene(string name, int handle) { this.name = name; this.handle = handle; }
 
         public string name { get; }
-        public bool IsValid() => handle != 0;
-        public bool isLoaded => handle != 0;
         public static bool operator ==(Scene a, Scene b) => a.handle == b.handle;
         public static bool operator !=(Scene a, Scene b) => a.handle != b.handle;
         public override bool Equals(object o) => o is Scene s && s.handle == handle;

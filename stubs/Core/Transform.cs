@@ -1,10 +1,9 @@
 // Stand-in for Unity's Transform: the hierarchy, sibling order and local/world position, scale and Z rotation.
-using System.Collections;
 using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public class Transform : Component, IEnumerable
+    public class Transform : Component
     {
         internal Transform parentTransform;
         internal readonly List<Transform> children = new List<Transform>();
@@ -41,7 +40,6 @@ namespace UnityEngine
 
         public int childCount => children.Count;
         public Transform GetChild(int index) => children[index];
-        public IEnumerator GetEnumerator() => children.ToArray().GetEnumerator();
 
         public virtual Vector3 localPosition { get => position3; set => position3 = value; }
         public Vector3 localScale { get => scale; set => scale = value; }

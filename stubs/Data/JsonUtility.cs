@@ -23,16 +23,14 @@ namespace UnityEngine
         const int MaxClassDepth = 10;
         static readonly ConcurrentDictionary<Type, FieldInfo[]> fieldCache = new ConcurrentDictionary<Type, FieldInfo[]>();
 
-        public static string ToJson(object obj) => ToJson(obj, false);
-
         /// <summary>Unity gives "" for null and "{}" for values that are not an object (primitives, strings, arrays).</summary>
-        public static string ToJson(object obj, bool prettyPrint)
+        public static string ToJson(object obj)
         {
             if (obj == null) return "";
             Type t = obj.GetType();
             if (IsScalar(t) || ElementType(t) != null || t.IsPointer || typeof(Delegate).IsAssignableFrom(t)) return "{}";
             var sb = new StringBuilder();
-            WriteObject(sb, obj, t, prettyPrint, 0, 0);
+            WriteObject(sb, obj, t, 0);
             return sb.ToString();
         }
 
@@ -42,21 +40,15 @@ namespace UnityEngine
         /// </summary>
         public static T FromJson<T>(string json)
         {
-            object result = FromJson(json, typeof(T));
-            return result == null ? default : (T)result;
-        }
-
-        public static object FromJson(string json, Type type)
-        {
-            if (string.IsNullOrEmpty(json)) return null;
-            if (type == null) throw new ArgumentNullException(nameof(type));
+            if (string.IsNullOrEmpty(json)) return default;
+            Type type = typeof(T);
             if (type.IsAbstract || type.IsInterface || typeof(UnityEngine.Object).IsAssignableFrom(type))
                 throw new ArgumentException("Cannot deserialize JSON to new instances of type '" + type.Name + "'.");
-            if (IsScalar(type) || ElementType(type) != null || type.IsGenericTypeDefinition)
+            if (IsScalar(type) || ElementType(type) != null)
                 throw new ArgumentException("Cannot deserialize JSON to type '" + type.Name + "': it is not an object type.");
             object root = JsonText.Parse(json);
             if (!(root is Dictionary<string, object> map)) throw new ArgumentException("JSON must represent an object type.");
-            return ReadObject(map, type, null);
+            return (T)ReadObject(map, type, null);
         }
 
         // ---- Field selection ----
@@ -116,27 +108,24 @@ namespace UnityEngine
 
         // ---- Writing ----
 
-        static void WriteObject(StringBuilder sb, object obj, Type t, bool pretty, int indent, int classDepth)
+        static void WriteObject(StringBuilder sb, object obj, Type t, int classDepth)
         {
-            FieldInfo[] fields = SerializedFields(t);
             bool any = false;
             sb.Append('{');
-            foreach (FieldInfo f in fields)
+            foreach (FieldInfo f in SerializedFields(t))
             {
                 Type ft = f.FieldType, inner = ElementType(ft) ?? ft;
                 if (!inner.IsValueType && inner != typeof(string) && classDepth >= MaxClassDepth) continue;
                 sb.Append(any ? "," : "");
                 any = true;
-                if (pretty) NewLine(sb, indent + 1);
                 JsonText.Quote(sb, f.Name);
-                sb.Append(pretty ? ": " : ":");
-                WriteValue(sb, f.GetValue(obj), ft, pretty, indent + 1, classDepth);
+                sb.Append(':');
+                WriteValue(sb, f.GetValue(obj), ft, classDepth);
             }
-            if (pretty && any) NewLine(sb, indent);
             sb.Append('}');
         }
 
-        static void WriteValue(StringBuilder sb, object v, Type t, bool pretty, int indent, int classDepth)
+        static void WriteValue(StringBuilder sb, object v, Type t, int classDepth)
         {
             if (t == typeof(string)) { JsonText.Quote(sb, (string)v ?? ""); return; }
             if (t == typeof(bool)) { sb.Append((bool)v ? "true" : "false"); return; }
@@ -154,15 +143,13 @@ namespace UnityEngine
                 for (int i = 0; i < count; i++)
                 {
                     if (i > 0) sb.Append(',');
-                    if (pretty) NewLine(sb, indent + 1);
-                    WriteValue(sb, items[i], element, pretty, indent + 1, classDepth);
+                    WriteValue(sb, items[i], element, classDepth);
                 }
-                if (pretty && count > 0) NewLine(sb, indent);
                 sb.Append(']');
                 return;
             }
             if (v == null) v = NewInstance(t);
-            WriteObject(sb, v, t, pretty, indent, t.IsValueType ? classDepth : classDepth + 1);
+            WriteObject(sb, v, t, t.IsValueType ? classDepth : classDepth + 1);
         }
 
         /// <summary>Whole numbers get ".0" so a float reads as one (1 becomes 1.0).</summary>
@@ -171,8 +158,6 @@ namespace UnityEngine
             foreach (char c in text) if (c != '-' && !char.IsAsciiDigit(c)) return text;
             return text + ".0";
         }
-
-        static void NewLine(StringBuilder sb, int indent) => sb.Append('\n').Append(' ', indent * 4);
 
         // ---- Reading ----
 

@@ -10,9 +10,9 @@ namespace UnityEngine
     /// <summary>
     /// Values live in memory and are loaded lazily from the file named by the environment variable
     /// LORDATIX_PLAYERPREFS (else $HOME/.local/share/LordaTix/playerprefs.txt). Each value keeps its
-    /// type (int, float, string); reading a key with the wrong getter returns the default, as Unity does.
+    /// type (int, string); reading a key with the wrong getter returns the default, as Unity does.
     /// File format: a header line, then one "type TAB key TAB value" line per entry with
-    /// type i/f/s and backslash escapes for tab, newline, carriage return and backslash.
+    /// type i/s and backslash escapes for tab, newline, carriage return and backslash.
     /// </summary>
     public static class PlayerPrefs
     {
@@ -23,15 +23,9 @@ namespace UnityEngine
         static Dictionary<string, object> values;   // null until first use
         static bool dirty;
 
-        public static int GetInt(string key) => GetInt(key, 0);
         public static int GetInt(string key, int defaultValue) => Get(key, defaultValue);
         public static void SetInt(string key, int value) => Set(key, value);
 
-        public static float GetFloat(string key) => GetFloat(key, 0f);
-        public static float GetFloat(string key, float defaultValue) => Get(key, defaultValue);
-        public static void SetFloat(string key, float value) => Set(key, value);
-
-        public static string GetString(string key) => GetString(key, "");
         public static string GetString(string key, string defaultValue) => Get(key, defaultValue);
         public static void SetString(string key, string value) => Set(key, value ?? "");
 
@@ -43,11 +37,6 @@ namespace UnityEngine
         public static void DeleteKey(string key)
         {
             lock (gate) if (key != null && Values.Remove(key)) dirty = true;
-        }
-
-        public static void DeleteAll()
-        {
-            lock (gate) { Values.Clear(); dirty = true; }
         }
 
         /// <summary>Writes the values to the file (creating its folder) if anything changed since the last load or save.</summary>
@@ -65,9 +54,8 @@ namespace UnityEngine
                 foreach (string key in keys)
                 {
                     object v = values[key];
-                    string tag = v is int ? "i" : v is float ? "f" : "s";
-                    string text = v is int i ? i.ToString(CultureInfo.InvariantCulture)
-                        : v is float f ? f.ToString("R", CultureInfo.InvariantCulture) : (string)v;
+                    string tag = v is int ? "i" : "s";
+                    string text = v is int i ? i.ToString(CultureInfo.InvariantCulture) : (string)v;
                     sb.Append(tag).Append('\t').Append(Escape(key)).Append('\t').Append(Escape(text)).Append('\n');
                 }
                 // Write beside the target, then move over it, so a crash never leaves half a file.
@@ -137,9 +125,6 @@ namespace UnityEngine
                 {
                     case "i":
                         if (int.TryParse(text, NumberStyles.Integer, CultureInfo.InvariantCulture, out int i)) result[key] = i;
-                        break;
-                    case "f":
-                        if (float.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out float f)) result[key] = f;
                         break;
                     case "s":
                         result[key] = text;

@@ -6,7 +6,7 @@ using UnityEngine.UI;
 
 namespace UnityEngine
 {
-    public enum RenderMode { ScreenSpaceOverlay = 0, ScreenSpaceCamera = 1, WorldSpace = 2 }
+    public enum RenderMode { ScreenSpaceOverlay = 0 }
 
     [RequireComponent(typeof(RectTransform))]
     public sealed class Canvas : Behaviour
@@ -18,18 +18,13 @@ namespace UnityEngine
 
         static Canvas() { CanvasUpdate.EnsureHooked(); }
 
-        float ownScaleFactor = 1f;
-
         public RenderMode renderMode { get; set; } = RenderMode.ScreenSpaceOverlay;
         public int sortingOrder { get; set; }
-        public bool overrideSorting { get; set; }
+        /// <summary>Kept for callers; only overlay canvases are modelled.</summary>
         public Camera worldCamera { get; set; }
-        public float planeDistance { get; set; } = 100f;
-        public float referencePixelsPerUnit { get; set; } = 100f;
-        public bool pixelPerfect { get; set; }
 
         /// <summary>No enabled Canvas above this one.</summary>
-        public bool isRootCanvas
+        internal bool isRootCanvas
         {
             get
             {
@@ -43,7 +38,7 @@ namespace UnityEngine
         }
 
         /// <summary>The topmost enabled Canvas above (or this one).</summary>
-        public Canvas rootCanvas
+        Canvas rootCanvas
         {
             get
             {
@@ -57,44 +52,15 @@ namespace UnityEngine
             }
         }
 
-        /// <summary>A root canvas takes it from its CanvasScaler (computed now), else from what was set; nested ones share the root's.</summary>
+        /// <summary>A root canvas takes it from its CanvasScaler (computed now), else 1; nested ones share the root's.</summary>
         public float scaleFactor
         {
             get
             {
                 if (!isRootCanvas) return rootCanvas.scaleFactor;
                 var scaler = gameObject.GetComponent<CanvasScaler>();
-                if (scaler != null && scaler.enabled && renderMode != RenderMode.WorldSpace) return scaler.ComputeScaleFactor();
-                return ownScaleFactor;
+                return scaler != null && scaler.enabled ? scaler.ComputeScaleFactor() : 1f;
             }
-            set => ownScaleFactor = Mathf.Max(0.0001f, value);
-        }
-
-        public Rect pixelRect => new Rect(0f, 0f, Screen.width, Screen.height);
-        public Vector2 renderingDisplaySize => new Vector2(Screen.width, Screen.height);
-
-        /// <summary>The camera through which this canvas maps to the screen (null for overlay).</summary>
-        internal Camera EventCamera => renderMode == RenderMode.ScreenSpaceOverlay ? null : worldCamera;
-
-        /// <summary>Root canvas frame: its size in canvas units, its world centre and world scale.</summary>
-        internal void ScreenFrame(out Vector2 canvasSize, out Vector3 worldCentre, out float worldScale)
-        {
-            float w = Mathf.Max(1, Screen.width), h = Mathf.Max(1, Screen.height), s = scaleFactor;
-            if (s <= 0f) s = 1f;
-            canvasSize = new Vector2(w / s, h / s);
-            Camera cam = worldCamera;
-            if (renderMode == RenderMode.ScreenSpaceCamera && cam != null)
-            {
-                Vector3 cp = cam.transform.position;
-                float unitsPerPixel = cam.orthographic
-                    ? 2f * cam.orthographicSize / h
-                    : 2f * planeDistance * Mathf.Tan(cam.fieldOfView * 0.5f * Mathf.Deg2Rad) / h;
-                worldCentre = new Vector3(cp.x, cp.y, cp.z + planeDistance);
-                worldScale = s * unitsPerPixel;
-                return;
-            }
-            worldCentre = new Vector3(w * 0.5f, h * 0.5f, 0f);
-            worldScale = s;
         }
 
         void OnEnable() { var _ = (transform as RectTransform)?.rect; } // sync the driven transform now

@@ -3,36 +3,25 @@ using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
 {
-    /// <summary>Overrides the min/preferred/flexible sizes a layout group reads (values below 0 are unset).</summary>
+    /// <summary>Overrides the min/preferred/flexible sizes a layout group reads (values below 0 are unset; layout priority 1).</summary>
     [RequireComponent(typeof(RectTransform))]
     public class LayoutElement : UIBehaviour
     {
-        public virtual bool ignoreLayout { get; set; }
-        public virtual float minWidth { get; set; } = -1f;
-        public virtual float minHeight { get; set; } = -1f;
-        public virtual float preferredWidth { get; set; } = -1f;
-        public virtual float preferredHeight { get; set; } = -1f;
-        public virtual float flexibleWidth { get; set; } = -1f;
-        public virtual float flexibleHeight { get; set; } = -1f;
-        public virtual int layoutPriority { get; set; } = 1;
-        public virtual void CalculateLayoutInputHorizontal() { }
-        public virtual void CalculateLayoutInputVertical() { }
+        public float minWidth { get; set; } = -1f;
+        public float minHeight { get; set; } = -1f;
+        public float preferredWidth { get; set; } = -1f;
+        public float preferredHeight { get; set; } = -1f;
+        public float flexibleWidth { get; set; } = -1f;
     }
 
     /// <summary>Reads an object's layout sizes from its LayoutElement, LayoutGroup and sized components (highest priority wins).</summary>
-    public static class LayoutUtility
+    internal static class LayoutUtility
     {
         const int Min = 0, Preferred = 1, Flexible = 2;
 
-        public static float GetMinSize(RectTransform rect, int axis) => Property(rect, axis, Min);
-        public static float GetPreferredSize(RectTransform rect, int axis) => Mathf.Max(Property(rect, axis, Min), Property(rect, axis, Preferred));
-        public static float GetFlexibleSize(RectTransform rect, int axis) => Property(rect, axis, Flexible);
-        public static float GetMinWidth(RectTransform rect) => GetMinSize(rect, 0);
-        public static float GetPreferredWidth(RectTransform rect) => GetPreferredSize(rect, 0);
-        public static float GetFlexibleWidth(RectTransform rect) => GetFlexibleSize(rect, 0);
-        public static float GetMinHeight(RectTransform rect) => GetMinSize(rect, 1);
-        public static float GetPreferredHeight(RectTransform rect) => GetPreferredSize(rect, 1);
-        public static float GetFlexibleHeight(RectTransform rect) => GetFlexibleSize(rect, 1);
+        internal static float GetMinSize(RectTransform rect, int axis) => Property(rect, axis, Min);
+        internal static float GetPreferredSize(RectTransform rect, int axis) => Mathf.Max(Property(rect, axis, Min), Property(rect, axis, Preferred));
+        internal static float GetFlexibleSize(RectTransform rect, int axis) => Property(rect, axis, Flexible);
 
         static float Property(RectTransform rect, int axis, int kind)
         {
@@ -46,14 +35,14 @@ namespace UnityEngine.UI
                 int priority;
                 if (c is LayoutElement e)
                 {
-                    priority = e.layoutPriority;
+                    priority = 1;
                     v = kind == Min ? (axis == 0 ? e.minWidth : e.minHeight)
                         : kind == Preferred ? (axis == 0 ? e.preferredWidth : e.preferredHeight)
-                        : (axis == 0 ? e.flexibleWidth : e.flexibleHeight);
+                        : (axis == 0 ? e.flexibleWidth : -1f);
                 }
                 else if (c is LayoutGroup g)
                 {
-                    priority = g.layoutPriority;
+                    priority = 0;
                     LayoutGroup.Totals t = g.GetTotals(axis);
                     v = kind == Min ? t.min : kind == Preferred ? t.preferred : t.flexible;
                 }
@@ -71,33 +60,26 @@ namespace UnityEngine.UI
         }
     }
 
-    /// <summary>Sets its own size on each fitted axis to the min or preferred size of its content.</summary>
+    /// <summary>Sets its own height to the preferred height of its content when verticalFit is PreferredSize.</summary>
     [RequireComponent(typeof(RectTransform))]
     public class ContentSizeFitter : UIBehaviour
     {
-        public enum FitMode { Unconstrained = 0, MinSize = 1, PreferredSize = 2 }
+        public enum FitMode { Unconstrained = 0, PreferredSize = 2 }
 
-        public FitMode horizontalFit { get; set; } = FitMode.Unconstrained;
         public FitMode verticalFit { get; set; } = FitMode.Unconstrained;
 
-        public virtual void SetLayoutHorizontal() => Fit(0);
-        public virtual void SetLayoutVertical() => Fit(1);
-
-        void Fit(int axis)
+        internal void SetLayoutVertical()
         {
-            var rt = transform as RectTransform;
-            FitMode mode = axis == 0 ? horizontalFit : verticalFit;
-            if (rt == null || mode == FitMode.Unconstrained) return;
-            float size = mode == FitMode.MinSize ? LayoutUtility.GetMinSize(rt, axis) : LayoutUtility.GetPreferredSize(rt, axis);
-            rt.SetSizeWithCurrentAnchors((RectTransform.Axis)axis, size);
+            if (transform is RectTransform rt && verticalFit == FitMode.PreferredSize)
+                rt.SetSizeWithCurrentAnchors(1, LayoutUtility.GetPreferredSize(rt, 1));
         }
     }
 
-    /// <summary>Sizes its rect to an aspect ratio, from its own width or height or from the parent's rect.</summary>
+    /// <summary>EnvelopeParent sizes its rect to the aspect ratio so that it covers the parent's rect, centred.</summary>
     [RequireComponent(typeof(RectTransform))]
     public class AspectRatioFitter : UIBehaviour
     {
-        public enum AspectMode { None = 0, WidthControlsHeight = 1, HeightControlsWidth = 2, FitInParent = 3, EnvelopeParent = 4 }
+        public enum AspectMode { None = 0, EnvelopeParent = 4 }
 
         AspectMode mode = AspectMode.None;
         float ratio = 1f;
@@ -107,39 +89,20 @@ namespace UnityEngine.UI
 
         protected override void OnEnable() { base.OnEnable(); SetDirty(); }
 
-        public virtual void SetLayoutHorizontal() { }
-        public virtual void SetLayoutVertical() { }
-
-        protected void SetDirty() { if (IsActive()) UpdateRect(); }
+        void SetDirty() { if (IsActive()) UpdateRect(); }
 
         internal void UpdateRect()
         {
-            var rt = transform as RectTransform;
-            if (rt == null) return;
-            switch (mode)
-            {
-                case AspectMode.HeightControlsWidth:
-                    rt.SetSizeWithCurrentAnchors(RectTransform.Axis.Horizontal, rt.rect.height * ratio);
-                    break;
-                case AspectMode.WidthControlsHeight:
-                    rt.SetSizeWithCurrentAnchors(RectTransform.Axis.Vertical, rt.rect.width / ratio);
-                    break;
-                case AspectMode.FitInParent:
-                case AspectMode.EnvelopeParent:
-                    if (!(rt.parent is RectTransform parent)) break;
-                    Vector2 parentSize = parent.rect.size;
-                    rt.anchorMin = Vector2.zero;
-                    rt.anchorMax = Vector2.one;
-                    rt.anchoredPosition = Vector2.zero;
-                    Vector2 delta = Vector2.zero;
-                    // Envelope grows the axis that falls short; fit shrinks the one that overflows.
-                    if ((parentSize.y * ratio < parentSize.x) ^ (mode == AspectMode.FitInParent))
-                        delta.y = parentSize.x / ratio - parentSize.y;
-                    else
-                        delta.x = parentSize.y * ratio - parentSize.x;
-                    rt.sizeDelta = delta;
-                    break;
-            }
+            if (mode != AspectMode.EnvelopeParent || !(transform is RectTransform rt) || !(rt.parent is RectTransform parent)) return;
+            Vector2 parentSize = parent.rect.size;
+            rt.anchorMin = Vector2.zero;
+            rt.anchorMax = Vector2.one;
+            rt.anchoredPosition = Vector2.zero;
+            // The axis that falls short of the ratio grows past the parent.
+            Vector2 delta = Vector2.zero;
+            if (parentSize.y * ratio < parentSize.x) delta.y = parentSize.x / ratio - parentSize.y;
+            else delta.x = parentSize.y * ratio - parentSize.x;
+            rt.sizeDelta = delta;
         }
     }
 }

@@ -25,21 +25,10 @@ namespace UnityEngine.UI
         public RectOffset padding { get => m_Padding; set => m_Padding = value ?? new RectOffset(); }
         public TextAnchor childAlignment { get; set; } = TextAnchor.UpperLeft;
 
-        protected RectTransform rectTransform => transform as RectTransform;
+        internal RectTransform rectTransform => transform as RectTransform;
 
-        public virtual float minWidth => GetTotals(0).min;
-        public virtual float preferredWidth => GetTotals(0).preferred;
-        public virtual float flexibleWidth => GetTotals(0).flexible;
-        public virtual float minHeight => GetTotals(1).min;
-        public virtual float preferredHeight => GetTotals(1).preferred;
-        public virtual float flexibleHeight => GetTotals(1).flexible;
-        public virtual int layoutPriority => 0;
-
-        /// <summary>Sizes are computed when read, so these only exist for callers.</summary>
-        public virtual void CalculateLayoutInputHorizontal() { }
-        public virtual void CalculateLayoutInputVertical() { }
-        public abstract void SetLayoutHorizontal();
-        public abstract void SetLayoutVertical();
+        internal abstract void SetLayoutHorizontal();
+        internal abstract void SetLayoutVertical();
 
         /// <summary>This group's min/preferred/flexible size on an axis (cached for the duration of a layout phase).</summary>
         internal Totals GetTotals(int axis)
@@ -53,29 +42,23 @@ namespace UnityEngine.UI
 
         internal abstract Totals CalculateTotals(int axis);
 
-        /// <summary>Active child rects, minus those a LayoutElement marks ignoreLayout.</summary>
-        protected List<RectTransform> rectChildren
+        /// <summary>Active child rects.</summary>
+        internal List<RectTransform> rectChildren
         {
             get
             {
                 var list = new List<RectTransform>();
                 foreach (Transform t in transform.children)
-                {
-                    if (!(t is RectTransform rt) || !rt.gameObject.activeInHierarchy) continue;
-                    bool ignored = false;
-                    foreach (Component c in rt.gameObject.components)
-                        if (c is LayoutElement e && e.IsAlive && e.ignoreLayout) ignored = true;
-                    if (!ignored) list.Add(rt);
-                }
+                    if (t is RectTransform rt && rt.gameObject.activeInHierarchy) list.Add(rt);
                 return list;
             }
         }
 
-        protected float GetAlignmentOnAxis(int axis) =>
+        internal float GetAlignmentOnAxis(int axis) =>
             axis == 0 ? ((int)childAlignment % 3) * 0.5f : ((int)childAlignment / 3) * 0.5f;
 
         /// <summary>Where content needing this much space (without padding) starts, per the child alignment.</summary>
-        protected float GetStartOffset(int axis, float requiredSpaceWithoutPadding)
+        internal float GetStartOffset(int axis, float requiredSpaceWithoutPadding)
         {
             float required = requiredSpaceWithoutPadding + (axis == 0 ? padding.horizontal : padding.vertical);
             float available = axis == 0 ? rectTransform.rect.width : rectTransform.rect.height;
@@ -83,30 +66,20 @@ namespace UnityEngine.UI
         }
 
         /// <summary>Anchors the child top-left and puts its edge at pos from the left (x) or top (y), keeping its size.</summary>
-        protected void SetChildAlongAxis(RectTransform rect, int axis, float pos) => SetChildAlongAxisWithScale(rect, axis, pos, 1f);
-
-        protected void SetChildAlongAxisWithScale(RectTransform rect, int axis, float pos, float scaleFactor)
-        {
-            if (rect == null) return;
-            rect.SetAnchorsTopLeft();
-            Place(rect, axis, pos, rect.SizeDeltaOn(axis), scaleFactor);
-        }
+        internal static void SetChildAlongAxis(RectTransform rect, int axis, float pos) => Place(rect, axis, pos, rect.SizeDeltaOn(axis));
 
         /// <summary>Anchors the child top-left, puts its edge at pos and sets its size on the axis.</summary>
-        protected void SetChildAlongAxis(RectTransform rect, int axis, float pos, float size) => SetChildAlongAxisWithScale(rect, axis, pos, size, 1f);
-
-        protected void SetChildAlongAxisWithScale(RectTransform rect, int axis, float pos, float size, float scaleFactor)
+        internal static void SetChildAlongAxis(RectTransform rect, int axis, float pos, float size)
         {
-            if (rect == null) return;
-            rect.SetAnchorsTopLeft();
             rect.SetSizeDeltaOn(axis, size);
-            Place(rect, axis, pos, size, scaleFactor);
+            Place(rect, axis, pos, size);
         }
 
-        static void Place(RectTransform rect, int axis, float pos, float size, float scale)
+        static void Place(RectTransform rect, int axis, float pos, float size)
         {
+            rect.SetAnchorsTopLeft();
             float p = rect.PivotOn(axis);
-            rect.SetAnchoredOn(axis, axis == 0 ? pos + size * p * scale : -pos - size * (1f - p) * scale);
+            rect.SetAnchoredOn(axis, axis == 0 ? pos + size * p : -pos - size * (1f - p));
         }
     }
 
@@ -118,16 +91,13 @@ namespace UnityEngine.UI
         public bool childForceExpandHeight { get; set; } = true;
         public bool childControlWidth { get; set; } = true;
         public bool childControlHeight { get; set; } = true;
-        public bool childScaleWidth { get; set; }
-        public bool childScaleHeight { get; set; }
-        public bool reverseArrangement { get; set; }
 
         internal abstract bool IsVertical { get; }
 
         internal override Totals CalculateTotals(int axis) => CalcAlongAxis(axis, IsVertical);
 
-        public override void SetLayoutHorizontal() => SetChildrenAlongAxis(0, IsVertical);
-        public override void SetLayoutVertical() => SetChildrenAlongAxis(1, IsVertical);
+        internal override void SetLayoutHorizontal() => SetChildrenAlongAxis(0, IsVertical);
+        internal override void SetLayoutVertical() => SetChildrenAlongAxis(1, IsVertical);
 
         void GetChildSizes(RectTransform child, int axis, bool controlSize, bool forceExpand, out float min, out float preferred, out float flexible)
         {
@@ -145,14 +115,10 @@ namespace UnityEngine.UI
             if (forceExpand) flexible = Mathf.Max(flexible, 1f);
         }
 
-        float ChildScale(RectTransform child, int axis, bool useScale) =>
-            useScale ? (axis == 0 ? child.localScale.x : child.localScale.y) : 1f;
-
         Totals CalcAlongAxis(int axis, bool isVertical)
         {
             float combinedPadding = axis == 0 ? padding.horizontal : padding.vertical;
             bool controlSize = axis == 0 ? childControlWidth : childControlHeight;
-            bool useScale = axis == 0 ? childScaleWidth : childScaleHeight;
             bool forceExpand = axis == 0 ? childForceExpandWidth : childForceExpandHeight;
             float totalMin = combinedPadding, totalPreferred = combinedPadding, totalFlexible = 0f;
             bool alongOtherAxis = isVertical ^ (axis == 1);
@@ -160,8 +126,6 @@ namespace UnityEngine.UI
             foreach (RectTransform child in children)
             {
                 GetChildSizes(child, axis, controlSize, forceExpand, out float min, out float preferred, out float flexible);
-                float s = ChildScale(child, axis, useScale);
-                min *= s; preferred *= s; flexible *= s;
                 if (alongOtherAxis)
                 {
                     totalMin = Mathf.Max(min + combinedPadding, totalMin);
@@ -190,7 +154,6 @@ namespace UnityEngine.UI
             if (self == null) return;
             float size = axis == 0 ? self.rect.width : self.rect.height;
             bool controlSize = axis == 0 ? childControlWidth : childControlHeight;
-            bool useScale = axis == 0 ? childScaleWidth : childScaleHeight;
             bool forceExpand = axis == 0 ? childForceExpandWidth : childForceExpandHeight;
             float alignment = GetAlignmentOnAxis(axis);
             float combinedPadding = axis == 0 ? padding.horizontal : padding.vertical;
@@ -203,11 +166,10 @@ namespace UnityEngine.UI
                 foreach (RectTransform child in children)
                 {
                     GetChildSizes(child, axis, controlSize, forceExpand, out float min, out float preferred, out float flexible);
-                    float s = ChildScale(child, axis, useScale);
                     float required = Mathf.Clamp(innerSize, min, flexible > 0f ? size : preferred);
-                    float start = GetStartOffset(axis, required * s);
-                    if (controlSize) SetChildAlongAxisWithScale(child, axis, start, required, s);
-                    else SetChildAlongAxisWithScale(child, axis, start + (required - child.SizeDeltaOn(axis)) * alignment, s);
+                    float start = GetStartOffset(axis, required);
+                    if (controlSize) SetChildAlongAxis(child, axis, start, required);
+                    else SetChildAlongAxis(child, axis, start + (required - child.SizeDeltaOn(axis)) * alignment);
                 }
                 return;
             }
@@ -223,15 +185,13 @@ namespace UnityEngine.UI
                 else if (t.flexible > 0f) flexibleMultiplier = surplus / t.flexible;
             }
             float minMaxLerp = t.min != t.preferred ? Mathf.Clamp01((size - t.min) / (t.preferred - t.min)) : 0f;
-            if (reverseArrangement) children.Reverse();
             foreach (RectTransform child in children)
             {
                 GetChildSizes(child, axis, controlSize, forceExpand, out float min, out float preferred, out float flexible);
-                float s = ChildScale(child, axis, useScale);
                 float childSize = Mathf.Lerp(min, preferred, minMaxLerp) + flexible * flexibleMultiplier;
-                if (controlSize) SetChildAlongAxisWithScale(child, axis, pos, childSize, s);
-                else SetChildAlongAxisWithScale(child, axis, pos + (childSize - child.SizeDeltaOn(axis)) * alignment, s);
-                pos += childSize * s + spacing;
+                if (controlSize) SetChildAlongAxis(child, axis, pos, childSize);
+                else SetChildAlongAxis(child, axis, pos + (childSize - child.SizeDeltaOn(axis)) * alignment);
+                pos += childSize + spacing;
             }
         }
     }

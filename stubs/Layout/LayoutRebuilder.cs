@@ -13,9 +13,6 @@ namespace UnityEngine.UI
             if (layoutRoot == null) return;
             CanvasUpdate.Layout(layoutRoot);
         }
-
-        /// <summary>Layout runs in full before every render, so marking only waits for it.</summary>
-        public static void MarkLayoutForRebuild(RectTransform rect) { }
     }
 
     /// <summary>The per-frame canvas work: layout (horizontal pass, then vertical), then Canvas.willRenderCanvases.</summary>
@@ -82,7 +79,7 @@ namespace UnityEngine.UI
                 foreach (Component c in comps)
                 {
                     if (!c.IsAlive || !(c is Behaviour b) || !b.isActiveAndEnabled) continue;
-                    if (c is ContentSizeFitter f) { if (axis == 0) f.SetLayoutHorizontal(); else f.SetLayoutVertical(); }
+                    if (c is ContentSizeFitter f) { if (axis == 1) f.SetLayoutVertical(); }
                     else if (c is AspectRatioFitter a) a.UpdateRect();
                 }
                 foreach (Component c in comps)

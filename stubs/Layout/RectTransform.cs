@@ -5,9 +5,6 @@ namespace UnityEngine
 {
     public class RectTransform : Transform
     {
-        public enum Axis { Horizontal = 0, Vertical = 1 }
-        public enum Edge { Left = 0, Right = 1, Top = 2, Bottom = 3 }
-
         static RectTransform() { CanvasUpdate.EnsureHooked(); }
 
         Vector2 aMin = new Vector2(0.5f, 0.5f), aMax = new Vector2(0.5f, 0.5f), piv = new Vector2(0.5f, 0.5f);
@@ -23,22 +20,25 @@ namespace UnityEngine
             localPosition = p;
         }
 
-        /// <summary>The enabled root canvas on this object (not world space), whose rect is driven by the screen.</summary>
+        /// <summary>The enabled root canvas on this object, whose rect is driven by the screen.</summary>
         internal Canvas DrivingCanvas
         {
             get
             {
                 var c = gameObject.GetComponent<Canvas>();
-                return c != null && c.enabled && c.renderMode != RenderMode.WorldSpace && c.isRootCanvas ? c : null;
+                return c != null && c.enabled && c.isRootCanvas ? c : null;
             }
         }
 
-        /// <summary>For a root canvas, drives the values from the screen: size, anchors 0, pivot 0.5, scale and position.</summary>
+        /// <summary>For a root canvas, drives the values from the screen (world units = pixels): size, anchors 0, pivot 0.5, scale and position.</summary>
         void Sync()
         {
             Canvas c = DrivingCanvas;
             if (c == null) return;
-            c.ScreenFrame(out Vector2 canvasSize, out Vector3 worldCentre, out float worldScale);
+            float w = Mathf.Max(1, Screen.width), h = Mathf.Max(1, Screen.height), worldScale = c.scaleFactor;
+            if (worldScale <= 0f) worldScale = 1f;
+            var canvasSize = new Vector2(w / worldScale, h / worldScale);
+            var worldCentre = new Vector3(w * 0.5f, h * 0.5f, 0f);
             Transform p = parent;
             Vector3 ps = p != null ? p.lossyScale : Vector3.one;
             var want = new Vector3(Div(worldScale, ps.x), Div(worldScale, ps.y), Div(worldScale, ps.z));
@@ -63,12 +63,6 @@ namespace UnityEngine
 
         /// <summary>The pivot's position relative to the anchor reference point (the anchors lerped by the pivot).</summary>
         public Vector2 anchoredPosition { get { Sync(); return aPos; } set => aPos = value; }
-
-        public Vector3 anchoredPosition3D
-        {
-            get { Sync(); return new Vector3(aPos.x, aPos.y, z); }
-            set { aPos = value; z = value.z; }
-        }
 
         /// <summary>The lower-left corner relative to the lower-left anchor.</summary>
         public Vector2 offsetMin
@@ -131,54 +125,23 @@ namespace UnityEngine
             return pr.position + Vector2.Scale(pr.size, t);
         }
 
-        /// <summary>Corners in local space: bottom-left, top-left, top-right, bottom-right.</summary>
-        public void GetLocalCorners(Vector3[] fourCornersArray)
-        {
-            if (fourCornersArray == null || fourCornersArray.Length < 4)
-            {
-                Debug.LogError("Calling GetLocalCorners with an array that is null or has less than 4 elements.");
-                return;
-            }
-            Rect r = rect;
-            fourCornersArray[0] = new Vector3(r.xMin, r.yMin, 0f);
-            fourCornersArray[1] = new Vector3(r.xMin, r.yMax, 0f);
-            fourCornersArray[2] = new Vector3(r.xMax, r.yMax, 0f);
-            fourCornersArray[3] = new Vector3(r.xMax, r.yMin, 0f);
-        }
-
         /// <summary>Corners in world space: bottom-left, top-left, top-right, bottom-right.</summary>
         public void GetWorldCorners(Vector3[] fourCornersArray)
         {
-            if (fourCornersArray == null || fourCornersArray.Length < 4)
-            {
-                Debug.LogError("Calling GetWorldCorners with an array that is null or has less than 4 elements.");
-                return;
-            }
-            GetLocalCorners(fourCornersArray);
-            for (int i = 0; i < 4; i++) fourCornersArray[i] = TransformPoint(fourCornersArray[i]);
+            Rect r = rect;
+            fourCornersArray[0] = TransformPoint(new Vector3(r.xMin, r.yMin, 0f));
+            fourCornersArray[1] = TransformPoint(new Vector3(r.xMin, r.yMax, 0f));
+            fourCornersArray[2] = TransformPoint(new Vector3(r.xMax, r.yMax, 0f));
+            fourCornersArray[3] = TransformPoint(new Vector3(r.xMax, r.yMin, 0f));
         }
 
-        /// <summary>Sets the size on one axis keeping the anchors (sizeDelta absorbs the difference).</summary>
-        public void SetSizeWithCurrentAnchors(Axis axis, float value)
+        /// <summary>Sets the size on one axis (0 = x, 1 = y) keeping the anchors (sizeDelta absorbs the difference).</summary>
+        internal void SetSizeWithCurrentAnchors(int axis, float value)
         {
-            int i = (int)axis;
             Vector2 parentSize = ParentSize;
-            if (i == 0) size.x = value - parentSize.x * (aMax.x - aMin.x);
+            if (axis == 0) size.x = value - parentSize.x * (aMax.x - aMin.x);
             else size.y = value - parentSize.y * (aMax.y - aMin.y);
         }
-
-        /// <summary>Anchors to one parent edge, inset from it, with the given size.</summary>
-        public void SetInsetAndSizeFromParentEdge(Edge edge, float inset, float value)
-        {
-            int axis = edge == Edge.Top || edge == Edge.Bottom ? 1 : 0;
-            bool end = edge == Edge.Top || edge == Edge.Right;
-            float a = end ? 1f : 0f;
-            if (axis == 0) { aMin.x = aMax.x = a; size.x = value; aPos.x = end ? -inset - value * (1f - piv.x) : inset + value * piv.x; }
-            else { aMin.y = aMax.y = a; size.y = value; aPos.y = end ? -inset - value * (1f - piv.y) : inset + value * piv.y; }
-        }
-
-        /// <summary>Geometry is computed on read, so there is nothing to flush.</summary>
-        public void ForceUpdateRectTransforms() { }
 
         // Per-axis helpers for the layout code.
         internal float SizeDeltaOn(int axis) => axis == 0 ? size.x : size.y;

@@ -9,35 +9,16 @@ namespace UnityEngine
         public static Vector2 WorldToScreenPoint(Camera cam, Vector3 worldPoint) =>
             cam == null ? new Vector2(worldPoint.x, worldPoint.y) : (Vector2)cam.WorldToScreenPoint(worldPoint);
 
-        /// <summary>The point on the rect's plane under a screen point, in world space.</summary>
-        public static bool ScreenPointToWorldPointInRectangle(RectTransform rect, Vector2 screenPoint, Camera cam, out Vector3 worldPoint)
-        {
-            worldPoint = Vector3.zero;
-            if (rect == null) return false;
-            float planeZ = rect.position.z;
-            if (cam == null) { worldPoint = new Vector3(screenPoint.x, screenPoint.y, planeZ); return true; }
-            float distance = planeZ - cam.transform.position.z;
-            if (!cam.orthographic && distance <= 0f) return false;
-            worldPoint = cam.ScreenToWorldPoint(new Vector3(screenPoint.x, screenPoint.y, distance));
-            return true;
-        }
-
-        /// <summary>A screen point in the rect's local space (relative to its pivot).</summary>
+        /// <summary>A screen point on the rect's plane, in the rect's local space (relative to its pivot).</summary>
         public static bool ScreenPointToLocalPointInRectangle(RectTransform rect, Vector2 screenPoint, Camera cam, out Vector2 localPoint)
         {
             localPoint = Vector2.zero;
-            if (!ScreenPointToWorldPointInRectangle(rect, screenPoint, cam, out Vector3 world)) return false;
+            if (rect == null) return false;
+            Vector3 world = cam == null ? (Vector3)screenPoint : cam.ScreenToWorldPoint(screenPoint);
+            world.z = rect.position.z;
             localPoint = rect.InverseTransformPoint(world);
             return true;
         }
-
-        public static bool RectangleContainsScreenPoint(RectTransform rect, Vector2 screenPoint) =>
-            RectangleContainsScreenPoint(rect, screenPoint, null);
-
-        public static bool RectangleContainsScreenPoint(RectTransform rect, Vector2 screenPoint, Camera cam) =>
-            ScreenPointToLocalPointInRectangle(rect, screenPoint, cam, out Vector2 local) && rect.rect.Contains(local);
-
-        public static Bounds CalculateRelativeRectTransformBounds(Transform trans) => CalculateRelativeRectTransformBounds(trans, trans);
 
         /// <summary>The box around child and its active RectTransform descendants, in root's local space.</summary>
         public static Bounds CalculateRelativeRectTransformBounds(Transform root, Transform child)
@@ -54,8 +35,8 @@ namespace UnityEngine
                 foreach (Vector3 c in corners)
                 {
                     Vector3 l = root.InverseTransformPoint(c);
-                    min = Vector3.Min(min, l);
-                    max = Vector3.Max(max, l);
+                    min = new Vector3(Mathf.Min(min.x, l.x), Mathf.Min(min.y, l.y), Mathf.Min(min.z, l.z));
+                    max = new Vector3(Mathf.Max(max.x, l.x), Mathf.Max(max.y, l.y), Mathf.Max(max.z, l.z));
                 }
             }
             return new Bounds((min + max) * 0.5f, max - min);

@@ -18,20 +18,11 @@ namespace UnityEngine
         public static Color white => new Color(1f, 1f, 1f, 1f);
         public static Color clear => new Color(0f, 0f, 0f, 0f);
         public static Color gray => new Color(.5f, .5f, .5f, 1f);
-        public static Color grey => new Color(.5f, .5f, .5f, 1f);
-        public static Color red => new Color(1f, 0f, 0f, 1f);
-        public static Color green => new Color(0f, 1f, 0f, 1f);
-        public static Color blue => new Color(0f, 0f, 1f, 1f);
-        public static Color yellow => new Color(1f, 235f / 255f, 4f / 255f, 1f);
-        public static Color cyan => new Color(0f, 1f, 1f, 1f);
-        public static Color magenta => new Color(1f, 0f, 1f, 1f);
-
-        public float maxColorComponent => Math.Max(Math.Max(r, g), b);
 
         /// <summary>Blend a→b with t clamped to [0,1], all four channels.</summary>
         public static Color Lerp(Color a, Color b, float t) => LerpUnclamped(a, b, Mathf.Clamp01(t));
 
-        public static Color LerpUnclamped(Color a, Color b, float t) =>
+        internal static Color LerpUnclamped(Color a, Color b, float t) =>
             new Color(a.r + (b.r - a.r) * t, a.g + (b.g - a.g) * t, a.b + (b.b - a.b) * t, a.a + (b.a - a.a) * t);
 
         /// <summary>Hue, saturation and value, each in [0,1].</summary>
@@ -57,10 +48,8 @@ namespace UnityEngine
             H = h;
         }
 
-        public static Color HSVToRGB(float H, float S, float V) => HSVToRGB(H, S, V, true);
-
-        /// <summary>Opaque colour from hue/saturation/value; hdr=false clamps channels to [0,1].</summary>
-        public static Color HSVToRGB(float H, float S, float V, bool hdr)
+        /// <summary>Opaque colour from hue/saturation/value.</summary>
+        public static Color HSVToRGB(float H, float S, float V)
         {
             Color c = white;
             if (S == 0f)
@@ -88,22 +77,11 @@ namespace UnityEngine
                     case 4: c.r = t; c.g = p; c.b = V; break;
                     default: c.r = V; c.g = p; c.b = q; break;
                 }
-                if (!hdr)
-                {
-                    c.r = Mathf.Clamp01(c.r);
-                    c.g = Mathf.Clamp01(c.g);
-                    c.b = Mathf.Clamp01(c.b);
-                }
             }
             return c;
         }
 
-        public static Color operator +(Color x, Color y) => new Color(x.r + y.r, x.g + y.g, x.b + y.b, x.a + y.a);
-        public static Color operator -(Color x, Color y) => new Color(x.r - y.r, x.g - y.g, x.b - y.b, x.a - y.a);
         public static Color operator *(Color x, Color y) => new Color(x.r * y.r, x.g * y.g, x.b * y.b, x.a * y.a);
-        public static Color operator *(Color x, float d) => new Color(x.r * d, x.g * d, x.b * d, x.a * d);
-        public static Color operator *(float d, Color x) => new Color(x.r * d, x.g * d, x.b * d, x.a * d);
-        public static Color operator /(Color x, float d) => new Color(x.r / d, x.g / d, x.b / d, x.a / d);
 
         /// <summary>Exact channel-by-channel equality.</summary>
         public static bool operator ==(Color x, Color y) => x.r == y.r && x.g == y.g && x.b == y.b && x.a == y.a;

@@ -21,13 +21,6 @@ namespace UnityEngine
 
         static byte ToByte(float v) => (byte)Math.Round(Mathf.Clamp01(v) * 255f);
 
-        public static Color32 Lerp(Color32 x, Color32 y, float t)
-        {
-            t = Mathf.Clamp01(t);
-            return new Color32((byte)(x.r + (y.r - x.r) * t), (byte)(x.g + (y.g - x.g) * t),
-                               (byte)(x.b + (y.b - x.b) * t), (byte)(x.a + (y.a - x.a) * t));
-        }
-
         public bool Equals(Color32 o) => r == o.r && g == o.g && b == o.b && a == o.a;
         public override bool Equals(object other) => other is Color32 c && Equals(c);
         public override int GetHashCode() => (r << 24) | (g << 16) | (b << 8) | a;

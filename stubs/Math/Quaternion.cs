@@ -6,32 +6,29 @@ namespace UnityEngine
 {
     public struct Quaternion : IEquatable<Quaternion>
     {
-        public float x;
-        public float y;
-        public float z;
-        public float w;
+        internal float x;
+        internal float y;
+        internal float z;
+        internal float w;
 
-        public Quaternion(float x, float y, float z, float w) { this.x = x; this.y = y; this.z = z; this.w = w; }
+        internal Quaternion(float x, float y, float z, float w) { this.x = x; this.y = y; this.z = z; this.w = w; }
 
         public static Quaternion identity => new Quaternion(0f, 0f, 0f, 1f);
 
-        /// <summary>Rotation of `angle` degrees about `axis`.</summary>
-        public static Quaternion AngleAxis(float angle, Vector3 axis)
+        /// <summary>Rotation of `angle` degrees about a unit axis.</summary>
+        static Quaternion AngleAxis(float angle, Vector3 axis)
         {
-            Vector3 n = axis.normalized;
             double half = angle * Mathf.Deg2Rad * 0.5;
             float s = (float)Math.Sin(half);
-            return new Quaternion(n.x * s, n.y * s, n.z * s, (float)Math.Cos(half));
+            return new Quaternion(axis.x * s, axis.y * s, axis.z * s, (float)Math.Cos(half));
         }
 
         /// <summary>Rotate z degrees about Z, then x about X, then y about Y (world axes).</summary>
-        public static Quaternion Euler(float x, float y, float z) =>
-            AngleAxis(y, Vector3.up) * AngleAxis(x, Vector3.right) * AngleAxis(z, Vector3.forward);
-
-        public static Quaternion Euler(Vector3 euler) => Euler(euler.x, euler.y, euler.z);
+        internal static Quaternion Euler(float x, float y, float z) =>
+            Mul(Mul(AngleAxis(y, Vector3.up), AngleAxis(x, Vector3.right)), AngleAxis(z, Vector3.forward));
 
         /// <summary>Euler angles in degrees, each in [0, 360).</summary>
-        public Vector3 eulerAngles
+        internal Vector3 eulerAngles
         {
             get
             {
@@ -56,7 +53,6 @@ namespace UnityEngine
                 }
                 return new Vector3(Wrap(ax), Wrap(ay), Wrap(az));
             }
-            set { this = Euler(value); }
         }
 
         static float Wrap(double radians)
@@ -68,33 +64,12 @@ namespace UnityEngine
             return f >= 360f ? 0f : f;
         }
 
-        public static float Dot(Quaternion a, Quaternion b) => a.x * b.x + a.y * b.y + a.z * b.z + a.w * b.w;
-
-        public static Quaternion Inverse(Quaternion q)
-        {
-            float n = Dot(q, q);
-            return n > 0f ? new Quaternion(-q.x / n, -q.y / n, -q.z / n, q.w / n) : q;
-        }
-
         /// <summary>Composition: applying the result is applying b, then a.</summary>
-        public static Quaternion operator *(Quaternion a, Quaternion b) => new Quaternion(
+        static Quaternion Mul(Quaternion a, Quaternion b) => new Quaternion(
             a.w * b.x + a.x * b.w + a.y * b.z - a.z * b.y,
             a.w * b.y + a.y * b.w + a.z * b.x - a.x * b.z,
             a.w * b.z + a.z * b.w + a.x * b.y - a.y * b.x,
             a.w * b.w - a.x * b.x - a.y * b.y - a.z * b.z);
-
-        /// <summary>Rotate a point.</summary>
-        public static Vector3 operator *(Quaternion q, Vector3 v)
-        {
-            // v' = v + 2w(u x v) + 2u x (u x v), with u the vector part.
-            var u = new Vector3(q.x, q.y, q.z);
-            Vector3 t = 2f * Vector3.Cross(u, v);
-            return v + q.w * t + Vector3.Cross(u, t);
-        }
-
-        /// <summary>Equal within float tolerance: unit dot product near 1.</summary>
-        public static bool operator ==(Quaternion a, Quaternion b) => Dot(a, b) > 0.999999f;
-        public static bool operator !=(Quaternion a, Quaternion b) => !(a == b);
 
         public bool Equals(Quaternion o) => x.Equals(o.x) && y.Equals(o.y) && z.Equals(o.z) && w.Equals(o.w);
         public override bool Equals(object other) => other is Quaternion q && Equals(q);

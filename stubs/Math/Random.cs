@@ -11,10 +11,10 @@ namespace UnityEngine
             Host.OnReset += () => InitState(DefaultSeed);
         }
 
-        public static void InitState(int seed) { rng = new System.Random(seed); }
+        static void InitState(int seed) { rng = new System.Random(seed); }
 
         /// <summary>Uniform in [0, 1], both ends included.</summary>
-        public static float value => rng.Next(0, (1 << 24) + 1) / (float)(1 << 24);
+        static float value => rng.Next(0, (1 << 24) + 1) / (float)(1 << 24);
 
         /// <summary>Integer in [minInclusive, maxExclusive); returns min when the range is empty.</summary>
         public static int Range(int minInclusive, int maxExclusive) =>

@@ -9,16 +9,12 @@ namespace UnityEngine
         float m_X, m_Y, m_Width, m_Height;
 
         public Rect(float x, float y, float width, float height) { m_X = x; m_Y = y; m_Width = width; m_Height = height; }
-        public Rect(Vector2 position, Vector2 size) : this(position.x, position.y, size.x, size.y) { }
-        public Rect(Rect source) : this(source.m_X, source.m_Y, source.m_Width, source.m_Height) { }
-
-        public static Rect zero => new Rect(0f, 0f, 0f, 0f);
 
         public static Rect MinMaxRect(float xmin, float ymin, float xmax, float ymax) =>
             new Rect(xmin, ymin, xmax - xmin, ymax - ymin);
 
-        public float x { get => m_X; set => m_X = value; }
-        public float y { get => m_Y; set => m_Y = value; }
+        internal float x => m_X;
+        internal float y => m_Y;
         public float width { get => m_Width; set => m_Width = value; }
         public float height { get => m_Height; set => m_Height = value; }
 
@@ -31,23 +27,11 @@ namespace UnityEngine
             set { m_X = value.x - m_Width / 2f; m_Y = value.y - m_Height / 2f; }
         }
 
-        public Vector2 min { get => new Vector2(xMin, yMin); set { xMin = value.x; yMin = value.y; } }
-        public Vector2 max { get => new Vector2(xMax, yMax); set { xMax = value.x; yMax = value.y; } }
-
         // Setting a min edge keeps the opposite edge where it was (as Unity does).
         public float xMin { get => Math.Min(m_X, m_X + m_Width); set { float old = xMax; m_X = value; m_Width = old - m_X; } }
         public float yMin { get => Math.Min(m_Y, m_Y + m_Height); set { float old = yMax; m_Y = value; m_Height = old - m_Y; } }
         public float xMax { get => Math.Max(m_X, m_X + m_Width); set => m_Width = value - m_X; }
         public float yMax { get => Math.Max(m_Y, m_Y + m_Height); set => m_Height = value - m_Y; }
-
-        /// <summary>True when the point lies inside, min edges inclusive and max edges exclusive.</summary>
-        public bool Contains(Vector2 point) =>
-            point.x >= xMin && point.x < xMax && point.y >= yMin && point.y < yMax;
-
-        public bool Contains(Vector3 point) => Contains((Vector2)point);
-
-        public bool Overlaps(Rect other) =>
-            other.xMax > xMin && other.xMin < xMax && other.yMax > yMin && other.yMin < yMax;
 
         public static bool operator ==(Rect a, Rect b) =>
             a.m_X == b.m_X && a.m_Y == b.m_Y && a.m_Width == b.m_Width && a.m_Height == b.m_Height;

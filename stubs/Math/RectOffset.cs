@@ -3,12 +3,12 @@ namespace UnityEngine
 {
     public class RectOffset
     {
-        public int left;
-        public int right;
-        public int top;
-        public int bottom;
+        internal int left;
+        internal int right;
+        internal int top;
+        internal int bottom;
 
-        public RectOffset() { }
+        internal RectOffset() { }
 
         public RectOffset(int left, int right, int top, int bottom)
         {
@@ -19,10 +19,10 @@ namespace UnityEngine
         }
 
         /// <summary>left + right.</summary>
-        public int horizontal => left + right;
+        internal int horizontal => left + right;
 
         /// <summary>top + bottom.</summary>
-        public int vertical => top + bottom;
+        internal int vertical => top + bottom;
 
         public override string ToString() => "RectOffset (l:" + left + " r:" + right + " t:" + top + " b:" + bottom + ")";
     }

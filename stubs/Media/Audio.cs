@@ -4,40 +4,29 @@ using System.Globalization;
 
 namespace UnityEngine
 {
-    /// <summary>A sound's description: its length in seconds (from the WAV header) and format.</summary>
+    /// <summary>A sound's description: its length in seconds (from the WAV header).</summary>
     public sealed class AudioClip : Object
     {
-        internal AudioClip(string name, float length, int channels, int frequency)
-        {
-            this.name = name; this.length = length; this.channels = channels; this.frequency = frequency;
-        }
+        AudioClip(string name, float length) { this.name = name; this.length = length; }
 
         public float length { get; }
-        public int channels { get; }
-        public int frequency { get; }
-        public int samples => Mathf.RoundToInt(length * frequency);
 
         /// <summary>Reads a RIFF/WAVE header: length = data bytes / byte rate. Null when it is not a WAV.</summary>
         internal static AudioClip FromWav(string name, byte[] bytes)
         {
             if (bytes == null || bytes.Length < 12 || Tag(bytes, 0) != "RIFF" || Tag(bytes, 8) != "WAVE") return null;
-            int byteRate = 0, channels = 0, frequency = 0;
+            int byteRate = 0;
             long dataBytes = -1;
             for (int at = 12; at + 8 <= bytes.Length;)
             {
                 string id = Tag(bytes, at);
                 long size = System.BitConverter.ToUInt32(bytes, at + 4);
-                if (id == "fmt " && at + 20 <= bytes.Length)
-                {
-                    channels = System.BitConverter.ToUInt16(bytes, at + 10);
-                    frequency = System.BitConverter.ToInt32(bytes, at + 12);
-                    byteRate = System.BitConverter.ToInt32(bytes, at + 16);
-                }
+                if (id == "fmt " && at + 20 <= bytes.Length) byteRate = System.BitConverter.ToInt32(bytes, at + 16);
                 else if (id == "data") { dataBytes = System.Math.Min(size, bytes.Length - at - 8L); break; }
                 at += 8 + (int)size + (int)(size & 1);
             }
             if (byteRate <= 0 || dataBytes < 0) return null;
-            return new AudioClip(name, (float)((double)dataBytes / byteRate), channels, frequency);
+            return new AudioClip(name, (float)((double)dataBytes / byteRate));
         }
 
         static string Tag(byte[] b, int at) => at + 4 <= b.Length ? System.Text.Encoding.ASCII.GetString(b, at, 4) : "";
@@ -61,7 +50,6 @@ namespace UnityEngine
         public bool playOnAwake { get; set; } = true;
         public int priority { get; set; } = 128;
         public float spatialBlend { get; set; }
-        public float pitch { get; set; } = 1f;
         public float volume { get => vol; set => vol = Mathf.Clamp01(value); }
 
         /// <summary>Muting while a clip plays prints the change; the clip keeps playing silently, as in Unity.</summary>
@@ -81,9 +69,6 @@ namespace UnityEngine
 
         /// <summary>True while a clip started by Play is playing and not paused, until its length passes (unless looping).</summary>
         public bool isPlaying => isActiveAndEnabled && Sounding;
-
-        /// <summary>Seconds into the playing clip.</summary>
-        public float time => playing == null ? 0f : loop && playing.length > 0f ? Elapsed % playing.length : Mathf.Min(Elapsed, playing.length);
 
         public void Play()
         {
@@ -117,8 +102,6 @@ namespace UnityEngine
             paused = false; startedAt += Time.unscaledTime - pausedAt;
             Host.Print($"audio unpause {ClipName(playing)} on {name}");
         }
-
-        public void PlayOneShot(AudioClip clip) => PlayOneShot(clip, 1f);
 
         public void PlayOneShot(AudioClip clip, float volumeScale)
         {

@@ -4,30 +4,23 @@ using System.Runtime.CompilerServices;
 
 namespace UnityEngine
 {
-    public enum ScaleMode { StretchToFill = 0, ScaleAndCrop = 1, ScaleToFit = 2 }
+    public enum ScaleMode { StretchToFill = 0 }
 
-    public enum EventType
-    {
-        MouseDown = 0, MouseUp = 1, MouseMove = 2, MouseDrag = 3, KeyDown = 4, KeyUp = 5, ScrollWheel = 6,
-        Repaint = 7, Layout = 8, Ignore = 11, Used = 12,
-    }
+    public enum EventType { MouseDown = 0, MouseUp = 1, MouseMove = 2, MouseDrag = 3, KeyDown = 4, KeyUp = 5, Repaint = 7 }
 
     /// <summary>The event OnGUI is handling. The host runs one OnGUI pass a frame, a Repaint.</summary>
     public sealed class Event
     {
-        public Event() { }
-        public Event(EventType type) { this.type = type; }
+        internal Event(EventType type) { this.type = type; }
 
-        public static Event current { get; set; }
+        public static Event current { get; internal set; }
 
-        public EventType type { get; set; }
-        public KeyCode keyCode { get; set; }
-        public Vector2 mousePosition { get; set; }
+        public EventType type { get; }
         public bool isKey => type == EventType.KeyDown || type == EventType.KeyUp;
         public bool isMouse => type == EventType.MouseDown || type == EventType.MouseUp || type == EventType.MouseMove || type == EventType.MouseDrag;
 
-        /// <summary>Marks the event as handled, so later OnGUI code sees it as Used.</summary>
-        public void Use() { if (type != EventType.Repaint && type != EventType.Layout) type = EventType.Used; }
+        /// <summary>Marks the event as handled; a Repaint (the only event here) stays a Repaint, as in Unity.</summary>
+        public void Use() { }
     }
 
     public static class GUI
@@ -35,10 +28,10 @@ namespace UnityEngine
         /// <summary>One DrawTexture call: the rect in GUI space (origin top-left, y down) and the tint's alpha.</summary>
         internal struct Draw
         {
-            public Texture texture;
-            public Rect rect;
-            public float alpha;
-            public int depth;
+            internal Texture texture;
+            internal Rect rect;
+            internal float alpha;
+            internal int depth;
         }
 
         internal static readonly List<Draw> draws = new List<Draw>();
@@ -46,31 +39,19 @@ namespace UnityEngine
         public static Color color { get; set; } = Color.white;
         public static int depth { get; set; }
 
-        public static void DrawTexture(Rect position, Texture image) => DrawTexture(position, image, ScaleMode.StretchToFill, true, 0f);
-        public static void DrawTexture(Rect position, Texture image, ScaleMode scaleMode) => DrawTexture(position, image, scaleMode, true, 0f);
-        public static void DrawTexture(Rect position, Texture image, ScaleMode scaleMode, bool alphaBlend) => DrawTexture(position, image, scaleMode, alphaBlend, 0f);
-
-        /// <summary>Records the draw: ScaleToFit shrinks the rect to the image's aspect (imageAspect 0 = the texture's own).</summary>
-        public static void DrawTexture(Rect position, Texture image, ScaleMode scaleMode, bool alphaBlend, float imageAspect)
+        /// <summary>Records the draw (the image stretched over the rect) once OnGUI passes have begun.</summary>
+        public static void DrawTexture(Rect position, Texture image, ScaleMode scaleMode, bool alphaBlend)
         {
             if (image == null) { Debug.LogError("GUI.DrawTexture: texture is null"); return; }
-            if (Event.current == null || Event.current.type != EventType.Repaint) return;
-            float aspect = imageAspect > 0f ? imageAspect : image.height > 0 ? (float)image.width / image.height : 1f;
-            Rect r = position;
-            if (scaleMode == ScaleMode.ScaleToFit && position.height > 0f)
-            {
-                float w = position.width, h = position.height;
-                if (w / h > aspect) w = h * aspect; else h = w / aspect;
-                r = new Rect(position.x + (position.width - w) / 2f, position.y + (position.height - h) / 2f, w, h);
-            }
-            draws.Add(new Draw { texture = image, rect = r, alpha = color.a, depth = depth });
+            if (Event.current == null) return;
+            draws.Add(new Draw { texture = image, rect = position, alpha = color.a, depth = depth });
         }
 
         /// <summary>Start of a frame's OnGUI pass: last frame's draws are gone and the event is a Repaint.</summary>
         internal static void BeginPass()
         {
             draws.Clear();
-            Event.current = new Event(EventType.Repaint) { mousePosition = new Vector2(Input.mousePosition.x, Screen.height - Input.mousePosition.y) };
+            Event.current = new Event(EventType.Repaint);
         }
 
         internal static void Reset()

@@ -8,39 +8,32 @@ namespace UnityEngine
 {
     /// <summary>
     /// Paths are relative to `&lt;program folder&gt;/Resources/`, without extension, matched without regard to case, as
-    /// Unity does. Images (.png, .jpg) load as Texture2D, or as a Sprite over the whole texture (pivot centre,
+    /// Unity does. Images (.png) load as Texture2D, or as a Sprite over the whole texture (pivot centre,
     /// 100 pixels per unit); .wav files as AudioClip. Repeated loads give the same object; a missing asset gives null.
     /// </summary>
     public static class Resources
     {
-        static readonly string[] imageTypes = { ".png", ".jpg", ".jpeg", ".tga", ".bmp", ".gif" };
         static readonly Dictionary<string, Asset> cache = new Dictionary<string, Asset>(StringComparer.Ordinal);
 
         sealed class Asset { public Texture2D texture; public Sprite sprite; public AudioClip clip; }
 
         internal static string Root => Path.Combine(AppContext.BaseDirectory, "Resources");
 
-        public static T Load<T>(string path) where T : Object => Load(path, typeof(T)) as T;
-        public static Object Load(string path) => Load(path, typeof(Object));
-
-        public static Object Load(string path, Type systemTypeInstance)
+        public static T Load<T>(string path) where T : Object
         {
             foreach (string file in FilesNamed(path))
-                foreach (Object asset in AssetsOf(file, systemTypeInstance)) return asset;
+                foreach (Object asset in AssetsOf(file, typeof(T))) return (T)asset;
             return null;
         }
 
-        public static T[] LoadAll<T>(string path) where T : Object => LoadAll(path, typeof(T)).Cast<T>().ToArray();
-        public static Object[] LoadAll(string path) => LoadAll(path, typeof(Object));
-
         /// <summary>The assets of the file at path and of every file in the folder at path (and below).</summary>
-        public static Object[] LoadAll(string path, Type systemTypeInstance)
+        public static T[] LoadAll<T>(string path) where T : Object
         {
             var files = FilesNamed(path).ToList();
             string dir = ResolveDirectory(path);
             if (dir != null)
                 files.AddRange(Directory.GetFiles(dir, "*", SearchOption.AllDirectories).OrderBy(f => f, StringComparer.Ordinal));
-            return files.Distinct().SelectMany(f => AssetsOf(f, systemTypeInstance)).ToArray();
+            return files.Distinct().SelectMany(f => AssetsOf(f, typeof(T))).Cast<T>().ToArray();
         }
 
         /// <summary>Drops cached assets, as a new process would start without them.</summary>
@@ -51,7 +44,7 @@ namespace UnityEngine
             string ext = Path.GetExtension(file).ToLowerInvariant();
             if (!cache.TryGetValue(file, out Asset asset)) cache[file] = asset = new Asset();
             string name = Path.GetFileNameWithoutExtension(file);
-            if (imageTypes.Contains(ext))
+            if (ext == ".png")
             {
                 bool wantTexture = type.IsAssignableFrom(typeof(Texture2D)), wantSprite = type.IsAssignableFrom(typeof(Sprite));
                 if (!wantTexture && !wantSprite) yield break;

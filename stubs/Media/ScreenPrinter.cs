@@ -21,9 +21,6 @@ namespace UnityEngine
         /// Things that are inactive, disabled, fully transparent, or outside the screen or their masks are left out.
         /// </summary>
         public static string ScreenText() => ScreenPrinter.Text();
-
-        /// <summary>Prints the screen through Print.</summary>
-        public static void Show() => Print(ScreenText());
     }
 
     /// <summary>Builds the lines of Host.ScreenText.</summary>

@@ -2,7 +2,7 @@
 namespace UnityEngine
 {
     public enum SpriteMeshType { FullRect = 0, Tight = 1 }
-    public enum SpriteDrawMode { Simple = 0, Sliced = 1, Tiled = 2 }
+    public enum SpriteDrawMode { Simple = 0, Sliced = 1 }
 
     /// <summary>A rectangle of a texture (pixels), a pivot and a pixels-per-unit scale that sizes it in world units.</summary>
     public sealed class Sprite : Object
@@ -13,13 +13,9 @@ namespace UnityEngine
 
         public Texture2D texture { get; private set; }
         public Rect rect { get; private set; }
-        public Rect textureRect => rect;
         public float pixelsPerUnit { get; private set; }
-        /// <summary>The pivot in pixels from the rect's bottom-left corner, as Unity reports it.</summary>
-        public Vector2 pivot => new Vector2(pivotNormalized.x * rect.width, pivotNormalized.y * rect.height);
-        public Vector4 border { get; private set; }
-        public uint extrude { get; private set; }
-        public SpriteMeshType meshType { get; private set; }
+        /// <summary>Left, bottom, right, top edges (pixels) that a Sliced image keeps unstretched.</summary>
+        internal Vector4 border { get; private set; }
 
         /// <summary>Local bounds in world units, centred relative to the pivot.</summary>
         public Bounds bounds
@@ -32,8 +28,9 @@ namespace UnityEngine
             }
         }
 
+        /// <summary>extrude and meshType shape only the GPU mesh, which nothing here draws.</summary>
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit = 100f, uint extrude = 0,
-            SpriteMeshType meshType = SpriteMeshType.Tight, Vector4 border = default, bool generateFallbackPhysicsShape = false)
+            SpriteMeshType meshType = SpriteMeshType.Tight, Vector4 border = default)
         {
             if (texture == null) { Debug.LogError("Sprite.Create: the texture is null."); return null; }
             if (rect.xMin < 0f || rect.yMin < 0f || rect.xMax > texture.width || rect.yMax > texture.height || rect.width <= 0f || rect.height <= 0f)
@@ -44,8 +41,7 @@ namespace UnityEngine
             if (pixelsPerUnit <= 0f) { Debug.LogError("Sprite.Create: pixelsPerUnit must be positive."); return null; }
             return new Sprite
             {
-                texture = texture, rect = rect, pivotNormalized = pivot, pixelsPerUnit = pixelsPerUnit,
-                extrude = extrude, meshType = meshType, border = border,
+                texture = texture, rect = rect, pivotNormalized = pivot, pixelsPerUnit = pixelsPerUnit, border = border,
             };
         }
     }
@@ -55,8 +51,6 @@ namespace UnityEngine
     {
         public bool enabled { get; set; } = true;
         public int sortingOrder { get; set; }
-        public string sortingLayerName { get; set; } = "Default";
-        public bool isVisible => enabled && gameObject.activeInHierarchy;
     }
 
     public class SpriteRenderer : Renderer
@@ -66,8 +60,6 @@ namespace UnityEngine
 
         public Color color { get; set; } = Color.white;
         public SpriteDrawMode drawMode { get; set; } = SpriteDrawMode.Simple;
-        public bool flipX { get; set; }
-        public bool flipY { get; set; }
 
         /// <summary>Assigning a sprite resets the draw size to the sprite's size while the draw mode is Simple.</summary>
         public Sprite sprite
@@ -80,7 +72,7 @@ namespace UnityEngine
             }
         }
 
-        /// <summary>The drawn size in local units: the sprite's own for Simple, the set size for Sliced and Tiled.</summary>
+        /// <summary>The drawn size in local units: the sprite's own for Simple, the set size for Sliced.</summary>
         public Vector2 size
         {
             get => drawMode == SpriteDrawMode.Simple && current != null ? (Vector2)current.bounds.size : drawSize;
@@ -88,7 +80,7 @@ namespace UnityEngine
         }
 
         /// <summary>World-space bounds (axis aligned, rotation ignored).</summary>
-        public Bounds bounds
+        internal Bounds bounds
         {
             get
             {

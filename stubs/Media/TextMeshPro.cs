@@ -8,11 +8,7 @@ using UnityEngine.UI;
 namespace TMPro
 {
     [Flags]
-    public enum FontStyles
-    {
-        Normal = 0, Bold = 1, Italic = 2, Underline = 4, LowerCase = 8, UpperCase = 16, SmallCaps = 32,
-        Strikethrough = 64, Superscript = 128, Subscript = 256, Highlight = 512,
-    }
+    public enum FontStyles { Normal = 0, Bold = 1 }
 
     public enum TextAlignmentOptions
     {
@@ -25,7 +21,7 @@ namespace TMPro
     }
 
     public enum TextOverflowModes { Overflow = 0, Ellipsis = 1, Masking = 2, Truncate = 3, ScrollRect = 4, Page = 5, Linked = 6 }
-    public enum TextWrappingModes { NoWrap = 0, Normal = 1, PreserveWhitespace = 2, PreserveWhitespaceNoWrap = 3 }
+    public enum TextWrappingModes { NoWrap = 0, Normal = 1 }
 
     public abstract class TMP_Asset : ScriptableObject { }
 
@@ -71,7 +67,7 @@ namespace TMPro
         float m_fontSize = 36f;
         TextWrappingModes m_wrapping = TextWrappingModes.Normal;
 
-        public virtual string text
+        public string text
         {
             get => m_text;
             set { value ??= ""; if (m_text == value) return; m_text = value; SetVerticesDirty(); SetLayoutDirty(); }
@@ -91,7 +87,6 @@ namespace TMPro
         public FontStyles fontStyle { get; set; } = FontStyles.Normal;
         public TextAlignmentOptions alignment { get; set; } = TextAlignmentOptions.TopLeft;
         public float characterSpacing { get; set; }
-        public float wordSpacing { get; set; }
         public float lineSpacing { get; set; }
         public Color32 outlineColor { get; set; } = new Color32(0, 0, 0, 255);
         public float outlineWidth { get; set; }
@@ -99,53 +94,38 @@ namespace TMPro
         public bool richText { get; set; } = true;
         public TextWrappingModes textWrappingMode { get => m_wrapping; set { m_wrapping = value; SetLayoutDirty(); } }
 
-        /// <summary>The text as shown: rich-text tags removed (when richText is on), case styles applied.</summary>
-        public string GetParsedText()
-        {
-            string s = m_text;
-            if (richText) s = Tag.Replace(s.Replace("<br>", "\n"), "");
-            if ((fontStyle & FontStyles.UpperCase) != 0) s = s.ToUpperInvariant();
-            else if ((fontStyle & FontStyles.LowerCase) != 0) s = s.ToLowerInvariant();
-            return s;
-        }
-
-        bool Wraps => m_wrapping == TextWrappingModes.Normal || m_wrapping == TextWrappingModes.PreserveWhitespace;
+        /// <summary>The text as shown: rich-text tags removed when richText is on.</summary>
+        internal string GetParsedText() => richText ? Tag.Replace(m_text, "") : m_text;
 
         /// <summary>Unwrapped width of the longest line.</summary>
-        public float preferredWidth => Measure(enableAutoSizing ? fontSizeMax : fontSize, 0f).x;
+        float ILayoutSized.preferredWidth => Measure(enableAutoSizing ? fontSizeMax : fontSize, 0f).x;
 
         /// <summary>Height of the lines, wrapped to the rect's width when wrapping is on.</summary>
-        public float preferredHeight
+        float ILayoutSized.preferredHeight
         {
             get
             {
-                float width = Wraps && rectTransform != null ? rectTransform.rect.width : 0f;
+                float width = m_wrapping == TextWrappingModes.Normal && rectTransform != null ? rectTransform.rect.width : 0f;
                 return Measure(enableAutoSizing ? fontSizeMax : fontSize, width).y;
             }
         }
 
-        public Vector2 GetPreferredValues() => new Vector2(preferredWidth, preferredHeight);
-
-        public Vector2 GetPreferredValues(float width, float height) =>
-            Measure(enableAutoSizing ? fontSizeMax : fontSize, Wraps ? width : 0f);
-
         /// <summary>Width and height of the parsed text at a size, wrapping words at wrapWidth when it is positive.</summary>
-        internal Vector2 Measure(float size, float wrapWidth)
+        Vector2 Measure(float size, float wrapWidth)
         {
             string s = GetParsedText();
             if (s.Length == 0) return Vector2.zero;
             float advance = size * (CharWidth + characterSpacing / 100f);
-            float space = advance + size * wordSpacing / 100f;
             var lines = new List<float>();
             foreach (string line in s.Split('\n'))
             {
-                if (wrapWidth <= 0f) { lines.Add(Width(line, advance, space)); continue; }
+                if (wrapWidth <= 0f) { lines.Add(Width(line, advance)); continue; }
                 float current = 0f;
                 bool started = false;
                 foreach (string word in line.Split(' '))
                 {
-                    float w = Width(word, advance, space);
-                    float joined = started ? current + space + w : w;
+                    float w = Width(word, advance);
+                    float joined = started ? current + advance + w : w;
                     if (started && joined > wrapWidth + 0.01f) { lines.Add(current); current = w; }
                     else current = joined;
                     started = true;
@@ -158,18 +138,11 @@ namespace TMPro
             return new Vector2(widest, height);
         }
 
-        static float Width(string s, float advance, float space)
+        static float Width(string s, float advance)
         {
             float w = 0f;
-            foreach (char c in s) w += c == ' ' ? space : advance;
+            foreach (char _ in s) w += advance;
             return w;
-        }
-
-        /// <summary>An empty text draws nothing; otherwise the text's rect stands for its glyphs.</summary>
-        protected override void OnPopulateMesh(VertexHelper vh)
-        {
-            if (GetParsedText().Trim().Length == 0) { vh.Clear(); return; }
-            base.OnPopulateMesh(vh);
         }
     }
 

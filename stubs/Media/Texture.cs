@@ -4,10 +4,10 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public enum FilterMode { Point = 0, Bilinear = 1, Trilinear = 2 }
-    public enum TextureWrapMode { Repeat = 0, Clamp = 1, Mirror = 2, MirrorOnce = 3 }
-    public enum TextureFormat { Alpha8 = 1, RGB24 = 3, RGBA32 = 4, ARGB32 = 5, BGRA32 = 14, RGBAFloat = 20 }
-    public enum RenderTextureFormat { ARGB32 = 0, Depth = 1, ARGBHalf = 2, Default = 7 }
+    public enum FilterMode { Point = 0, Bilinear = 1 }
+    public enum TextureWrapMode { Repeat = 0, Clamp = 1 }
+    public enum TextureFormat { RGBA32 = 4 }
+    public enum RenderTextureFormat { ARGB32 = 0 }
 
     /// <summary>A picture of width x height pixels, stored row by row from the bottom row up, as Unity addresses them.</summary>
     public class Texture : Object
@@ -34,13 +34,7 @@ namespace UnityEngine
             return pixels[y * w + x];
         }
 
-        int Wrap(int v, int n)
-        {
-            if (wrapMode == TextureWrapMode.Clamp) return Mathf.Clamp(v, 0, n - 1);
-            if (wrapMode == TextureWrapMode.Repeat) return ((v % n) + n) % n;
-            int period = 2 * n, m = ((v % period) + period) % period;
-            return m < n ? m : period - 1 - m;
-        }
+        int Wrap(int v, int n) => wrapMode == TextureWrapMode.Clamp ? Mathf.Clamp(v, 0, n - 1) : ((v % n) + n) % n;
 
         /// <summary>Samples at normalised (u, v): nearest pixel for Point filtering, else bilinear.</summary>
         internal Color Sample(float u, float v)
@@ -57,19 +51,10 @@ namespace UnityEngine
 
     public class Texture2D : Texture
     {
-        public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true) { }
         public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain) : this(width, height, textureFormat, mipChain, false) { }
 
-        public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain, bool linear)
-        {
-            format = textureFormat;
-            Resize(width, height);
-        }
-
-        public TextureFormat format { get; private set; }
-        public bool isReadable => true;
-
-        public Color GetPixel(int x, int y) => At(x, y);
+        /// <summary>Pixels are always RGBA32 here; mip levels and colour space do not apply.</summary>
+        public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain, bool linear) => Resize(width, height);
 
         public void SetPixel(int x, int y, Color color)
         {
@@ -84,29 +69,12 @@ namespace UnityEngine
             return result;
         }
 
-        public Color[] GetPixels(int x, int y, int blockWidth, int blockHeight)
-        {
-            CheckBlock(x, y, blockWidth, blockHeight);
-            var result = new Color[blockWidth * blockHeight];
-            for (int j = 0; j < blockHeight; j++)
-                for (int i = 0; i < blockWidth; i++) result[j * blockWidth + i] = pixels[(y + j) * w + x + i];
-            return result;
-        }
-
         public Color32[] GetPixels32() => (Color32[])pixels.Clone();
 
         public void SetPixels(Color[] colors)
         {
             CheckCount(colors?.Length ?? 0, pixels.Length);
             for (int i = 0; i < pixels.Length; i++) pixels[i] = colors[i];
-        }
-
-        public void SetPixels(int x, int y, int blockWidth, int blockHeight, Color[] colors)
-        {
-            CheckBlock(x, y, blockWidth, blockHeight);
-            CheckCount(colors?.Length ?? 0, blockWidth * blockHeight);
-            for (int j = 0; j < blockHeight; j++)
-                for (int i = 0; i < blockWidth; i++) pixels[(y + j) * w + x + i] = colors[j * blockWidth + i];
         }
 
         public void SetPixels32(Color32[] colors)
@@ -118,12 +86,6 @@ namespace UnityEngine
         static void CheckCount(int given, int needed)
         {
             if (given < needed) throw new ArgumentException($"SetPixels called with invalid number of pixels in the array ({given}, needs {needed})");
-        }
-
-        void CheckBlock(int x, int y, int bw, int bh)
-        {
-            if (x < 0 || y < 0 || bw < 0 || bh < 0 || x + bw > w || y + bh > h)
-                throw new ArgumentException($"Texture rectangle ({x}, {y}, {bw}, {bh}) is out of bounds of {w}x{h}");
         }
 
         /// <summary>Pixels are live here, so there is nothing to upload.</summary>
@@ -178,23 +140,21 @@ namespace UnityEngine
         static readonly List<RenderTexture> pool = new List<RenderTexture>();
         static RenderTexture current;
 
-        public RenderTexture(int width, int height, int depth) : this(width, height, depth, RenderTextureFormat.Default) { }
+        readonly RenderTextureFormat format;
+        readonly int depth;
 
-        public RenderTexture(int width, int height, int depth, RenderTextureFormat format)
+        RenderTexture(int width, int height, int depth, RenderTextureFormat format)
         {
             this.format = format;
             this.depth = depth;
             Resize(width, height);
         }
 
-        public RenderTextureFormat format { get; }
-        public int depth { get; }
-
         /// <summary>The target that ReadPixels reads from; null means the screen.</summary>
         public static RenderTexture active { get => current; set => current = value; }
 
         /// <summary>A target from the pool when one of that size and format is free, else a new one.</summary>
-        public static RenderTexture GetTemporary(int width, int height, int depthBuffer = 0, RenderTextureFormat format = RenderTextureFormat.Default)
+        public static RenderTexture GetTemporary(int width, int height, int depthBuffer, RenderTextureFormat format)
         {
             RenderTexture rt = pool.Find(p => p.IsAlive && p.w == width && p.h == height && p.format == format && p.depth == depthBuffer);
             if (rt != null) { pool.Remove(rt); Array.Clear(rt.pixels, 0, rt.pixels.Length); return rt; }
@@ -206,9 +166,6 @@ namespace UnityEngine
             if (temp == null || pool.Contains(temp)) return;
             pool.Add(temp);
         }
-
-        public bool Create() => true;
-        public void Release() { }
 
         internal static void ResetAll() { pool.Clear(); current = null; }
     }

@@ -9,7 +9,7 @@ namespace UnityEngine.UI
     [RequireComponent(typeof(CanvasRenderer))]
     public abstract class Graphic : UIBehaviour
     {
-        // Enabled graphics, in the order they were enabled; rebuilt before each render when dirty.
+        // Graphics that have been enabled; the active ones are rebuilt before each render when dirty.
         static readonly List<Graphic> live = new List<Graphic>();
 
         static Graphic()
@@ -18,17 +18,9 @@ namespace UnityEngine.UI
             Host.OnReset += () => live.Clear();
         }
 
-        [SerializeField] Color m_Color = Color.white;
-        [SerializeField] bool m_RaycastTarget = true;
-        RectTransform rt;
-        CanvasRenderer cr;
+        Color m_Color = Color.white;
         bool verticesDirty = true;
         Rect builtRect;
-
-        /// <summary>Vertices and triangles of the last rebuilt mesh (what the screen print reports as drawn).</summary>
-        internal int drawnVertexCount, drawnTriangleCount;
-        /// <summary>How many times the mesh has been rebuilt.</summary>
-        internal int rebuildCount;
 
         public virtual Color color
         {
@@ -36,14 +28,14 @@ namespace UnityEngine.UI
             set { if (m_Color == value) return; m_Color = value; SetVerticesDirty(); }
         }
 
-        public virtual bool raycastTarget { get => m_RaycastTarget; set => m_RaycastTarget = value; }
+        public virtual bool raycastTarget { get; set; } = true;
 
-        public RectTransform rectTransform => rt != null ? rt : (rt = transform as RectTransform);
+        public RectTransform rectTransform => transform as RectTransform;
 
-        public CanvasRenderer canvasRenderer => cr != null ? cr : (cr = GetComponent<CanvasRenderer>());
+        public CanvasRenderer canvasRenderer => GetComponent<CanvasRenderer>();
 
         /// <summary>The nearest active and enabled Canvas on this object or up the hierarchy.</summary>
-        public Canvas canvas
+        internal Canvas canvas
         {
             get
             {
@@ -56,24 +48,6 @@ namespace UnityEngine.UI
             }
         }
 
-        /// <summary>Drawing order among the enabled graphics of its root canvas (depth-first, later = on top); -1 if not drawn.</summary>
-        public int depth
-        {
-            get
-            {
-                Canvas c = canvas;
-                if (c == null || !isActiveAndEnabled) return -1;
-                int i = 0;
-                foreach (Transform t in DepthFirst(c.rootCanvas.transform))
-                {
-                    if (t == transform) return i;
-                    Graphic g = t.GetComponent<Graphic>();
-                    if (g != null && g.isActiveAndEnabled) i++;
-                }
-                return -1;
-            }
-        }
-
         internal static IEnumerable<Transform> DepthFirst(Transform root)
         {
             yield return root;
@@ -81,93 +55,51 @@ namespace UnityEngine.UI
                 foreach (Transform t in DepthFirst(child)) yield return t;
         }
 
-        public virtual void SetAllDirty() { SetLayoutDirty(); SetVerticesDirty(); SetMaterialDirty(); }
         public virtual void SetVerticesDirty() => verticesDirty = true;
-        public virtual void SetMaterialDirty() { }
+        internal void SetAllDirty() => SetVerticesDirty();
         /// <summary>Layout is recomputed by the canvas before each render, so nothing to queue here.</summary>
-        public virtual void SetLayoutDirty() { }
+        internal void SetLayoutDirty() { }
 
         protected override void OnEnable()
         {
             base.OnEnable();
             if (!live.Contains(this)) live.Add(this);
-            SetAllDirty();
-        }
-
-        protected override void OnDisable()
-        {
-            live.Remove(this);
-            SetAllDirty();
-            base.OnDisable();
-        }
-
-        protected override void OnDestroy()
-        {
-            live.Remove(this);
-            base.OnDestroy();
+            SetVerticesDirty();
         }
 
         /// <summary>Fills the mesh: by default one quad covering the rect in the graphic's colour.</summary>
         protected virtual void OnPopulateMesh(VertexHelper vh)
         {
-            Rect r = GetPixelAdjustedRect();
-            Color32 c = color;
+            Rect r = rectTransform.rect;
             vh.Clear();
-            vh.AddVert(new Vector3(r.xMin, r.yMin), c, new Vector4(0f, 0f));
-            vh.AddVert(new Vector3(r.xMin, r.yMax), c, new Vector4(0f, 1f));
-            vh.AddVert(new Vector3(r.xMax, r.yMax), c, new Vector4(1f, 1f));
-            vh.AddVert(new Vector3(r.xMax, r.yMin), c, new Vector4(1f, 0f));
+            void Corner(float x, float y, float u, float v) =>
+                vh.AddVert(new UIVertex { position = new Vector3(x, y, 0f), color = color, uv0 = new Vector2(u, v) });
+            Corner(r.xMin, r.yMin, 0f, 0f);
+            Corner(r.xMin, r.yMax, 0f, 1f);
+            Corner(r.xMax, r.yMax, 1f, 1f);
+            Corner(r.xMax, r.yMin, 1f, 0f);
             vh.AddTriangle(0, 1, 2);
             vh.AddTriangle(2, 3, 0);
         }
 
-        /// <summary>Sets the CanvasRenderer's colour (the tint Selectables apply); fades are instant here.</summary>
-        public virtual void CrossFadeColor(Color targetColor, float duration, bool ignoreTimeScale, bool useAlpha)
+        /// <summary>Rebuilds the mesh now if its vertices were marked dirty or its rect changed.</summary>
+        void Rebuild()
         {
-            if (canvasRenderer == null) return;
-            Color c = targetColor;
-            if (!useAlpha) c.a = canvasRenderer.GetColor().a;
-            canvasRenderer.SetColor(c);
-        }
-
-        public virtual void CrossFadeColor(Color targetColor, float duration, bool ignoreTimeScale, bool useAlpha, bool useRGB) =>
-            CrossFadeColor(useRGB ? targetColor : new Color(canvasRenderer.GetColor().r, canvasRenderer.GetColor().g, canvasRenderer.GetColor().b, targetColor.a), duration, ignoreTimeScale, useAlpha);
-
-        public virtual void CrossFadeAlpha(float alpha, float duration, bool ignoreTimeScale) { if (canvasRenderer != null) canvasRenderer.SetAlpha(alpha); }
-
-        public Rect GetPixelAdjustedRect() => rectTransform != null ? rectTransform.rect : default;
-
-        /// <summary>Whether a screen point falls on this graphic (the rect test is done by the raycaster).</summary>
-        public virtual bool Raycast(Vector2 sp, Camera eventCamera) => isActiveAndEnabled;
-
-        /// <summary>Rebuilds the mesh now if its vertices were marked dirty or its rect changed size.</summary>
-        public virtual void Rebuild()
-        {
-            if (!IsActive()) return;
-            Rect r = GetPixelAdjustedRect();
+            Rect r = rectTransform != null ? rectTransform.rect : default;
             if (!verticesDirty && r == builtRect) return;
             verticesDirty = false;
             builtRect = r;
-            var vh = new VertexHelper();
-            OnPopulateMesh(vh);
-            foreach (Component c in gameObject.components.ToList())
-                if (c is IMeshModifier m && c is Behaviour b && b.isActiveAndEnabled) m.ModifyMesh(vh);
-            drawnVertexCount = vh.currentVertCount;
-            drawnTriangleCount = vh.currentIndexCount / 3;
-            rebuildCount++;
+            OnPopulateMesh(new VertexHelper());
         }
 
         static void RebuildAll()
         {
+            live.RemoveAll(g => !g.IsAlive);
             foreach (Graphic g in live.ToList())
                 if (g.IsAlive && g.IsActive()) g.Rebuild();
         }
     }
 
     /// <summary>A Graphic that masks (Mask, RectMask2D) can clip.</summary>
-    public abstract class MaskableGraphic : Graphic
-    {
-        [SerializeField] bool m_Maskable = true;
-        public bool maskable { get => m_Maskable; set => m_Maskable = value; }
-    }
+    public abstract class MaskableGraphic : Graphic { }
 }

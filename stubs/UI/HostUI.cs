@@ -1,6 +1,5 @@
-// Stand-in for Unity's on-screen hit testing, as a driver for the player (not a Unity API): find a UI object by name, its screen centre, the hits at a point.
+// Stand-in for Unity's on-screen hit testing, as a driver for the player and tests (not a Unity API): find a UI object by name and its screen centre.
 using System.Collections.Generic;
-using System.Linq;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
@@ -45,32 +44,22 @@ namespace UnityEngine
             return false;
         }
 
-        /// <summary>Centre of the object's rect in screen pixels (origin bottom-left); a world object goes through the main camera.</summary>
+        /// <summary>Centre of a UI object's rect in screen pixels (origin bottom-left; overlay canvases: world units are screen pixels).</summary>
         public static Vector2 ScreenCentre(GameObject go)
         {
-            if (go == null) return Vector2.zero;
-            if (go.transform is RectTransform rt)
-            {
-                var corners = new Vector3[4];
-                rt.GetWorldCorners(corners);
-                Vector3 centre = (corners[0] + corners[2]) * 0.5f;
-                Canvas c = LiveCanvas(go);
-                Camera cam = c != null && c.renderMode != RenderMode.ScreenSpaceOverlay ? c.worldCamera : null;
-                return cam != null ? (Vector2)cam.WorldToScreenPoint(centre) : new Vector2(centre.x, centre.y);
-            }
-            Camera main = Camera.main;
-            return main != null ? (Vector2)main.WorldToScreenPoint(go.transform.position) : (Vector2)go.transform.position;
+            if (go == null || !(go.transform is RectTransform rt)) return Vector2.zero;
+            var corners = new Vector3[4];
+            rt.GetWorldCorners(corners);
+            Vector3 centre = (corners[0] + corners[2]) * 0.5f;
+            return new Vector2(centre.x, centre.y);
         }
 
-        /// <summary>Every UI object a raycast at a screen point hits, topmost first (what a tap there would reach first).</summary>
-        public static List<GameObject> HitsAt(Vector2 screenPoint)
+        /// <summary>The topmost UI object at a screen point (what a tap there would reach first), or null.</summary>
+        static GameObject HitAt(Vector2 screenPoint)
         {
             var results = new List<RaycastResult>();
-            EventSystem.Raycast(new PointerEventData(EventSystem.current) { position = screenPoint }, results);
-            return results.Select(r => r.gameObject).ToList();
+            EventSystem.Raycast(screenPoint, results);
+            return results.Count > 0 ? results[0].gameObject : null;
         }
-
-        /// <summary>The topmost UI object at a screen point, or null.</summary>
-        public static GameObject HitAt(Vector2 screenPoint) => HitsAt(screenPoint).FirstOrDefault();
     }
 }

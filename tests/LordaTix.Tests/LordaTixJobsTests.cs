@@ -6,6 +6,7 @@ using LordaTix.UI;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
+using static LordaTix.Tests.TestHost;
 
 namespace LordaTix.Tests
 {
@@ -16,14 +17,6 @@ namespace LordaTix.Tests
         static HeatTileBoardView Board => Object.FindAnyObjectByType<HeatTileBoardView>();
         static string Scene => SceneManager.GetActiveScene().name;
         static bool Shows(string text) => Host.ScreenText().Contains(text);
-
-        static void Click(string name)
-        {
-            GameObject target = Host.FindOnScreen(name);
-            Assert.True(target != null, name + " is not on screen");
-            Vector2 c = Host.ScreenCentre(target);
-            Host.Tap(c.x, c.y);
-        }
 
         /// <summary>Opens the gameplay scene with the tutorial dismissed by Esc.</summary>
         static StringWriter Play()

@@ -27,6 +27,15 @@ namespace LordaTix.Tests
             return output;
         }
 
+        /// <summary>Taps the centre of the named object on screen, as the player's `click NAME` does.</summary>
+        public static void Click(string name)
+        {
+            GameObject target = Host.FindOnScreen(name);
+            Assert.True(target != null, name + " is not on screen");
+            Vector2 c = Host.ScreenCentre(target);
+            Host.Tap(c.x, c.y);
+        }
+
         static StringWriter Fresh(bool keepPrefs)
         {
             if (!keepPrefs)

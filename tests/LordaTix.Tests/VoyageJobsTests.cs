@@ -6,20 +6,13 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
+using static LordaTix.Tests.TestHost;
 
 namespace LordaTix.Tests
 {
     /// <summary>Wena-Tera's jobs (15-21) as the player runs them from the Northbound scene, then AdventureProgress's rules.</summary>
     public class VoyageJobsTests
     {
-        static void Click(string name)
-        {
-            GameObject go = Host.FindOnScreen(name);
-            Assert.True(go != null, "nothing on screen is named " + name);
-            Vector2 c = Host.ScreenCentre(go);
-            Host.Tap(c.x, c.y);
-        }
-
         static string Text() => Host.ScreenText();
         static string Selected() => EventSystem.current.currentSelectedGameObject.name;
         static AdventureProgress Progress => Object.FindAnyObjectByType<VoyageGame>().Progress;
