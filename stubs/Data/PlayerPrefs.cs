@@ -19,7 +19,6 @@ namespace UnityEngine
         internal const string PathVariable = "LORDATIX_PLAYERPREFS";
         const string Header = "# LordaTix PlayerPrefs v1";
 
-        static readonly object gate = new object();
         static Dictionary<string, object> values;   // null until first use
         static bool dirty;
 
@@ -31,45 +30,40 @@ namespace UnityEngine
 
         public static bool HasKey(string key)
         {
-            lock (gate) return key != null && Values.ContainsKey(key);
+            return key != null && Values.ContainsKey(key);
         }
 
         public static void DeleteKey(string key)
         {
-            lock (gate) if (key != null && Values.Remove(key)) dirty = true;
+            if (key != null && Values.Remove(key)) dirty = true;
         }
 
         /// <summary>Writes the values to the file (creating its folder) if anything changed since the last load or save.</summary>
         public static void Save()
         {
-            lock (gate)
+            if (values == null || !dirty) return;
+            string path = FilePath;
+            string dir = Path.GetDirectoryName(Path.GetFullPath(path));
+            if (!string.IsNullOrEmpty(dir)) Directory.CreateDirectory(dir);
+            var sb = new StringBuilder(Header).Append('\n');
+            var keys = new List<string>(values.Keys);
+            keys.Sort(StringComparer.Ordinal);
+            foreach (string key in keys)
             {
-                if (values == null || !dirty) return;
-                string path = FilePath;
-                string dir = Path.GetDirectoryName(Path.GetFullPath(path));
-                if (!string.IsNullOrEmpty(dir)) Directory.CreateDirectory(dir);
-                var sb = new StringBuilder(Header).Append('\n');
-                var keys = new List<string>(values.Keys);
-                keys.Sort(StringComparer.Ordinal);
-                foreach (string key in keys)
-                {
-                    object v = values[key];
-                    string tag = v is int ? "i" : "s";
-                    string text = v is int i ? i.ToString(CultureInfo.InvariantCulture) : (string)v;
-                    sb.Append(tag).Append('\t').Append(Escape(key)).Append('\t').Append(Escape(text)).Append('\n');
-                }
-                // Write beside the target, then move over it, so a crash never leaves half a file.
-                string temp = path + ".tmp";
-                File.WriteAllText(temp, sb.ToString(), new UTF8Encoding(false));
-                File.Move(temp, path, true);
-                dirty = false;
+                object v = values[key];
+                string tag = v is int ? "i" : "s";
+                string text = v is int i ? i.ToString(CultureInfo.InvariantCulture) : (string)v;
+                sb.Append(tag).Append('\t').Append(Escape(key)).Append('\t').Append(Escape(text)).Append('\n');
             }
+            File.WriteAllText(path, sb.ToString(), new UTF8Encoding(false));
+            dirty = false;
         }
 
         /// <summary>Drops the values in memory and reads the file again (the host calls this on reset).</summary>
         internal static void Reload()
         {
-            lock (gate) { values = null; dirty = false; _ = Values; }
+            values = null;
+            dirty = false;
         }
 
         /// <summary>Unity saves the prefs when the application quits.</summary>
@@ -89,13 +83,14 @@ namespace UnityEngine
 
         static T Get<T>(string key, T defaultValue)
         {
-            lock (gate) return key != null && Values.TryGetValue(key, out object v) && v is T t ? t : defaultValue;
+            return key != null && Values.TryGetValue(key, out object v) && v is T t ? t : defaultValue;
         }
 
         static void Set(string key, object value)
         {
             if (key == null) throw new ArgumentNullException(nameof(key));
-            lock (gate) { Values[key] = value; dirty = true; }
+            Values[key] = value;
+            dirty = true;
         }
 
         static Dictionary<string, object> Values
