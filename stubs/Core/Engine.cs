@@ -157,7 +157,7 @@ namespace UnityEngine
         public static void LogWarning(object message, Object context) => Host.Log("Warning: ", message);
         public static void LogError(object message) => Host.Log("Error: ", message);
         public static void LogError(object message, Object context) => Host.Log("Error: ", message);
-        internal static void LogException(Exception e) { Host.Exceptions.Add(e); Host.Log("Exception: ", e); }
+        internal static void LogException(Exception e) => Host.Log("Exception: ", e);
     }
 
     public static class Application

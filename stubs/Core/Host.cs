@@ -31,8 +31,6 @@ namespace UnityEngine
         public static TextWriter Out { get; set; } = Console.Out;
         /// <summary>Where Debug.Log goes.</summary>
         public static TextWriter LogOut { get; set; } = Console.Error;
-        /// <summary>Exceptions thrown by game code during messages and coroutines (logged, as Unity does).</summary>
-        public static List<Exception> Exceptions { get; } = new List<Exception>();
         public static bool QuitRequested { get; internal set; }
 
         /// <summary>After LateUpdate: canvases rebuild layout and dirty graphics here.</summary>
@@ -118,7 +116,6 @@ namespace UnityEngine
             objects.Clear(); roots.Clear(); doomed.Clear(); afterSceneHooks.Clear();
             pendingScene = null;
             QuitRequested = quitSent = false;
-            Exceptions.Clear();
             Time.Reset(); Input.Reset(); Screen.Reset(); SceneManager.Reset();
             OnReset?.Invoke();
             PlayerPrefs.Reload();
