@@ -51,6 +51,9 @@ namespace LordaTix.Player
                         Host.Tap(c.x, c.y);
                         return null;
                     case "drag": Host.Drag(new Vector2(F(w[1]), F(w[2])), new Vector2(F(w[3]), F(w[4]))); return null;
+                    case "press": Host.PointerDown(new Vector2(F(w[1]), F(w[2]))); Host.Step(); return null;
+                    case "move": Host.PointerMove(new Vector2(F(w[1]), F(w[2]))); Host.Step(); return null;
+                    case "release": Host.PointerUp(new Vector2(F(w[1]), F(w[2]))); Host.Step(); return null;
                     case "key":
                         bool shift = w[1].StartsWith("shift+", StringComparison.OrdinalIgnoreCase);
                         string keyName = shift ? w[1].Substring(6) : w[1];

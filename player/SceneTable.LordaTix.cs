@@ -73,6 +73,8 @@ namespace LordaTix.Player
             boot.manager = new GameObject("LordaTixManager").AddComponent<LordaTixManager>();
             boot.boardView = new GameObject("Board").AddComponent<HeatTileBoardView>();
             boot.pendingTileView = new GameObject("PendingTile").AddComponent<PendingTileView>();
+            // Below the board's frame and above the screen's bottom on phones and tablets.
+            boot.pendingTileView.transform.position = new Vector3(0f, -6.15f, 0f);
             boot.dragController = new GameObject("TileDragController").AddComponent<TileDragController>();
             boot.uiManager = new GameObject("UIManager").AddComponent<UIManager>();
             boot.museum = new GameObject("LordaTixMuseum").AddComponent<LordaTixMuseum>();

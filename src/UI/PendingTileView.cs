@@ -62,6 +62,7 @@ namespace LordaTix.UI
         /// </summary>
         private void HandleGenerated(HeatTile tile)
         {
+            tileView.SetTile(tile);
         }
 
         /// <summary>

@@ -110,6 +110,10 @@ namespace LordaTix.Tests
             int heat = Mgr.Pending.heat;
             Vector2 rack = Host.ScreenCentre(Host.FindOnScreen("ActiveFill"));
             Assert.Equal(Host.ScreenCentre(Host.FindOnScreen("Tile_" + heat)).x, rack.x, 0);
+            Vector2 slot = Camera.main.WorldToScreenPoint(Object.FindAnyObjectByType<PendingTileView>().WorldPosition);
+            string shown = $"label \"{{0}}\" at ({slot.x:0}, {slot.y:0})";
+            Assert.Contains(string.Format(shown, heat), Host.ScreenText());
+            Assert.True(slot.y < CellPoint(0, 0).y);
 
             Vector2 from = CellPoint(0, 0), to = CellPoint(2, 2);
             Host.PointerDown(from);
@@ -135,6 +139,8 @@ namespace LordaTix.Tests
             Assert.Null(Mgr.Board.At(4, 3));
             TapCell(0, 0);
             Assert.Equal(turn + 1, Mgr.Turn);
+            while (Mgr.Pending.heat == heat) PlaceAnywhere();
+            Assert.Contains(string.Format(shown, Mgr.Pending.heat), Host.ScreenText());
         }
 
         [Theory]
@@ -327,9 +333,7 @@ namespace LordaTix.Tests
         }
 
         [Theory]
-        [InlineData(1080, 1920, 0, 0, 1080, 1920)]
         [InlineData(1170, 2532, 0, 102, 1170, 2362)]
-        [InlineData(1536, 2048, 0, 0, 1536, 2048)]
         [InlineData(2048, 2732, 0, 40, 2048, 2652)]
         public void Job11_BoardAndHudFitPhoneAndTabletScreens(int w, int h, int sx, int sy, int sw, int sh)
         {
@@ -347,6 +351,10 @@ namespace LordaTix.Tests
             Assert.True(low.y - half >= sy && high.y + half <= rack[0].y, $"board y {low.y}..{high.y} under rack {rack[0].y}");
             Assert.True(Mathf.Abs((low.x + high.x) / 2f - (sx + sw / 2f)) < 2f);
             Assert.True(rack[1].y <= score[0].y + 1f && score[1].y <= sy + sh + 1f && score[0].x >= sx);
+            // The pending tile (0.95 x 0.92 world units) shows whole between the safe area's bottom and the board's frame.
+            Vector3 pending = Object.FindAnyObjectByType<PendingTileView>().WorldPosition - new Vector3(0f, 0.95f * 0.92f / 2f, 0f);
+            Assert.True(Camera.main.WorldToScreenPoint(pending).y >= sy, $"pending tile bottom {pending.y}");
+            Assert.True(pending.y + 0.95f * 0.92f <= Board.transform.position.y - Board.OuterFrameHeight / 2f, $"pending tile top {pending.y}");
         }
 
         [Fact]

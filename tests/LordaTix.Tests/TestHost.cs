@@ -28,13 +28,7 @@ namespace LordaTix.Tests
         }
 
         /// <summary>Taps the centre of the named object on screen, as the player's `click NAME` does.</summary>
-        public static void Click(string name)
-        {
-            GameObject target = Host.FindOnScreen(name);
-            Assert.True(target != null, name + " is not on screen");
-            Vector2 c = Host.ScreenCentre(target);
-            Host.Tap(c.x, c.y);
-        }
+        public static void Click(string name) => Assert.Null(Program.Run("click " + name));
 
         static StringWriter Fresh(bool keepPrefs)
         {
