@@ -9,7 +9,7 @@ namespace LordaTix.Player
     {
         public static int Main(string[] args)
         {
-            string scene = args.Length > 0 ? args[0] : SceneTable.Boot;
+            string scene = args.Length > 0 ? args[0] : LordaTix.Core.SceneNames.Boot;
             Start(scene);
             string line;
             while (!Host.QuitRequested && (line = Console.ReadLine()) != null)

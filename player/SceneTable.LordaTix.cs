@@ -25,26 +25,25 @@ namespace LordaTix.Player
         static void BuildHome()
         {
             Transform canvas = UiCanvas();
-            Rect("Background", canvas, Vector2.zero, Vector2.one, Vector2.zero, Vector2.zero).gameObject.AddComponent<Image>();
-            Rect("TopGlow", canvas, new Vector2(0.5f, 1f), new Vector2(0.5f, 1f), new Vector2(0f, -360f), new Vector2(1000f, 700f)).gameObject.AddComponent<Image>();
-            Rect("CenterGlow", canvas, Centre, Centre, Vector2.zero, new Vector2(1000f, 1000f)).gameObject.AddComponent<Image>();
-            Rect("GameLogo", canvas, new Vector2(0.5f, 0.64f), new Vector2(0.5f, 0.64f), new Vector2(0f, 100f), new Vector2(900f, 580f)).gameObject.AddComponent<Image>();
+            foreach (string name in new[] { "Background", "TopGlow", "CenterGlow", "GameLogo" })
+                Rect(name, canvas, Vector2.zero, Vector2.one, Vector2.zero, Vector2.zero).gameObject.AddComponent<Image>();
 
-            RectTransform stack = Rect("ActionStack", canvas, new Vector2(0.5f, 0.23f), new Vector2(0.5f, 0.23f), new Vector2(0f, 100f), new Vector2(800f, 420f));
+            // HomeController sets the stack's anchors and size, the Play and More Games sizes and the gear's size.
+            RectTransform stack = Rect("ActionStack", canvas, Centre, Centre, Vector2.zero, Vector2.zero);
             var layout = stack.gameObject.AddComponent<VerticalLayoutGroup>();
             layout.childAlignment = TextAnchor.MiddleCenter;
             layout.childControlWidth = layout.childControlHeight = true;
             layout.childForceExpandWidth = layout.childForceExpandHeight = false;
-            Button play = Btn("Play", stack, "PLAY", Centre, Vector2.zero, new Vector2(616f, 203f));
-            Button moreGames = Btn("More Games", stack, "MORE GAMES", Centre, Vector2.zero, new Vector2(440f, 139f));
+            Button play = Btn("Play", stack, "PLAY", Centre, Vector2.zero, Vector2.zero);
+            Button moreGames = Btn("More Games", stack, "MORE GAMES", Centre, Vector2.zero, Vector2.zero);
             play.gameObject.AddComponent<LayoutElement>();
             moreGames.gameObject.AddComponent<LayoutElement>();
-            Button gear = Btn("Gear", canvas, null, Vector2.one, new Vector2(-100f, -100f), new Vector2(110f, 110f));
+            Button gear = Btn("Gear", canvas, null, Vector2.one, new Vector2(-100f, -100f), Vector2.zero);
 
             // The panel's component sits on its own object; panelRoot is the modal it shows and hides.
             var panel = Rect("HomeSettingsPanel", canvas, Vector2.zero, Vector2.one, Vector2.zero, Vector2.zero).gameObject.AddComponent<HomeSettingsPanel>();
             RectTransform root = Rect("SettingsPanel", panel.transform, Vector2.zero, Vector2.one, Vector2.zero, Vector2.zero);
-            root.gameObject.AddComponent<Image>().color = new Color(0.08f, 0.1f, 0.14f, 0.6f);
+            root.gameObject.AddComponent<Image>();
             Button sfx = Btn("SFX", root, "SFX  ON", Centre, new Vector2(0f, 330f), new Vector2(600f, 110f));
             Set(panel, "panelRoot", root.gameObject);
             Set(panel, "sfxToggle", sfx);
@@ -88,8 +87,8 @@ namespace LordaTix.Player
         {
             Transform canvas = UiCanvas();
             var results = canvas.gameObject.AddComponent<ResultsController>();
-            Set(results, "finalScoreText", Text("FinalScore", canvas, "0", 140f, new Vector2(0f, 260f), new Vector2(900f, 180f)));
-            Set(results, "bestScoreText", Text("BestScore", canvas, "BEST: 0", 56f, new Vector2(0f, 100f), new Vector2(900f, 90f)));
+            Set(results, "finalScoreText", Text("FinalScore", canvas, "", 140f, new Vector2(0f, 260f), new Vector2(900f, 180f)));
+            Set(results, "bestScoreText", Text("BestScore", canvas, "", 56f, new Vector2(0f, 100f), new Vector2(900f, 90f)));
             Set(results, "retryButton", Btn("Retry", canvas, "RETRY", Centre, new Vector2(0f, -160f), new Vector2(600f, 140f)));
             Set(results, "homeButton", Btn("Home", canvas, "HOME", Centre, new Vector2(0f, -330f), new Vector2(600f, 140f)));
         }
@@ -102,7 +101,7 @@ namespace LordaTix.Player
             events.AddComponent<EventSystem>();
             events.AddComponent<StandaloneInputModule>();
             var canvas = new GameObject("Canvas", typeof(RectTransform));
-            canvas.AddComponent<Canvas>().renderMode = RenderMode.ScreenSpaceOverlay;
+            canvas.AddComponent<Canvas>();
             var scaler = canvas.AddComponent<CanvasScaler>();
             scaler.uiScaleMode = CanvasScaler.ScaleMode.ScaleWithScreenSize;
             scaler.referenceResolution = new Vector2(1080f, 1920f);
@@ -127,7 +126,6 @@ namespace LordaTix.Player
             var label = Rect(name, parent, Centre, Centre, position, size).gameObject.AddComponent<TextMeshProUGUI>();
             label.text = text;
             label.fontSize = fontSize;
-            label.alignment = TextAlignmentOptions.Center;
             return label;
         }
 
@@ -135,9 +133,8 @@ namespace LordaTix.Player
         static Button Btn(string name, Transform parent, string text, Vector2 anchor, Vector2 position, Vector2 size)
         {
             RectTransform r = Rect(name, parent, anchor, anchor, position, size);
-            Image image = r.gameObject.AddComponent<Image>();
+            r.gameObject.AddComponent<Image>();
             Button button = r.gameObject.AddComponent<Button>();
-            button.targetGraphic = image;
             if (text != null)
             {
                 TextMeshProUGUI label = Text("Label", r, text, 48f, Vector2.zero, Vector2.zero);

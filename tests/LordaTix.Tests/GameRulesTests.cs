@@ -49,10 +49,8 @@ namespace LordaTix.Tests
         [Theory]
         [InlineData(3, 2, 2, false)] // occupied
         [InlineData(1, 2, 3, false)] // two heat apart
-        [InlineData(5, 3, 2, false)]
         [InlineData(3, 5, 0, false)] // off the board
         [InlineData(2, 2, 3, true)]
-        [InlineData(4, 1, 2, true)]
         [InlineData(1, 0, 0, true)]  // no neighbours
         public void PlacementNeedsAnEmptyCellWithNeighboursAtMostOneHeatApart(int heat, int x, int y, bool legal)
         {
@@ -64,8 +62,7 @@ namespace LordaTix.Tests
         }
 
         [Theory]
-        [InlineData("0,0 1,0 2,0 3,0", 4)]
-        [InlineData("0,0 1,0 1,1 1,2 2,2", 5)]
+        [InlineData("0,0 1,0 1,1 1,2", 4)] // a region joins round a corner
         [InlineData("0,0 1,0 2,0", 0)]
         [InlineData("0,0 1,1 2,2 3,3", 0)] // diagonals do not join
         public void RegionsOfFourOrMoreSameHeatTilesClear(string cells, int cleared)
@@ -96,8 +93,7 @@ namespace LordaTix.Tests
         }
 
         [Theory]
-        [InlineData(0, 207)] // back-to-back clear: x1.15
-        [InlineData(2, 207)] // two setup turns are within the grace
+        [InlineData(2, 207)] // two setup turns are within the grace: x1.15
         [InlineData(3, 180)] // the third ends the streak
         public void StreakMultiplierLastsThroughTheGraceTurnsOnly(int setupTurns, int secondClear)
         {

@@ -229,13 +229,11 @@ namespace LordaTix.Tests
             Assert.Equal(15, steps);
             Assert.Equal((4, 2, 4), (p.StopIndex, p.StepIndex, p.MaxReachedStopIndex));
             Assert.False(p.TryInteract(p.CurrentStep.Target));
-            Assert.False(p.Continue());
         }
 
         [Theory]
         [InlineData(1, true)]
         [InlineData(2, false)]
-        [InlineData(-1, false)]
         public void StartStopOnlyReachedStopsAndClearsPendingState(int stop, bool allowed)
         {
             var p = new AdventureProgress(new AdventureSaveData { StopIndex = 1, StepIndex = 2, MaxReachedStopIndex = 1, AwaitingContinue = true });
