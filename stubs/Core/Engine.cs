@@ -42,11 +42,7 @@ namespace UnityEngine
         internal static Rect? safeAreaOverride;
         public static Rect safeArea => safeAreaOverride ?? new Rect(0f, 0f, width, height);
         public static FullScreenMode fullScreenMode { get; set; } = FullScreenMode.FullScreenWindow;
-        public static bool fullScreen
-        {
-            get => fullScreenMode != FullScreenMode.Windowed;
-            set => fullScreenMode = value ? FullScreenMode.FullScreenWindow : FullScreenMode.Windowed;
-        }
+        public static bool fullScreen => fullScreenMode != FullScreenMode.Windowed;
         public static bool autorotateToPortrait { get; set; } = true;
         public static bool autorotateToPortraitUpsideDown { get; set; } = true;
         public static bool autorotateToLandscapeLeft { get; set; } = true;
@@ -152,9 +148,7 @@ namespace UnityEngine
     {
         public static bool isDebugBuild => false;
         public static void Log(object message) => Host.Log("", message);
-        public static void Log(object message, Object context) => Host.Log("", message);
         public static void LogWarning(object message) => Host.Log("Warning: ", message);
-        public static void LogWarning(object message, Object context) => Host.Log("Warning: ", message);
         public static void LogError(object message) => Host.Log("Error: ", message);
         public static void LogError(object message, Object context) => Host.Log("Error: ", message);
         internal static void LogException(Exception e) => Host.Log("Exception: ", e);

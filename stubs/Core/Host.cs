@@ -180,9 +180,6 @@ namespace UnityEngine
             PlayerPrefs.SaveOnQuit();
         }
 
-        public static void SetPaused(bool paused) { foreach (Behaviour b in Running()) Send(b, "OnApplicationPause", paused); }
-        public static void SetFocus(bool focused) { foreach (Behaviour b in Running()) Send(b, "OnApplicationFocus", focused); }
-
         // --- Input and screen --------------------------------------------------
 
         public static void SetScreen(int width, int height, float dpi = 420f) => Screen.Set(width, height, dpi);

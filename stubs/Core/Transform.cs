@@ -22,21 +22,7 @@ namespace UnityEngine
             old.children.Clear();
         }
 
-        public Transform parent
-        {
-            get => parentTransform;
-            set => SetParent(value);
-        }
-
-        public Transform root
-        {
-            get
-            {
-                Transform t = this;
-                while (t.parentTransform != null) t = t.parentTransform;
-                return t;
-            }
-        }
+        public Transform parent => parentTransform;
 
         public int childCount => children.Count;
         public Transform GetChild(int index) => children[index];
@@ -89,8 +75,6 @@ namespace UnityEngine
             float rad = degrees * Mathf.Deg2Rad, c = Mathf.Cos(rad), s = Mathf.Sin(rad);
             return new Vector3(v.x * c - v.y * s, v.x * s + v.y * c, v.z);
         }
-
-        public void SetParent(Transform p) => SetParent(p, true);
 
         public void SetParent(Transform p, bool worldPositionStays)
         {

@@ -20,8 +20,8 @@ namespace UnityEngine
 
         public RenderMode renderMode { get; set; } = RenderMode.ScreenSpaceOverlay;
         public int sortingOrder { get; set; }
-        /// <summary>Kept for callers; only overlay canvases are modelled.</summary>
-        public Camera worldCamera { get; set; }
+        /// <summary>Only overlay canvases are modelled, and they have no camera.</summary>
+        public Camera worldCamera => null;
 
         /// <summary>No enabled Canvas above this one.</summary>
         internal bool isRootCanvas

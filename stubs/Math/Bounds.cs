@@ -14,8 +14,8 @@ namespace UnityEngine
             m_Extents = size * 0.5f;
         }
 
-        public Vector3 center { get => m_Center; set => m_Center = value; }
-        public Vector3 size { get => m_Extents * 2f; set => m_Extents = value * 0.5f; }
+        public Vector3 center => m_Center;
+        public Vector3 size => m_Extents * 2f;
         internal Vector3 min => m_Center - m_Extents;
         internal Vector3 max => m_Center + m_Extents;
 

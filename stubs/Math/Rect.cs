@@ -15,23 +15,17 @@ namespace UnityEngine
 
         internal float x => m_X;
         internal float y => m_Y;
-        public float width { get => m_Width; set => m_Width = value; }
-        public float height { get => m_Height; set => m_Height = value; }
+        public float width => m_Width;
+        public float height => m_Height;
 
-        public Vector2 position { get => new Vector2(m_X, m_Y); set { m_X = value.x; m_Y = value.y; } }
-        public Vector2 size { get => new Vector2(m_Width, m_Height); set { m_Width = value.x; m_Height = value.y; } }
+        public Vector2 position => new Vector2(m_X, m_Y);
+        public Vector2 size => new Vector2(m_Width, m_Height);
+        public Vector2 center => new Vector2(m_X + m_Width / 2f, m_Y + m_Height / 2f);
 
-        public Vector2 center
-        {
-            get => new Vector2(m_X + m_Width / 2f, m_Y + m_Height / 2f);
-            set { m_X = value.x - m_Width / 2f; m_Y = value.y - m_Height / 2f; }
-        }
-
-        // Setting a min edge keeps the opposite edge where it was (as Unity does).
-        public float xMin { get => Math.Min(m_X, m_X + m_Width); set { float old = xMax; m_X = value; m_Width = old - m_X; } }
-        public float yMin { get => Math.Min(m_Y, m_Y + m_Height); set { float old = yMax; m_Y = value; m_Height = old - m_Y; } }
-        public float xMax { get => Math.Max(m_X, m_X + m_Width); set => m_Width = value - m_X; }
-        public float yMax { get => Math.Max(m_Y, m_Y + m_Height); set => m_Height = value - m_Y; }
+        public float xMin => Math.Min(m_X, m_X + m_Width);
+        public float yMin => Math.Min(m_Y, m_Y + m_Height);
+        public float xMax => Math.Max(m_X, m_X + m_Width);
+        public float yMax => Math.Max(m_Y, m_Y + m_Height);
 
         public static bool operator ==(Rect a, Rect b) =>
             a.m_X == b.m_X && a.m_Y == b.m_Y && a.m_Width == b.m_Width && a.m_Height == b.m_Height;

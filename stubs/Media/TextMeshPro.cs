@@ -23,10 +23,8 @@ namespace TMPro
     public enum TextOverflowModes { Overflow = 0, Ellipsis = 1, Masking = 2, Truncate = 3, ScrollRect = 4, Page = 5, Linked = 6 }
     public enum TextWrappingModes { NoWrap = 0, Normal = 1 }
 
-    public abstract class TMP_Asset : ScriptableObject { }
-
     /// <summary>A font: here only its name and the fallback list consulted for missing glyphs.</summary>
-    public class TMP_FontAsset : TMP_Asset
+    public class TMP_FontAsset : ScriptableObject
     {
         public List<TMP_FontAsset> fallbackFontAssetTable = new List<TMP_FontAsset>();
     }
@@ -73,11 +71,10 @@ namespace TMPro
             set { value ??= ""; if (m_text == value) return; m_text = value; SetVerticesDirty(); SetLayoutDirty(); }
         }
 
-        /// <summary>The font; a new component gets TMP_Settings.defaultFontAsset.</summary>
         public TMP_FontAsset font
         {
-            get => m_font ??= TMP_Settings.defaultFontAsset;
-            set { m_font = value; SetAllDirty(); }
+            get => m_font;
+            set { m_font = value; SetVerticesDirty(); }
         }
 
         public float fontSize { get => m_fontSize; set { m_fontSize = value; SetVerticesDirty(); SetLayoutDirty(); } }

@@ -4,16 +4,9 @@ using System.Collections.Generic;
 
 namespace UnityEngine.EventSystems
 {
-    public abstract class AbstractEventData { }
-
-    public class BaseEventData : AbstractEventData
+    public class PointerEventData
     {
-        public BaseEventData(EventSystem eventSystem) { }
-    }
-
-    public class PointerEventData : BaseEventData
-    {
-        public PointerEventData(EventSystem eventSystem) : base(eventSystem) { }
+        public PointerEventData(EventSystem eventSystem) { }
 
         /// <summary>Screen pixels, origin bottom-left.</summary>
         public Vector2 position { get; set; }

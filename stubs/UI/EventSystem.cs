@@ -66,15 +66,13 @@ namespace UnityEngine.EventSystems
         internal abstract void Process(EventSystem eventSystem);
     }
 
-    public abstract class PointerInputModule : BaseInputModule { }
-
     /// <summary>
     /// Left mouse button: the press goes to the first IPointerDownHandler up from the topmost hit (a Selectable there
     /// is selected; pressing elsewhere deselects), the release clicks the press's IPointerClickHandler if the release
     /// is over the same one. Then an arrow key moves the selection along its Selectable's navigation, and Enter
     /// (Return or keypad Enter) submits the selected Button.
     /// </summary>
-    public class StandaloneInputModule : PointerInputModule
+    public class StandaloneInputModule : BaseInputModule
     {
         GameObject clickTarget;
         readonly List<RaycastResult> hits = new List<RaycastResult>();

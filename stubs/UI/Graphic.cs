@@ -56,7 +56,6 @@ namespace UnityEngine.UI
         }
 
         public virtual void SetVerticesDirty() => verticesDirty = true;
-        internal void SetAllDirty() => SetVerticesDirty();
         /// <summary>Layout is recomputed by the canvas before each render, so nothing to queue here.</summary>
         internal void SetLayoutDirty() { }
 

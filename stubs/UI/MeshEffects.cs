@@ -1,11 +1,9 @@
-// Stand-in for Unity's BaseMeshEffect and Shadow: the settings are kept; no mesh is drawn here, so the shadow copy is not built.
+// Stand-in for Unity's Shadow mesh effect: the settings are kept; no mesh is drawn here, so the shadow copy is not built.
 using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
 {
-    public abstract class BaseMeshEffect : UIBehaviour { }
-
-    public class Shadow : BaseMeshEffect
+    public class Shadow : UIBehaviour
     {
         public Color effectColor { get; set; } = new Color(0f, 0f, 0f, 0.5f);
         public Vector2 effectDistance { get; set; } = new Vector2(1f, -1f);
