@@ -30,7 +30,8 @@ namespace UnityEngine
         public virtual Vector3 localPosition { get => position3; set => position3 = value; }
         public Vector3 localScale { get => scale; set => scale = value; }
         public Quaternion localRotation { get => rotation3; set => rotation3 = value; }
-        public Vector3 localEulerAngles { get => rotation3.eulerAngles; set => rotation3 = Quaternion.Euler(value.x, value.y, value.z); }
+        /// <summary>Only the Z angle is kept (the game turns things about Z alone).</summary>
+        public Vector3 localEulerAngles { get => rotation3.eulerAngles; set => rotation3 = Quaternion.EulerZ(value.z); }
 
         float LocalAngleZ => rotation3.eulerAngles.z;
         float WorldAngleZ => LocalAngleZ + (parentTransform != null ? parentTransform.WorldAngleZ : 0f);
