@@ -63,12 +63,11 @@ namespace TMPro
         string m_text = "";
         TMP_FontAsset m_font;
         float m_fontSize = 36f;
-        TextWrappingModes m_wrapping = TextWrappingModes.Normal;
 
         public string text
         {
             get => m_text;
-            set { value ??= ""; if (m_text == value) return; m_text = value; SetVerticesDirty(); SetLayoutDirty(); }
+            set { value ??= ""; if (m_text == value) return; m_text = value; SetVerticesDirty(); }
         }
 
         public TMP_FontAsset font
@@ -77,7 +76,7 @@ namespace TMPro
             set { m_font = value; SetVerticesDirty(); }
         }
 
-        public float fontSize { get => m_fontSize; set { m_fontSize = value; SetVerticesDirty(); SetLayoutDirty(); } }
+        public float fontSize { get => m_fontSize; set { m_fontSize = value; SetVerticesDirty(); } }
         public bool enableAutoSizing { get; set; }
         public float fontSizeMin { get; set; } = 18f;
         public float fontSizeMax { get; set; } = 72f;
@@ -89,7 +88,7 @@ namespace TMPro
         public float outlineWidth { get; set; }
         public TextOverflowModes overflowMode { get; set; } = TextOverflowModes.Overflow;
         public bool richText { get; set; } = true;
-        public TextWrappingModes textWrappingMode { get => m_wrapping; set { m_wrapping = value; SetLayoutDirty(); } }
+        public TextWrappingModes textWrappingMode { get; set; } = TextWrappingModes.Normal;
 
         /// <summary>The text as shown: rich-text tags removed when richText is on.</summary>
         internal string GetParsedText() => richText ? Tag.Replace(m_text, "") : m_text;
@@ -102,7 +101,7 @@ namespace TMPro
         {
             get
             {
-                float width = m_wrapping == TextWrappingModes.Normal && rectTransform != null ? rectTransform.rect.width : 0f;
+                float width = textWrappingMode == TextWrappingModes.Normal && rectTransform != null ? rectTransform.rect.width : 0f;
                 return Measure(enableAutoSizing ? fontSizeMax : fontSize, width).y;
             }
         }

@@ -56,8 +56,6 @@ namespace UnityEngine.UI
         }
 
         public virtual void SetVerticesDirty() => verticesDirty = true;
-        /// <summary>Layout is recomputed by the canvas before each render, so nothing to queue here.</summary>
-        internal void SetLayoutDirty() { }
 
         protected override void OnEnable()
         {
@@ -66,20 +64,8 @@ namespace UnityEngine.UI
             SetVerticesDirty();
         }
 
-        /// <summary>Fills the mesh: by default one quad covering the rect in the graphic's colour.</summary>
-        protected virtual void OnPopulateMesh(VertexHelper vh)
-        {
-            Rect r = rectTransform.rect;
-            vh.Clear();
-            void Corner(float x, float y, float u, float v) =>
-                vh.AddVert(new UIVertex { position = new Vector3(x, y, 0f), color = color, uv0 = new Vector2(u, v) });
-            Corner(r.xMin, r.yMin, 0f, 0f);
-            Corner(r.xMin, r.yMax, 0f, 1f);
-            Corner(r.xMax, r.yMax, 1f, 1f);
-            Corner(r.xMax, r.yMin, 1f, 0f);
-            vh.AddTriangle(0, 1, 2);
-            vh.AddTriangle(2, 3, 0);
-        }
+        /// <summary>Fills the mesh; nothing is drawn here, so only the game's own graphics fill it.</summary>
+        protected virtual void OnPopulateMesh(VertexHelper vh) { }
 
         /// <summary>Rebuilds the mesh now if its vertices were marked dirty or its rect changed.</summary>
         void Rebuild()

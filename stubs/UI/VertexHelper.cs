@@ -1,6 +1,4 @@
-// Stand-in for Unity's UIVertex and VertexHelper: the vertex/triangle list a Graphic fills in OnPopulateMesh.
-using System.Collections.Generic;
-
+// Stand-in for Unity's UIVertex and VertexHelper: what a Graphic fills in OnPopulateMesh, counted (nothing is drawn here).
 namespace UnityEngine.UI
 {
     public struct UIVertex
@@ -13,18 +11,15 @@ namespace UnityEngine.UI
         public static UIVertex simpleVert => new UIVertex { color = new Color32(255, 255, 255, 255) };
     }
 
-    /// <summary>Collects vertices and triangle indices (three per triangle) for one graphic's mesh.</summary>
+    /// <summary>Counts the vertices added for one graphic's mesh; triangles are taken and dropped.</summary>
     public class VertexHelper
     {
-        readonly List<UIVertex> verts = new List<UIVertex>();
-        readonly List<int> indices = new List<int>();
+        public int currentVertCount { get; private set; }
 
-        public int currentVertCount => verts.Count;
+        public void Clear() => currentVertCount = 0;
 
-        public void Clear() { verts.Clear(); indices.Clear(); }
+        public void AddVert(UIVertex v) => currentVertCount++;
 
-        public void AddVert(UIVertex v) => verts.Add(v);
-
-        public void AddTriangle(int idx0, int idx1, int idx2) { indices.Add(idx0); indices.Add(idx1); indices.Add(idx2); }
+        public void AddTriangle(int idx0, int idx1, int idx2) { }
     }
 }
