@@ -96,8 +96,8 @@ namespace UnityEngine
 
     public struct Touch
     {
-        public Vector2 position { get; set; }
-        public TouchPhase phase { get; set; }
+        public Vector2 position { get; }
+        public TouchPhase phase { get; }
     }
 
     /// <summary>Input as the host feeds it: one mouse (the pointer) and a keyboard; each change lands at a frame's start.</summary>
@@ -107,7 +107,6 @@ namespace UnityEngine
         static Vector3 position, pendingPosition;
         static readonly HashSet<KeyCode> keysHeld = new HashSet<KeyCode>(), keysDown = new HashSet<KeyCode>();
         static readonly HashSet<KeyCode> pendingKeys = new HashSet<KeyCode>();
-        static readonly List<Touch> touches = new List<Touch>();
 
         public static Vector3 mousePosition => position;
         public static bool GetMouseButton(int button) => button == 0 && held;
@@ -115,8 +114,9 @@ namespace UnityEngine
         public static bool GetMouseButtonUp(int button) => button == 0 && up;
         public static bool GetKey(KeyCode key) => keysHeld.Contains(key);
         public static bool GetKeyDown(KeyCode key) => keysDown.Contains(key);
-        public static int touchCount => touches.Count;
-        public static Touch GetTouch(int index) => touches[index];
+        /// <summary>Nothing here feeds touches: there are none, and asking for one throws, as Unity does.</summary>
+        public static int touchCount => 0;
+        public static Touch GetTouch(int index) => throw new ArgumentException("Index out of bounds.");
 
         internal static void MovePointer(Vector2 p) => pendingPosition = new Vector3(p.x, p.y, 0f);
         internal static void PressPointer(Vector2 p) { MovePointer(p); pendingDown = true; }
@@ -140,7 +140,7 @@ namespace UnityEngine
         {
             held = down = up = pendingDown = pendingUp = false;
             position = pendingPosition = Vector3.zero;
-            keysHeld.Clear(); keysDown.Clear(); pendingKeys.Clear(); touches.Clear();
+            keysHeld.Clear(); keysDown.Clear(); pendingKeys.Clear();
         }
     }
 

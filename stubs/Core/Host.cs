@@ -177,7 +177,7 @@ namespace UnityEngine
         {
             quitSent = true;
             foreach (Behaviour b in Running()) Send(b, "OnApplicationQuit");
-            PlayerPrefs.SaveOnQuit();
+            PlayerPrefs.Save();
         }
 
         // --- Input and screen --------------------------------------------------

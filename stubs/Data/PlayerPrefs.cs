@@ -66,9 +66,6 @@ namespace UnityEngine
             dirty = false;
         }
 
-        /// <summary>Unity saves the prefs when the application quits.</summary>
-        internal static void SaveOnQuit() => Save();
-
         internal static string FilePath
         {
             get

@@ -36,7 +36,7 @@ namespace UnityEngine
     /// <summary>Holds what a UI graphic draws with; nothing is drawn here.</summary>
     public sealed class CanvasRenderer : Component
     {
-        /// <summary>Set by clipping (RectMask2D) when the graphic lies wholly outside its clip rect.</summary>
-        public bool cull { get; set; }
+        /// <summary>Read by the game; nothing culls here.</summary>
+        public bool cull => false;
     }
 }

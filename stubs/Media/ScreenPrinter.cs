@@ -33,7 +33,7 @@ namespace UnityEngine
 
             var canvases = Canvas.RootCanvases;
             var labels = new HashSet<TMP_Text>();
-            foreach (Canvas c in canvases) PrintTree(c.transform, c, 1f, screen, lines, labels);
+            foreach (Canvas c in canvases) PrintTree(c.transform, 1f, screen, lines, labels);
 
             Camera cam = Camera.main;
             if (cam != null)
@@ -72,21 +72,17 @@ namespace UnityEngine
         }
 
         /// <summary>Depth-first over a canvas's hierarchy, with CanvasGroup alpha and mask clipping carried down.</summary>
-        static void PrintTree(Transform t, Canvas canvas, float alpha, Rect clip, List<string> lines, HashSet<TMP_Text> labels)
+        static void PrintTree(Transform t, float alpha, Rect clip, List<string> lines, HashSet<TMP_Text> labels)
         {
             GameObject go = t.gameObject;
             if (!go.activeInHierarchy) return;
             Canvas own = go.GetComponent<Canvas>();
-            if (own != null && own != canvas)
-            {
-                if (!own.isActiveAndEnabled) return;
-                canvas = own;
-            }
+            if (own != null && !own.enabled) return;
             foreach (CanvasGroup g in go.components.OfType<CanvasGroup>())
                 if (g.IsAlive && g.enabled) alpha *= g.alpha;
             if (alpha <= 0f) return;
 
-            Rect? area = ScreenRect(t, canvas);
+            Rect? area = ScreenRect(t);
             bool inside = area != null && Overlaps(area.Value, clip);
             Graphic graphic = go.GetComponent<Graphic>();
             Button button = go.GetComponent<Button>();
@@ -100,7 +96,7 @@ namespace UnityEngine
                     lines.Add($"button {go.name}{text} at {RectText(area.Value)}{(button.IsInteractable() ? "" : " [disabled]")}");
                 }
             }
-            else if (graphic != null && graphic.enabled && inside && graphic.color.a * alpha > 0f && !Culled(graphic) && !HiddenMask(go))
+            else if (graphic != null && graphic.enabled && inside && graphic.color.a * alpha > 0f && !HiddenMask(go))
             {
                 if (graphic is TMP_Text tmp)
                 {
@@ -116,10 +112,8 @@ namespace UnityEngine
                 if (!Overlaps(a, clip)) return;
                 clip = Rect.MinMaxRect(Mathf.Max(a.xMin, clip.xMin), Mathf.Max(a.yMin, clip.yMin), Mathf.Min(a.xMax, clip.xMax), Mathf.Min(a.yMax, clip.yMax));
             }
-            foreach (Transform child in t.children.ToList()) PrintTree(child, canvas, alpha, clip, lines, labels);
+            foreach (Transform child in t.children.ToList()) PrintTree(child, alpha, clip, lines, labels);
         }
-
-        static bool Culled(Graphic g) => g.canvasRenderer != null && g.canvasRenderer.cull;
 
         /// <summary>A Mask that hides its own graphic (showMaskGraphic off) draws nothing itself.</summary>
         static bool HiddenMask(GameObject go)
@@ -145,17 +139,15 @@ namespace UnityEngine
             return null;
         }
 
-        /// <summary>Screen rect of a RectTransform: its world corners, through the canvas camera unless an overlay.</summary>
-        static Rect? ScreenRect(Transform t, Canvas canvas)
+        /// <summary>Screen rect of a RectTransform: its world corners (overlay canvases: world units are screen pixels).</summary>
+        static Rect? ScreenRect(Transform t)
         {
             if (!(t is RectTransform rt)) return null;
             var corners = new Vector3[4];
             rt.GetWorldCorners(corners);
-            Camera cam = canvas.renderMode == RenderMode.ScreenSpaceOverlay ? null : canvas.worldCamera != null ? canvas.worldCamera : Camera.main;
             float xMin = float.MaxValue, yMin = float.MaxValue, xMax = float.MinValue, yMax = float.MinValue;
-            foreach (Vector3 c in corners)
+            foreach (Vector3 p in corners)
             {
-                Vector3 p = cam != null ? cam.WorldToScreenPoint(c) : c;
                 xMin = Mathf.Min(xMin, p.x); yMin = Mathf.Min(yMin, p.y);
                 xMax = Mathf.Max(xMax, p.x); yMax = Mathf.Max(yMax, p.y);
             }

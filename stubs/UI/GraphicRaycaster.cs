@@ -23,7 +23,7 @@ namespace UnityEngine.UI
                 Graphic g = t.GetComponent<Graphic>();
                 if (g == null || !g.isActiveAndEnabled) continue;
                 int d = depth++;
-                if (g.canvas != c || !g.raycastTarget || (g.canvasRenderer != null && g.canvasRenderer.cull)) continue;
+                if (g.canvas != c || !g.raycastTarget) continue;
                 if (!Contains(g.rectTransform, sp) || !CanvasGroup.GroupBlocksRaycasts(g.transform) || Clipped(g.transform, sp)) continue;
                 resultAppendList.Add(new RaycastResult { gameObject = g.gameObject, sortingOrder = c.sortingOrder, renderOrder = renderOrder, depth = d });
             }
