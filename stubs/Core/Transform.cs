@@ -68,7 +68,8 @@ namespace UnityEngine
             return new Vector3(Div(r.x, scale.x), Div(r.y, scale.y), Div(r.z, scale.z));
         }
 
-        static float Div(float a, float b) => b == 0f ? 0f : a / b;
+        /// <summary>a / b, or 0 when b is 0 (a zero scale).</summary>
+        internal static float Div(float a, float b) => b == 0f ? 0f : a / b;
 
         static Vector3 RotateZ(Vector3 v, float degrees)
         {

@@ -23,41 +23,27 @@ namespace UnityEngine
         /// <summary>Only overlay canvases are modelled, and they have no camera.</summary>
         public Camera worldCamera => null;
 
-        /// <summary>No enabled Canvas above this one.</summary>
-        internal bool isRootCanvas
+        /// <summary>The nearest enabled Canvas on t or above it, or null.</summary>
+        internal static Canvas Nearest(Transform t)
         {
-            get
+            for (; t != null; t = t.parent)
             {
-                for (Transform t = transform.parent; t != null; t = t.parent)
-                {
-                    var c = t.gameObject.GetComponent<Canvas>();
-                    if (c != null && c.enabled) return false;
-                }
-                return true;
+                var c = t.gameObject.GetComponent<Canvas>();
+                if (c != null && c.enabled) return c;
             }
+            return null;
         }
 
-        /// <summary>The topmost enabled Canvas above (or this one).</summary>
-        Canvas rootCanvas
-        {
-            get
-            {
-                Canvas root = this;
-                for (Transform t = transform.parent; t != null; t = t.parent)
-                {
-                    var c = t.gameObject.GetComponent<Canvas>();
-                    if (c != null && c.enabled) root = c;
-                }
-                return root;
-            }
-        }
+        /// <summary>No enabled Canvas above this one.</summary>
+        internal bool isRootCanvas => Nearest(transform.parent) == null;
 
         /// <summary>A root canvas takes it from its CanvasScaler (computed now), else 1; nested ones share the root's.</summary>
         public float scaleFactor
         {
             get
             {
-                if (!isRootCanvas) return rootCanvas.scaleFactor;
+                Canvas above = Nearest(transform.parent);
+                if (above != null) return above.scaleFactor;
                 var scaler = gameObject.GetComponent<CanvasScaler>();
                 return scaler != null && scaler.enabled ? scaler.ComputeScaleFactor() : 1f;
             }

@@ -8,28 +8,13 @@ namespace UnityEngine
         public bool interactable { get; set; } = true;
         public bool blocksRaycasts { get; set; } = true;
 
-        /// <summary>False when an enabled group on t or above blocks no raycasts.</summary>
-        internal static bool GroupBlocksRaycasts(Transform t)
-        {
-            bool result = true;
-            Walk(t, g => result = g.blocksRaycasts);
-            return result;
-        }
-
-        /// <summary>False when an enabled group on t or above is not interactable.</summary>
-        internal static bool GroupInteractable(Transform t)
-        {
-            bool result = true;
-            Walk(t, g => result = g.interactable);
-            return result;
-        }
-
-        /// <summary>Visits the enabled groups from t upward; stops when visit returns false.</summary>
-        static void Walk(Transform t, System.Func<CanvasGroup, bool> visit)
+        /// <summary>False when an enabled group on t or above has the flag off (blocksRaycasts, interactable).</summary>
+        internal static bool GroupsAllow(Transform t, System.Func<CanvasGroup, bool> flag)
         {
             for (; t != null; t = t.parent)
                 foreach (Component c in t.gameObject.components)
-                    if (c is CanvasGroup g && g.IsAlive && g.enabled && !visit(g)) return;
+                    if (c is CanvasGroup g && g.IsAlive && g.enabled && !flag(g)) return false;
+            return true;
         }
     }
 

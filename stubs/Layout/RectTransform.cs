@@ -51,8 +51,6 @@ namespace UnityEngine
             z = local.z;
         }
 
-        static float Div(float a, float b) => b == 0f ? 0f : a / b;
-
         Vector2 ParentSize => parent is RectTransform p ? p.rect.size : Vector2.zero;
 
         // A root canvas's values are driven (setting them has no lasting effect).

@@ -50,7 +50,7 @@ namespace UnityEngine
                             if (!OnScreen(cam, b.min, b.max, screen)) continue;
                             world.Add((sr.sortingOrder, $"sprite {go.name} at {Point(cam, go.transform.position)}"));
                         }
-                        else if (comp is TextMeshPro tmp && tmp.IsAlive && tmp.enabled && tmp.color.a > 0f && ParentCanvas(go.transform, true) == null)
+                        else if (comp is TextMeshPro tmp && tmp.IsAlive && tmp.enabled && tmp.color.a > 0f && Canvas.Nearest(go.transform) == null)
                         {
                             string s = Shown(tmp);
                             if (s.Length == 0 || !OnScreen(cam, go.transform.position, go.transform.position, screen)) continue;
@@ -127,16 +127,6 @@ namespace UnityEngine
             RectMask2D r = go.GetComponent<RectMask2D>();
             Mask m = go.GetComponent<Mask>();
             return (r != null && r.enabled) || (m != null && m.enabled);
-        }
-
-        static Canvas ParentCanvas(Transform t, bool includeSelf = false)
-        {
-            for (Transform p = includeSelf ? t : t.parent; p != null; p = p.parent)
-            {
-                Canvas c = p.GetComponent<Canvas>();
-                if (c != null && c.isActiveAndEnabled) return c;
-            }
-            return null;
         }
 
         /// <summary>Screen rect of a RectTransform: its world corners (overlay canvases: world units are screen pixels).</summary>

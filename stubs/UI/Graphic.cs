@@ -34,20 +34,6 @@ namespace UnityEngine.UI
 
         public CanvasRenderer canvasRenderer => GetComponent<CanvasRenderer>();
 
-        /// <summary>The nearest active and enabled Canvas on this object or up the hierarchy.</summary>
-        internal Canvas canvas
-        {
-            get
-            {
-                for (Transform t = transform; t != null; t = t.parent)
-                {
-                    var c = t.GetComponent<Canvas>();
-                    if (c != null && c.isActiveAndEnabled) return c;
-                }
-                return null;
-            }
-        }
-
         internal static IEnumerable<Transform> DepthFirst(Transform root)
         {
             yield return root;

@@ -23,8 +23,8 @@ namespace UnityEngine.UI
                 Graphic g = t.GetComponent<Graphic>();
                 if (g == null || !g.isActiveAndEnabled) continue;
                 int d = depth++;
-                if (g.canvas != c || !g.raycastTarget) continue;
-                if (!Contains(g.rectTransform, sp) || !CanvasGroup.GroupBlocksRaycasts(g.transform) || Clipped(g.transform, sp)) continue;
+                if (Canvas.Nearest(g.transform) != c || !g.raycastTarget) continue;
+                if (!Contains(g.rectTransform, sp) || !CanvasGroup.GroupsAllow(g.transform, x => x.blocksRaycasts) || Clipped(g.transform, sp)) continue;
                 resultAppendList.Add(new RaycastResult { gameObject = g.gameObject, sortingOrder = c.sortingOrder, renderOrder = renderOrder, depth = d });
             }
         }

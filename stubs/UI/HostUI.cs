@@ -17,7 +17,7 @@ namespace UnityEngine
             int bestScore = -1;
             foreach (GameObject go in Objects)
             {
-                if (go.name != name || !go.activeInHierarchy || !(go.transform is RectTransform) || LiveCanvas(go) == null) continue;
+                if (go.name != name || !go.activeInHierarchy || !(go.transform is RectTransform) || Canvas.Nearest(go.transform) == null) continue;
                 int score = 0;
                 if (go.GetComponent<Selectable>() != null) score += 2;
                 if (go.GetComponent<Graphic>() != null) score += 1;
@@ -26,16 +26,6 @@ namespace UnityEngine
                 if (score > bestScore) { best = go; bestScore = score; }
             }
             return best;
-        }
-
-        static Canvas LiveCanvas(GameObject go)
-        {
-            for (Transform t = go.transform; t != null; t = t.parent)
-            {
-                Canvas c = t.GetComponent<Canvas>();
-                if (c != null && c.isActiveAndEnabled) return c;
-            }
-            return null;
         }
 
         static bool IsChildOfOrSelf(Transform t, Transform ancestor)

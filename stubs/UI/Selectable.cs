@@ -64,7 +64,7 @@ namespace UnityEngine.UI
         }
 
         /// <summary>Interactable and allowed by every enabled CanvasGroup up the hierarchy.</summary>
-        public virtual bool IsInteractable() => m_Interactable && CanvasGroup.GroupInteractable(transform);
+        public virtual bool IsInteractable() => m_Interactable && CanvasGroup.GroupsAllow(transform, g => g.interactable);
 
         /// <summary>A move event: selects the explicit navigation target in that direction if it is active.</summary>
         internal void Move(Vector2 dir)
