@@ -351,10 +351,11 @@ namespace LordaTix.Tests
             Assert.True(low.y - half >= sy && high.y + half <= rack[0].y, $"board y {low.y}..{high.y} under rack {rack[0].y}");
             Assert.True(Mathf.Abs((low.x + high.x) / 2f - (sx + sw / 2f)) < 2f);
             Assert.True(rack[1].y <= score[0].y + 1f && score[1].y <= sy + sh + 1f && score[0].x >= sx);
-            // The pending tile (0.95 x 0.92 world units) shows whole between the safe area's bottom and the board's frame.
-            Vector3 pending = Object.FindAnyObjectByType<PendingTileView>().WorldPosition - new Vector3(0f, 0.95f * 0.92f / 2f, 0f);
+            // The pending tile (its 0.95 cell at the tiles' 0.92 scale) shows whole between the safe area's bottom and the board's frame.
+            float tile = 0.95f * 0.92f;
+            Vector3 pending = Object.FindAnyObjectByType<PendingTileView>().WorldPosition - new Vector3(0f, tile / 2f, 0f);
             Assert.True(Camera.main.WorldToScreenPoint(pending).y >= sy, $"pending tile bottom {pending.y}");
-            Assert.True(pending.y + 0.95f * 0.92f <= Board.transform.position.y - Board.OuterFrameHeight / 2f, $"pending tile top {pending.y}");
+            Assert.True(pending.y + tile <= Board.transform.position.y - Board.OuterFrameHeight / 2f, $"pending tile top {pending.y}");
         }
 
         [Fact]
