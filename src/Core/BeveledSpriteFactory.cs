@@ -42,35 +42,35 @@ namespace LordaTix.Core
 
         public static void ForceClearCache()
         {
-            // Destroying the texture frees its GPU memory. The field is then nulled so the next
-            // getter call rebuilds it.
-            if (beveledSprite != null) { Object.Destroy(beveledSprite.texture); beveledSprite = null; }
-            if (boardSlotSprite != null) { Object.Destroy(boardSlotSprite.texture); boardSlotSprite = null; }
-            if (shadowSprite != null) { Object.Destroy(shadowSprite.texture); shadowSprite = null; }
-            if (roundedPanelSprite != null) { Object.Destroy(roundedPanelSprite.texture); roundedPanelSprite = null; }
-            if (softGlowSprite != null) { Object.Destroy(softGlowSprite.texture); softGlowSprite = null; }
-            if (verticalBeamSprite != null) { Object.Destroy(verticalBeamSprite.texture); verticalBeamSprite = null; }
-            if (stoneSprite != null) { Object.Destroy(stoneSprite.texture); stoneSprite = null; }
-            if (engravedFrameSprite != null) { Object.Destroy(engravedFrameSprite.texture); engravedFrameSprite = null; }
-            if (boardGridSprite != null) { Object.Destroy(boardGridSprite.texture); boardGridSprite = null; }
-            if (boardInnerShadowSprite != null) { Object.Destroy(boardInnerShadowSprite.texture); boardInnerShadowSprite = null; }
-            if (frameOutlineSprite != null) { Object.Destroy(frameOutlineSprite.texture); frameOutlineSprite = null; }
-            if (sceneVignetteSprite != null) { Object.Destroy(sceneVignetteSprite.texture); sceneVignetteSprite = null; }
-            if (flatTileSprite != null) { Object.Destroy(flatTileSprite.texture); flatTileSprite = null; }
-            if (flatDarkSlotSprite != null) { Object.Destroy(flatDarkSlotSprite.texture); flatDarkSlotSprite = null; }
-            if (dashedOutlineSprite != null) { Object.Destroy(dashedOutlineSprite.texture); dashedOutlineSprite = null; }
-            if (filledCircleSprite != null) { Object.Destroy(filledCircleSprite.texture); filledCircleSprite = null; }
-            if (trianglePointerSprite != null) { Object.Destroy(trianglePointerSprite.texture); trianglePointerSprite = null; }
-            if (ringOutlineSprite != null) { Object.Destroy(ringOutlineSprite.texture); ringOutlineSprite = null; }
-            if (heatGaugeSprite != null) { Object.Destroy(heatGaugeSprite.texture); heatGaugeSprite = null; }
-            if (heatGradientBarSprite != null) { Object.Destroy(heatGradientBarSprite.texture); heatGradientBarSprite = null; }
-            if (ruleDiagramSprite != null) { Object.Destroy(ruleDiagramSprite.texture); ruleDiagramSprite = null; }
-            if (creamGradientSprite != null) { Object.Destroy(creamGradientSprite.texture); creamGradientSprite = null; }
-            if (innerTopShadowSprite != null) { Object.Destroy(innerTopShadowSprite.texture); innerTopShadowSprite = null; }
-            if (softDropShadowSprite != null) { Object.Destroy(softDropShadowSprite.texture); softDropShadowSprite = null; }
-            if (topHighlightStripSprite != null) { Object.Destroy(topHighlightStripSprite.texture); topHighlightStripSprite = null; }
-            if (solidSquareSprite != null) { Object.Destroy(solidSquareSprite.texture); solidSquareSprite = null; }
-            if (raisedFlatTileSprite != null) { Object.Destroy(raisedFlatTileSprite.texture); raisedFlatTileSprite = null; }
+            // Destroying the texture frees its GPU memory, and the sprite is destroyed with it.
+            // The field is then nulled so the next getter call rebuilds it.
+            if (beveledSprite != null) { Object.Destroy(beveledSprite.texture); Object.Destroy(beveledSprite); beveledSprite = null; }
+            if (boardSlotSprite != null) { Object.Destroy(boardSlotSprite.texture); Object.Destroy(boardSlotSprite); boardSlotSprite = null; }
+            if (shadowSprite != null) { Object.Destroy(shadowSprite.texture); Object.Destroy(shadowSprite); shadowSprite = null; }
+            if (roundedPanelSprite != null) { Object.Destroy(roundedPanelSprite.texture); Object.Destroy(roundedPanelSprite); roundedPanelSprite = null; }
+            if (softGlowSprite != null) { Object.Destroy(softGlowSprite.texture); Object.Destroy(softGlowSprite); softGlowSprite = null; }
+            if (verticalBeamSprite != null) { Object.Destroy(verticalBeamSprite.texture); Object.Destroy(verticalBeamSprite); verticalBeamSprite = null; }
+            if (stoneSprite != null) { Object.Destroy(stoneSprite.texture); Object.Destroy(stoneSprite); stoneSprite = null; }
+            if (engravedFrameSprite != null) { Object.Destroy(engravedFrameSprite.texture); Object.Destroy(engravedFrameSprite); engravedFrameSprite = null; }
+            if (boardGridSprite != null) { Object.Destroy(boardGridSprite.texture); Object.Destroy(boardGridSprite); boardGridSprite = null; }
+            if (boardInnerShadowSprite != null) { Object.Destroy(boardInnerShadowSprite.texture); Object.Destroy(boardInnerShadowSprite); boardInnerShadowSprite = null; }
+            if (frameOutlineSprite != null) { Object.Destroy(frameOutlineSprite.texture); Object.Destroy(frameOutlineSprite); frameOutlineSprite = null; }
+            if (sceneVignetteSprite != null) { Object.Destroy(sceneVignetteSprite.texture); Object.Destroy(sceneVignetteSprite); sceneVignetteSprite = null; }
+            if (flatTileSprite != null) { Object.Destroy(flatTileSprite.texture); Object.Destroy(flatTileSprite); flatTileSprite = null; }
+            if (flatDarkSlotSprite != null) { Object.Destroy(flatDarkSlotSprite.texture); Object.Destroy(flatDarkSlotSprite); flatDarkSlotSprite = null; }
+            if (dashedOutlineSprite != null) { Object.Destroy(dashedOutlineSprite.texture); Object.Destroy(dashedOutlineSprite); dashedOutlineSprite = null; }
+            if (filledCircleSprite != null) { Object.Destroy(filledCircleSprite.texture); Object.Destroy(filledCircleSprite); filledCircleSprite = null; }
+            if (trianglePointerSprite != null) { Object.Destroy(trianglePointerSprite.texture); Object.Destroy(trianglePointerSprite); trianglePointerSprite = null; }
+            if (ringOutlineSprite != null) { Object.Destroy(ringOutlineSprite.texture); Object.Destroy(ringOutlineSprite); ringOutlineSprite = null; }
+            if (heatGaugeSprite != null) { Object.Destroy(heatGaugeSprite.texture); Object.Destroy(heatGaugeSprite); heatGaugeSprite = null; }
+            if (heatGradientBarSprite != null) { Object.Destroy(heatGradientBarSprite.texture); Object.Destroy(heatGradientBarSprite); heatGradientBarSprite = null; }
+            if (ruleDiagramSprite != null) { Object.Destroy(ruleDiagramSprite.texture); Object.Destroy(ruleDiagramSprite); ruleDiagramSprite = null; }
+            if (creamGradientSprite != null) { Object.Destroy(creamGradientSprite.texture); Object.Destroy(creamGradientSprite); creamGradientSprite = null; }
+            if (innerTopShadowSprite != null) { Object.Destroy(innerTopShadowSprite.texture); Object.Destroy(innerTopShadowSprite); innerTopShadowSprite = null; }
+            if (softDropShadowSprite != null) { Object.Destroy(softDropShadowSprite.texture); Object.Destroy(softDropShadowSprite); softDropShadowSprite = null; }
+            if (topHighlightStripSprite != null) { Object.Destroy(topHighlightStripSprite.texture); Object.Destroy(topHighlightStripSprite); topHighlightStripSprite = null; }
+            if (solidSquareSprite != null) { Object.Destroy(solidSquareSprite.texture); Object.Destroy(solidSquareSprite); solidSquareSprite = null; }
+            if (raisedFlatTileSprite != null) { Object.Destroy(raisedFlatTileSprite.texture); Object.Destroy(raisedFlatTileSprite); raisedFlatTileSprite = null; }
         }
 
         /// <summary>
@@ -299,7 +299,8 @@ namespace LordaTix.Core
                 128f,
                 0,
                 SpriteMeshType.FullRect,
-                new Vector4(cornerRadius, cornerRadius, cornerRadius, cornerRadius));
+                // Each border spans the 8 px padding and the corner arc, so slicing keeps the arcs whole.
+                new Vector4(cornerRadius + 8f, cornerRadius + 8f, cornerRadius + 8f, cornerRadius + 8f));
             return roundedPanelSprite;
         }
 
@@ -524,7 +525,7 @@ namespace LordaTix.Core
                     float distance = Mathf.Min(distanceX, distanceY);
                     // Alpha is 1 within 0.35 px of a line and 0 beyond 1.15 px, which gives lines
                     // about 2 px wide.
-                    float alpha = 1f - Mathf.SmoothStep(0.35f, 1.15f, distance);
+                    float alpha = 1f - Mathf.SmoothStep(0f, 1f, Mathf.Clamp01((distance - 0.35f) / 0.8f));
                     // Fully clear pixels keep the grid RGB at alpha 0, so bilinear filtering does
                     // not blend toward black at line edges.
                     pixels[y * width + x] = alpha <= 0f

@@ -107,7 +107,10 @@ namespace LordaTix.Core
                     queriedDpi = ResponsiveDevicePreference.IsTabletPreset ? 284.444458f : 445.685547f;
             }
 #endif
+#if !UNITY_EDITOR
+            // A preview override is honoured in the editor only; a device build classifies itself.
             editorOverride = ResponsivePreviewOverride.Auto;
+#endif
 
             return Evaluate(
                 Screen.width,

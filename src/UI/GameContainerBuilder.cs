@@ -13,6 +13,7 @@ namespace LordaTix.UI
         private RectTransform containerRect;
         private Canvas canvas;
         private Rect lastSafeArea;
+        private float lastScaleFactor;
 
         private void Awake()
         {
@@ -25,9 +26,9 @@ namespace LordaTix.UI
 
         private void Update()
         {
-            // Safe area can change at runtime, for example on rotation, so the layout is rebuilt
-            // whenever it differs from the last one applied.
-            if (Screen.safeArea != lastSafeArea)
+            // Safe area and canvas scale can change at runtime, for example on rotation, so the
+            // layout is rebuilt whenever either differs from the last one applied.
+            if (Screen.safeArea != lastSafeArea || canvas.scaleFactor != lastScaleFactor)
                 ApplyLayout();
         }
 
@@ -64,6 +65,7 @@ namespace LordaTix.UI
 
             Rect safeArea = Screen.safeArea;
             lastSafeArea = safeArea;
+            lastScaleFactor = canvas.scaleFactor;
 
             float scale = canvas.scaleFactor;
             // Guards against division by zero when the Canvas has not reported a scale yet.

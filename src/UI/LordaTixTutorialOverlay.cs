@@ -99,7 +99,7 @@ namespace LordaTix.UI
         private RectTransform rackDiagram, adjacencyDiagram, clearDiagram, heatDiagram;
         private DemoTile rackDemoTile, validCandidate, invalidCandidate;
         private DemoTile clearTarget, clearSurvivor;
-        private RectTransform clearTargetRing, plusOneBadge;
+        private RectTransform clearTargetRing, plusOneBadge, rackHalo;
         private TextMeshProUGUI survivorLabel;
         private RectTransform tenthCounterDot;
         private readonly List<DemoTile> clearGroup = new List<DemoTile>();
@@ -278,9 +278,9 @@ namespace LordaTix.UI
         private void BuildRackDiagram()
         {
             rackDemoTile = BuildDemoTile(rackDiagram, "CurrentHeat_2", 2, new Vector2(-210f, 12f), 132f);
-            var halo = MakeRect("PulseHalo", rackDemoTile.root, new Vector2(.5f, .5f), new Vector2(.5f, .5f), new Vector2(.5f, .5f), new Vector2(154f, 154f), Vector2.zero);
-            // Draw the halo behind the tile face, since it is a child of the tile.
-            halo.SetAsFirstSibling();
+            var halo = rackHalo = MakeRect("PulseHalo", rackDiagram, new Vector2(.5f, .5f), new Vector2(.5f, .5f), new Vector2(.5f, .5f), new Vector2(154f, 154f), rackDemoTile.root.anchoredPosition);
+            // A child draws over its parent's face, so the halo is the tile's sibling, just behind it.
+            halo.SetSiblingIndex(rackDemoTile.root.GetSiblingIndex());
             var haloImage = halo.gameObject.AddComponent<Image>();
             haloImage.sprite = BeveledSpriteFactory.CreateSoftGlowSprite();
             var heatColor = HeatTile.HeatColor(2);
@@ -691,6 +691,7 @@ namespace LordaTix.UI
                     int pendingHeat = mgr != null && mgr.Pending != null ? mgr.Pending.heat : rackDemoTile.heat;
                     if (pendingHeat != rackDemoTile.heat) SetDemoTileHeat(rackDemoTile, pendingHeat);
                     rackDemoTile.root.localScale = Vector3.one * demoScale;
+                    if (rackHalo != null) rackHalo.localScale = rackDemoTile.root.localScale;
                 }
                 else if (target == StageTarget.Adjacency)
                 {

@@ -52,6 +52,10 @@ namespace LordaTix.UI
             _lastBalance = CoinWallet.Balance;
             if (targetTheme != null)
                 _fillCoroutine = StartCoroutine(AnimateFill(0f, GetProgress(_lastBalance), 0.6f));
+            // A balance already in the almost-there range pulses the swatch from the start.
+            bool isAlmostThere = targetTheme != null && GetProgress(_lastBalance) >= 0.75f && _lastBalance < targetTheme.coinPrice;
+            if (isAlmostThere && _pulseCoroutine == null)
+                _pulseCoroutine = StartCoroutine(PulseSwatch());
         }
 
         void OnEnable()
@@ -59,11 +63,23 @@ namespace LordaTix.UI
             // Subscribing in OnEnable and unsubscribing in OnDisable keeps the static event from
             // holding a reference to a disabled or destroyed banner.
             CoinWallet.OnBalanceChanged += OnBalanceChanged;
+            if (museum == null)
+                return;
+            // A gain label cut short by a disable is removed, and coins earned or spent while
+            // disabled are caught up without counting as a gain.
+            for (int i = 0; i < transform.childCount; i++)
+                if (transform.GetChild(i).name == "CoinGain") Destroy(transform.GetChild(i).gameObject);
+            _lastBalance = CoinWallet.Balance;
+            OnBalanceChanged(_lastBalance);
         }
 
         void OnDisable()
         {
             CoinWallet.OnBalanceChanged -= OnBalanceChanged;
+            // Disabling stops the pulse, so it is cleared here and started again on enable.
+            _pulseCoroutine = null;
+            if (swatchImage != null)
+                swatchImage.transform.localScale = Vector3.one;
         }
 
         void OnBalanceChanged(int balance)
@@ -107,9 +123,10 @@ namespace LordaTix.UI
 
         void BuildUI(RectTransform parent)
         {
-            // The ?? operator on Unity objects ignores Unity's overloaded null check. It works
-            // here only because GetComponent returns true null when the component is missing.
-            var pr = gameObject.GetComponent<RectTransform>() ?? gameObject.AddComponent<RectTransform>();
+            // An explicit null check, because in the editor GetComponent returns a fake null
+            // object that the ?? operator would take for a component.
+            var pr = gameObject.GetComponent<RectTransform>();
+            if (pr == null) pr = gameObject.AddComponent<RectTransform>();
             pr.SetParent(parent, false);
             pr.anchorMin = new Vector2(0.5f, 0.5f);
             pr.anchorMax = new Vector2(0.5f, 0.5f);
@@ -413,7 +430,7 @@ namespace LordaTix.UI
             }
 
             // If the banner is disabled mid-animation, the coroutine stops and this label is left
-            // behind.
+            // behind until OnEnable removes it.
             Destroy(go);
         }
 

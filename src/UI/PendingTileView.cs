@@ -19,6 +19,7 @@ namespace LordaTix.UI
 
         private LordaTixManager mgr;
         private HeatTileView tileView;
+        private System.Action runStartedHandler;
 
         /// <summary>The tile currently shown in the pending slot (null until a run begins).</summary>
         public HeatTile Pending => mgr != null ? mgr.Pending : null;
@@ -34,7 +35,7 @@ namespace LordaTix.UI
             mgr.OnTileGenerated += HandleGenerated;
             // Run start reuses the generation handler with the manager's current pending tile, so
             // the slot refreshes even if no generation event fires then.
-            mgr.OnRunStarted += () => HandleGenerated(mgr.Pending);
+            mgr.OnRunStarted += runStartedHandler = () => HandleGenerated(mgr.Pending);
         }
 
         private void OnDestroy()
@@ -42,6 +43,7 @@ namespace LordaTix.UI
             // OnDestroy can run without Initialize having been called, leaving mgr null.
             if (mgr == null) { return; }
             mgr.OnTileGenerated -= HandleGenerated;
+            mgr.OnRunStarted -= runStartedHandler;
         }
 
         private void BuildVisuals()

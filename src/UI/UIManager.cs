@@ -463,7 +463,7 @@ namespace LordaTix.UI
                 const float startAngle = Mathf.PI;
                 const float endAngle   = 0f;
                 // The angle sweeps from pi to 0 across the top half of the circle, matching the
-                // Radial180 fill that starts at the left edge.
+                // Radial180 fill centred on the bottom edge, which starts at the left.
                 float angle = Mathf.Lerp(startAngle, endAngle, normalized);
                 Vector2 offset = new Vector2(Mathf.Cos(angle) * heatNeedleRadius,
                                              Mathf.Sin(angle) * heatNeedleRadius);
@@ -890,7 +890,7 @@ namespace LordaTix.UI
             heatGaugeFill.color = Color.white;
             heatGaugeFill.type = Image.Type.Filled;
             heatGaugeFill.fillMethod = Image.FillMethod.Radial180;
-            heatGaugeFill.fillOrigin = (int)Image.Origin180.Left;
+            heatGaugeFill.fillOrigin = (int)Image.Origin180.Bottom;
             heatGaugeFill.fillClockwise = true;
             heatGaugeFill.fillAmount = 0.5f;
             heatGaugeFill.preserveAspect = true;

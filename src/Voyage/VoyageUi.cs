@@ -127,7 +127,10 @@ namespace LordaTix.Voyage
         public static void Size(RectTransform rt, float height, float width = -1)
         {
             // An existing LayoutElement is reused, so calling Size twice only updates the values.
-            var element = rt.GetComponent<LayoutElement>() ?? rt.gameObject.AddComponent<LayoutElement>();
+            // Compared with == null, because in the editor a missing component is a fake null
+            // object that ?? would keep.
+            var element = rt.GetComponent<LayoutElement>();
+            if (element == null) element = rt.gameObject.AddComponent<LayoutElement>();
             element.minHeight = height;
             element.preferredHeight = height;
             // A negative width leaves the width to the parent layout; a width of zero or more

@@ -276,6 +276,17 @@ namespace LordaTix.Tests
         }
 
         [Fact]
+        public void BoardGridOverlayLinesAreTwoPixelsWideAndNearlyOpaque()
+        {
+            TestHost.Bare();
+            Texture2D grid = BeveledSpriteFactory.CreateBoardGridOverlaySprite(5, 5, 1f).texture;
+            Color[] pixels = grid.GetPixels();
+            // Rows 63 and 64 lie half a pixel either side of the line between the first two cell rows.
+            Assert.True(pixels[64 * grid.width + 32].a > 0.7f && pixels[63 * grid.width + 32].a > 0.7f);
+            Assert.Equal(0f, pixels[65 * grid.width + 32].a);
+        }
+
+        [Fact]
         public void LayoutAssetIsAppliedAtGameplayStartAndCapturedBack()
         {
             TestHost.Bare();

@@ -407,12 +407,19 @@ namespace LordaTix.Tests
             RectTransform canvas = BareCanvas();
             var museum = new GameObject("Museum").AddComponent<LordaTixMuseum>();
             museum.Initialize();
-            new GameObject("Banner").AddComponent<NextUnlockBanner>().Initialize(museum, canvas);
+            var banner = new GameObject("Banner").AddComponent<NextUnlockBanner>();
+            banner.Initialize(museum, canvas);
             Host.Step();
             Assert.True(Shows("\"0 / "));
             CoinWallet.Add(40);
             Host.Step(2);
             Assert.True(Shows("\"40 / ") && Shows("\"+40\""));
+            // Coins earned while the banner is hidden show on its return, and not as a gain.
+            banner.gameObject.SetActive(false);
+            CoinWallet.Add(60);
+            banner.gameObject.SetActive(true);
+            Host.Step(2);
+            Assert.True(Shows("\"100 / ") && !Shows("\"+"));
             CoinWallet.Add(1000000);
             Host.Step(2);
             Assert.True(Shows("READY TO UNLOCK!"));
@@ -450,6 +457,10 @@ namespace LordaTix.Tests
             Assert.False(child.GetComponent<SafeAreaPanel>().enabled);
             Assert.Equal(new Vector2(0f, 260f), container.offsetMin);
             Assert.Equal(new Vector2(0f, -60f), container.offsetMax);
+            // The same safe area under a scaler that doubles the canvas scale halves the insets.
+            canvas.GetComponent<UnityEngine.UI.CanvasScaler>().referenceResolution = new Vector2(540f, 960f);
+            Host.Step();
+            Assert.Equal(new Vector2(0f, 230f), container.offsetMin);
             Host.SetSafeArea(new Rect(0f, 0f, 1080f, 1920f));
             Host.Step();
             Assert.Equal(new Vector2(0f, 200f), container.offsetMin);
