@@ -691,7 +691,7 @@ namespace LordaTix.UI
                     int pendingHeat = mgr != null && mgr.Pending != null ? mgr.Pending.heat : rackDemoTile.heat;
                     if (pendingHeat != rackDemoTile.heat) SetDemoTileHeat(rackDemoTile, pendingHeat);
                     rackDemoTile.root.localScale = Vector3.one * demoScale;
-                    if (rackHalo != null) rackHalo.localScale = rackDemoTile.root.localScale;
+                    rackHalo.localScale = rackDemoTile.root.localScale;
                 }
                 else if (target == StageTarget.Adjacency)
                 {
