@@ -96,16 +96,16 @@ namespace LordaTix.Core
         private List<Vector2Int> FloodSameHeat(int startX, int startY, bool[,] visited)
         {
             int heat = cells[startX, startY].heat;
-            // Despite its name this is a FIFO queue, so the fill is breadth-first and cells are
-            // listed in distance order from the start.
-            var stack = new Queue<Vector2Int>();
-            stack.Enqueue(new Vector2Int(startX, startY));
+            // This is a FIFO queue, so the fill is breadth-first and cells are listed in distance
+            // order from the start.
+            var queue = new Queue<Vector2Int>();
+            queue.Enqueue(new Vector2Int(startX, startY));
             visited[startX, startY] = true;
 
             var region = new List<Vector2Int>();
-            while (stack.Count > 0)
+            while (queue.Count > 0)
             {
-                var c = stack.Dequeue();
+                var c = queue.Dequeue();
                 region.Add(c);
                 foreach (var (nx, ny) in Neighbours(c.x, c.y))
                 {
@@ -115,7 +115,7 @@ namespace LordaTix.Core
                     // Cells are marked when enqueued rather than when dequeued, so no cell is
                     // added to a region twice.
                     visited[nx, ny] = true;
-                    stack.Enqueue(new Vector2Int(nx, ny));
+                    queue.Enqueue(new Vector2Int(nx, ny));
                 }
             }
             return region;
