@@ -34,7 +34,7 @@ namespace LordaTix.Data
         public Color Tint() => HeatColor(heat);
 
         // Palette: blue / teal / yellow / orange / red.
-        public static Color HeatColor(int h) => Mathf.Clamp(h, 1, MaxHeat) switch
+        public static Color HeatColor(int h) => Mathf.Clamp(h, MinHeat, MaxHeat) switch
         {
             1 => new Color32(0x4F, 0xA8, 0xE0, 0xFF),
             2 => new Color32(0x6F, 0xC9, 0xB9, 0xFF),
@@ -45,7 +45,7 @@ namespace LordaTix.Data
         };
 
         // Inscription color: a deep ink shade of the tile color.
-        public static Color HeatNumberColor(int h) => Mathf.Clamp(h, 1, MaxHeat) switch
+        public static Color HeatNumberColor(int h) => Mathf.Clamp(h, MinHeat, MaxHeat) switch
         {
             1 => new Color32(0x2D, 0x6A, 0x95, 0xFF),
             2 => new Color32(0x3F, 0x84, 0x78, 0xFF),
