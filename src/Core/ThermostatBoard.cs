@@ -129,7 +129,7 @@ namespace LordaTix.Core
                     var t = cells[x, y];
                     // Heat is capped at 5; this can create neighbours more than 1 apart, which
                     // CanPlace checks only for new tiles.
-                    if (t != null) t.heat = Mathf.Min(5, t.heat + 1);
+                    if (t != null) t.heat = Mathf.Min(HeatTile.MaxHeat, t.heat + 1);
                 }
         }
 
@@ -138,7 +138,7 @@ namespace LordaTix.Core
         /// </summary>
         public bool IsLossLocked()
         {
-            for (int heat = 1; heat <= 5; heat++)
+            for (int heat = HeatTile.MinHeat; heat <= HeatTile.MaxHeat; heat++)
                 for (int x = 0; x < Width; x++)
                     for (int y = 0; y < Height; y++)
                         if (CanPlace(heat, x, y)) return false;
