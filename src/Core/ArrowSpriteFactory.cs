@@ -43,7 +43,7 @@ namespace LordaTix.Core
             // shaft half width 0.08, head base half width 0.22.
             float headBottom = 140.8f;
             float headTop = 235.52f;
-            float stemHalf = 56.32f;
+            float headBaseHalf = 56.32f;
             float shaftTop = 30.72f;
             float shaftHalf = 20.48f;
 
@@ -61,7 +61,7 @@ namespace LordaTix.Core
                         float t = (y - headBottom) / (headTop - headBottom); // 0 at bottom, 1 at tip
                         // Width narrows linearly: halfway up the head the half width is 28.16
                         // pixels.
-                        float halfWidth = Mathf.Lerp(stemHalf, 0f, t);
+                        float halfWidth = Mathf.Lerp(headBaseHalf, 0f, t);
                         inHead = Mathf.Abs(dx) <= halfWidth;
                     }
 
