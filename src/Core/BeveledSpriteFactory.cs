@@ -760,8 +760,6 @@ namespace LordaTix.Core
             Vector3 halfWay = new Vector3( 0.6f,  -0.5f, 0.28f).normalized;
             Vector3 halfWU  = (lightL + Vector3.forward).normalized;
 
-            const float PI = 3.14159265f;
-
             for (int y = 0; y < size; y++)
             {
                 for (int x = 0; x < size; x++)
@@ -831,7 +829,7 @@ namespace LordaTix.Core
                     float corridorPeak = 1f - Mathf.SmoothStep(0f, 1f, corridorN);
                     // The sine bump peaks midway across the seam band and adds up to 0.36, a lit
                     // lip beside the dark groove.
-                    float corridorVel = Mathf.Clamp01(Mathf.Sin(corridorN * PI)) * 0.36f;
+                    float corridorVel = Mathf.Clamp01(Mathf.Sin(corridorN * Mathf.PI)) * 0.36f;
                     intensity += corridorVel * (1f - corridorPeak);
                     intensity = Mathf.Lerp(intensity, 0.02f, corridorPeak * 0.96f);
 
