@@ -753,12 +753,12 @@ namespace LordaTix.Core
             // Star points in UV space with their base intensity.
             float[] starXs = { 0.18f, 0.62f,  0.88f, 0.62f, 0.18f, 0.44f, 0.10f, 0.82f };
             float[] starYs = { 0.20f, 0.15f,  0.52f, 0.82f, 0.78f, 0.46f, 0.46f, 0.28f };
-            float[] starInt = { 0.62f, 0.46f, 0.58f, 0.44f, 0.65f, 0.50f, 0.42f, 0.67f };
+            float[] starIntensity = { 0.62f, 0.46f, 0.58f, 0.44f, 0.65f, 0.50f, 0.42f, 0.67f };
 
             // Directional light from the upper left.
-            Vector3 lightL  = new Vector3(-0.55f, 0.72f, 0.42f).normalized;
-            Vector3 halfWay = new Vector3( 0.6f,  -0.5f, 0.28f).normalized;
-            Vector3 halfWU  = (lightL + Vector3.forward).normalized;
+            Vector3 lightL            = new Vector3(-0.55f, 0.72f, 0.42f).normalized;
+            Vector3 broadHighlightDir = new Vector3( 0.6f,  -0.5f, 0.28f).normalized;
+            Vector3 halfVector        = (lightL + Vector3.forward).normalized;
 
             for (int y = 0; y < size; y++)
             {
@@ -804,11 +804,11 @@ namespace LordaTix.Core
                     float diffuse = Mathf.Max(0f, Vector3.Dot(n, lightL));
                     diffuse = Mathf.Pow(diffuse, 1.5f);
 
-                    float specular = Mathf.Max(0f, Vector3.Dot(n, halfWU));
+                    float specular = Mathf.Max(0f, Vector3.Dot(n, halfVector));
                     specular = Mathf.Pow(specular, 48f) * 0.80f;
 
                     // Broad highlight: wider specular lobe
-                    float specBroad = Mathf.Max(0f, Vector3.Dot(n, halfWay));
+                    float specBroad = Mathf.Max(0f, Vector3.Dot(n, broadHighlightDir));
                     specBroad = Mathf.Pow(specBroad, 2.2f) * 0.30f;
 
                     float rimShade = (1f - n.z) * (1f - n.z) * 0.45f;
@@ -822,15 +822,15 @@ namespace LordaTix.Core
                     // zero.
                     float foldDip = fold + ripple - 0.037f;
 
-                    float intensity = starInt[nearestIdx] + diffuse * 0.44f + specular + specBroad + foldDip - rimShade;
+                    float intensity = starIntensity[nearestIdx] + diffuse * 0.44f + specular + specBroad + foldDip - rimShade;
 
                     // Corridor between neighbouring star cells.
                     float corridorN = Mathf.Clamp01(gapCorridor / 5f);
                     float corridorPeak = 1f - Mathf.SmoothStep(0f, 1f, corridorN);
                     // The sine bump peaks midway across the seam band and adds up to 0.36, a lit
                     // lip beside the dark groove.
-                    float corridorVel = Mathf.Clamp01(Mathf.Sin(corridorN * Mathf.PI)) * 0.36f;
-                    intensity += corridorVel * (1f - corridorPeak);
+                    float corridorLip = Mathf.Clamp01(Mathf.Sin(corridorN * Mathf.PI)) * 0.36f;
+                    intensity += corridorLip * (1f - corridorPeak);
                     intensity = Mathf.Lerp(intensity, 0.02f, corridorPeak * 0.96f);
 
                     // Gaps from 5 to 11 px get a darkening of up to 0.10 that fades out, so the
