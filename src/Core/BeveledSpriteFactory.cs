@@ -514,7 +514,7 @@ namespace LordaTix.Core
             Texture2D texture = new Texture2D(width, height, TextureFormat.RGBA32, false);
             Color[] pixels = new Color[width * height];
             Color gridColor = LordaTixPalette.UiBoardGridColor;
-            Color lineColor = new Color(gridColor.r, gridColor.g, gridColor.b, 0f);
+            Color clearGridColor = new Color(gridColor.r, gridColor.g, gridColor.b, 0f);
 
             for (int y = 0; y < height; y++)
             {
@@ -529,7 +529,7 @@ namespace LordaTix.Core
                     // Fully clear pixels keep the grid RGB at alpha 0, so bilinear filtering does
                     // not blend toward black at line edges.
                     pixels[y * width + x] = alpha <= 0f
-                        ? lineColor
+                        ? clearGridColor
                         : new Color(gridColor.r, gridColor.g, gridColor.b, alpha * 0.82f);
                 }
             }
