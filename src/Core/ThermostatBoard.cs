@@ -96,16 +96,16 @@ namespace LordaTix.Core
         private List<Vector2Int> FloodSameHeat(int startX, int startY, bool[,] visited)
         {
             int heat = cells[startX, startY].heat;
-            // Despite its name this is a FIFO queue, so the fill is breadth-first and cells are
-            // listed in distance order from the start.
-            var stack = new Queue<Vector2Int>();
-            stack.Enqueue(new Vector2Int(startX, startY));
+            // This is a FIFO queue, so the fill is breadth-first and cells are listed in distance
+            // order from the start.
+            var queue = new Queue<Vector2Int>();
+            queue.Enqueue(new Vector2Int(startX, startY));
             visited[startX, startY] = true;
 
             var region = new List<Vector2Int>();
-            while (stack.Count > 0)
+            while (queue.Count > 0)
             {
-                var c = stack.Dequeue();
+                var c = queue.Dequeue();
                 region.Add(c);
                 foreach (var (nx, ny) in Neighbours(c.x, c.y))
                 {
@@ -115,7 +115,7 @@ namespace LordaTix.Core
                     // Cells are marked when enqueued rather than when dequeued, so no cell is
                     // added to a region twice.
                     visited[nx, ny] = true;
-                    stack.Enqueue(new Vector2Int(nx, ny));
+                    queue.Enqueue(new Vector2Int(nx, ny));
                 }
             }
             return region;
@@ -129,7 +129,7 @@ namespace LordaTix.Core
                     var t = cells[x, y];
                     // Heat is capped at 5; this can create neighbours more than 1 apart, which
                     // CanPlace checks only for new tiles.
-                    if (t != null) t.heat = Mathf.Min(5, t.heat + 1);
+                    if (t != null) t.heat = Mathf.Min(HeatTile.MaxHeat, t.heat + 1);
                 }
         }
 
@@ -138,7 +138,7 @@ namespace LordaTix.Core
         /// </summary>
         public bool IsLossLocked()
         {
-            for (int heat = 1; heat <= 5; heat++)
+            for (int heat = HeatTile.MinHeat; heat <= HeatTile.MaxHeat; heat++)
                 for (int x = 0; x < Width; x++)
                     for (int y = 0; y < Height; y++)
                         if (CanPlace(heat, x, y)) return false;
