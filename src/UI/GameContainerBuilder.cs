@@ -75,15 +75,15 @@ namespace LordaTix.UI
             float right = (Screen.width - safeArea.xMax) / scale;
             // Screen.safeArea has its origin at the bottom left, so yMin is the bottom inset and
             // this gap above yMax is the top inset.
-            float bottom = (Screen.height - safeArea.yMax) / scale;
+            float top = (Screen.height - safeArea.yMax) / scale;
             // Screen pixels become canvas units. For example, yMin 60 at scale 2 gives 30, plus
             // the 200 banner height, so offsetMin.y is 230.
-            float top = safeArea.yMin / scale + AdBannerHeight;
+            float bottom = safeArea.yMin / scale + AdBannerHeight;
 
-            // offsetMin.y is the bottom edge, so the value named top pushes the container up from
+            // offsetMin.y is the bottom edge, so the bottom inset pushes the container up from
             // the bottom of the screen.
-            containerRect.offsetMin = new Vector2(left, top);
-            containerRect.offsetMax = new Vector2(-right, -bottom);
+            containerRect.offsetMin = new Vector2(left, bottom);
+            containerRect.offsetMax = new Vector2(-right, -top);
         }
     }
 }
