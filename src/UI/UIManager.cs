@@ -529,17 +529,17 @@ namespace LordaTix.UI
         float AverageBoardHeat()
         {
             if (mgr == null) return 0f;
-            int sum = 0, depth = 0;
+            int sum = 0, count = 0;
             for (int x = 0; x < mgr.Board.Width; x++)
                 for (int y = 0; y < mgr.Board.Height; y++)
                 {
                     var t = mgr.Board.At(x, y);
                     if (t == null) continue;
-                    sum += t.heat; depth++;
+                    sum += t.heat; count++;
                 }
             // An empty board reports 1, the bottom of the gauge range, rather than 0 from a zero
             // division.
-            return depth > 0 ? sum / (float)depth : 1f;
+            return count > 0 ? sum / (float)count : 1f;
         }
 
         // =====================================================================
