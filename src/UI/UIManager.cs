@@ -510,17 +510,17 @@ namespace LordaTix.UI
             int graceRemaining = mgr != null ? Mathf.Clamp(mgr.ComboGraceRemaining, 0, comboGracePips.Length) : 0;
             // The grace pips show while grace turns remain or the multiplier is above 1, and hide
             // together once both are gone.
-            bool rankVisible = graceRemaining > 0 || m > 1.001f;
+            bool comboVisible = graceRemaining > 0 || m > 1.001f;
             // Pip state is rewritten only when the remaining grace or visibility changes; placing
             // a tile resets the cached grace to force a redraw.
-            if (graceRemaining == renderedComboGrace && rankVisible == renderedComboVisible) return;
+            if (graceRemaining == renderedComboGrace && comboVisible == renderedComboVisible) return;
             renderedComboGrace = graceRemaining;
-            renderedComboVisible = rankVisible;
+            renderedComboVisible = comboVisible;
             for (int i = 0; i < comboGracePips.Length; i++)
             {
                 if (comboGracePips[i] == null) continue;
                 bool active = i < graceRemaining;
-                comboGracePips[i].gameObject.SetActive(rankVisible);
+                comboGracePips[i].gameObject.SetActive(comboVisible);
                 comboGracePips[i].color = active ? new Color(HotRed.r, HotRed.g, HotRed.b, 0.88f)
                                                  : new Color(SecondaryText.r, SecondaryText.g, SecondaryText.b, 0.22f);
             }
