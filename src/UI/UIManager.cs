@@ -1852,13 +1852,13 @@ namespace LordaTix.UI
 
         void UpdateOverheatPips(int streak, int turnsToFail)
         {
-            int turnsPerPip = Mathf.Max(1, turnsToFail);
+            int clampedTurnsToFail = Mathf.Max(1, turnsToFail);
             // Pips light in proportion to how far the streak is toward failure, rounded up and
             // never below one once any streak exists. With turnsToFail 5 and streak 2, ceil(2 * 3
             // / 5) = ceil(1.2) = 2 pips. A turnsToFail of zero or less is treated as 1, which
             // lights all three pips.
             int lit = streak <= 0 ? 0
-                : Mathf.Clamp(Mathf.CeilToInt(streak * overheatPips.Length / (float)turnsPerPip),
+                : Mathf.Clamp(Mathf.CeilToInt(streak * overheatPips.Length / (float)clampedTurnsToFail),
                               1, overheatPips.Length);
 
             for (int i = 0; i < overheatPips.Length; i++)
