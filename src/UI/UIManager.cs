@@ -26,7 +26,7 @@ namespace LordaTix.UI
         HeatTileBoardView boardViewRef;
 
         // Settings popup (gear).
-        GameplaySettingsPopup settingsPopupLegacy;
+        GameplaySettingsPopup settingsPopup;
 
         // Overlay canvas.
         Canvas overlayCanvas;
@@ -148,7 +148,7 @@ namespace LordaTix.UI
         public RectTransform SafeAreaRoot => safeAreaRoot;
         public TMP_FontAsset DisplayFont => displayFont;
         public TMP_FontAsset BodyFont => modernFont;
-        public GameplaySettingsPopup SettingsPopup => settingsPopupLegacy;
+        public GameplaySettingsPopup SettingsPopup => settingsPopup;
 
         public const string GameplayBackgroundResource = "lordatix-thermal-blueprint-background-hires";
         const string GameplayBackgroundObjectName = "GameplayBackgroundArtwork";
@@ -157,7 +157,7 @@ namespace LordaTix.UI
         Camera gameplayBackgroundCamera;
         SpriteRenderer gameplayBackgroundRenderer;
 
-        public void SetSettingsPopup(GameplaySettingsPopup popup) => settingsPopupLegacy = popup;
+        public void SetSettingsPopup(GameplaySettingsPopup popup) => settingsPopup = popup;
 
         public void SetResponsiveLayoutSource(ResponsiveCameraScaler source)
         {
@@ -357,10 +357,10 @@ namespace LordaTix.UI
                 // settings never opens over those screens.
                 if (!LordaTixTutorialOverlay.IsActive
                     && !mgr.RunOver
-                    && settingsPopupLegacy != null
-                    && !settingsPopupLegacy.IsVisible)
+                    && settingsPopup != null
+                    && !settingsPopup.IsVisible)
                 {
-                    settingsPopupLegacy.Show();
+                    settingsPopup.Show();
                 }
             }
 
@@ -1106,7 +1106,7 @@ namespace LordaTix.UI
             {
                 // The tap sound is optional; the popup opens even when no audio manager exists.
                 FindAnyObjectByType<AudioManager>()?.PlayUITap();
-                settingsPopupLegacy?.Show();
+                settingsPopup?.Show();
             });
         }
 
