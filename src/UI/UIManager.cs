@@ -287,7 +287,7 @@ namespace LordaTix.UI
             runStartingBest = museum != null ? museum.BestScore : 0;
             newBestShownThisRun = false;
             ResetNewBestPresentation();
-            ResetHumanFeedbackPresentation();
+            ResetRunFeedbackPresentation();
             hasDisplayedHeat = false;
 
             // Replays the current score and pending tile so the labels and rack match the new run
@@ -1633,7 +1633,7 @@ namespace LordaTix.UI
             clearFeedbackRect.localScale = Vector3.one;
         }
 
-        void ResetHumanFeedbackPresentation()
+        void ResetRunFeedbackPresentation()
         {
             pendingClearTileCount = 0;
             pendingClearDepth = 0;
