@@ -455,7 +455,7 @@ namespace LordaTix.UI
             // Heat below 1 is lifted to 1 before mapping, so the gauge runs from heat 1 (empty,
             // needle at the left) to heat 5 (full, needle at the right). A heat of 3 gives 0.5:
             // half fill and the needle straight up.
-            float normalized = Mathf.InverseLerp(1f, 5f, Mathf.Max(heat, 1f));
+            float normalized = Mathf.InverseLerp(HeatTile.MinHeat, HeatTile.MaxHeat, Mathf.Max(heat, HeatTile.MinHeat));
             if (heatGaugeFill != null) heatGaugeFill.fillAmount = normalized;
 
             if (heatNeedleRect != null)
@@ -1297,7 +1297,7 @@ namespace LordaTix.UI
             rackActiveFill.gameObject.SetActive(false);
 
             // Tiles are indexed by heat value 1 to 5, so slot 0 of the rack arrays stays empty.
-            for (int v = 1; v <= 5; v++)
+            for (int v = HeatTile.MinHeat; v <= HeatTile.MaxHeat; v++)
             {
                 var tileGo = new GameObject($"Tile_{v}", typeof(RectTransform));
                 var tileRect = tileGo.GetComponent<RectTransform>();
@@ -1356,7 +1356,7 @@ namespace LordaTix.UI
         {
             // Any value outside 1 to 5, including 0, means no active tile: the highlight hides and
             // any arrival cue stops.
-            bool activeTile = current >= 1 && current <= 5;
+            bool activeTile = current >= HeatTile.MinHeat && current <= HeatTile.MaxHeat;
             if (rackActiveFill != null && rackActiveFillImage != null)
             {
                 rackActiveFill.gameObject.SetActive(activeTile);
@@ -1376,7 +1376,7 @@ namespace LordaTix.UI
                 ResetRackCueTransforms();
             }
 
-            for (int v = 1; v <= 5; v++)
+            for (int v = HeatTile.MinHeat; v <= HeatTile.MaxHeat; v++)
             {
                 bool isActive = v == current;
                 if (rackTileImages[v] != null)
@@ -1392,7 +1392,7 @@ namespace LordaTix.UI
 
         void SetRackHeartbeat(int heat)
         {
-            bool eligible = heat >= 1 && heat <= 5;
+            bool eligible = heat >= HeatTile.MinHeat && heat <= HeatTile.MaxHeat;
             // Keeps the existing beat running when the same heat is re-highlighted, so the pulse
             // does not restart from rest on every refresh.
             if (eligible && rackBeatRoutine != null && rackBeatingHeat == heat) return;
@@ -1405,7 +1405,7 @@ namespace LordaTix.UI
 
             // The previously beating tile is returned to unit scale, since stopping its coroutine
             // leaves it at whatever scale it had reached.
-            if (rackBeatingHeat >= 1 && rackBeatingHeat <= 5)
+            if (rackBeatingHeat >= HeatTile.MinHeat && rackBeatingHeat <= HeatTile.MaxHeat)
             {
                 RectTransform previous = rackTileRects[rackBeatingHeat];
                 if (previous != null) previous.localScale = Vector3.one;
@@ -1444,7 +1444,7 @@ namespace LordaTix.UI
 
         void PlayRackArrivalCue(int heat)
         {
-            if (heat < 1 || heat > 5 || rackActiveFill == null) return;
+            if (heat < HeatTile.MinHeat || heat > HeatTile.MaxHeat || rackActiveFill == null) return;
             if (rackCueRoutine != null) StopCoroutine(rackCueRoutine);
             // A new cue first resets the scale so an interrupted cue does not leave the fill
             // shrunk.
