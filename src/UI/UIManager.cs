@@ -26,7 +26,7 @@ namespace LordaTix.UI
         HeatTileBoardView boardViewRef;
 
         // Settings popup (gear).
-        GameplaySettingsPopup settingsPopupLegacy;
+        GameplaySettingsPopup settingsPopup;
 
         // Overlay canvas.
         Canvas overlayCanvas;
@@ -148,7 +148,7 @@ namespace LordaTix.UI
         public RectTransform SafeAreaRoot => safeAreaRoot;
         public TMP_FontAsset DisplayFont => displayFont;
         public TMP_FontAsset BodyFont => modernFont;
-        public GameplaySettingsPopup SettingsPopup => settingsPopupLegacy;
+        public GameplaySettingsPopup SettingsPopup => settingsPopup;
 
         public const string GameplayBackgroundResource = "lordatix-thermal-blueprint-background-hires";
         const string GameplayBackgroundObjectName = "GameplayBackgroundArtwork";
@@ -157,7 +157,7 @@ namespace LordaTix.UI
         Camera gameplayBackgroundCamera;
         SpriteRenderer gameplayBackgroundRenderer;
 
-        public void SetSettingsPopup(GameplaySettingsPopup popup) => settingsPopupLegacy = popup;
+        public void SetSettingsPopup(GameplaySettingsPopup popup) => settingsPopup = popup;
 
         public void SetResponsiveLayoutSource(ResponsiveCameraScaler source)
         {
@@ -287,7 +287,7 @@ namespace LordaTix.UI
             runStartingBest = museum != null ? museum.BestScore : 0;
             newBestShownThisRun = false;
             ResetNewBestPresentation();
-            ResetHumanFeedbackPresentation();
+            ResetRunFeedbackPresentation();
             hasDisplayedHeat = false;
 
             // Replays the current score and pending tile so the labels and rack match the new run
@@ -357,10 +357,10 @@ namespace LordaTix.UI
                 // settings never opens over those screens.
                 if (!LordaTixTutorialOverlay.IsActive
                     && !mgr.RunOver
-                    && settingsPopupLegacy != null
-                    && !settingsPopupLegacy.IsVisible)
+                    && settingsPopup != null
+                    && !settingsPopup.IsVisible)
                 {
-                    settingsPopupLegacy.Show();
+                    settingsPopup.Show();
                 }
             }
 
@@ -455,7 +455,7 @@ namespace LordaTix.UI
             // Heat below 1 is lifted to 1 before mapping, so the gauge runs from heat 1 (empty,
             // needle at the left) to heat 5 (full, needle at the right). A heat of 3 gives 0.5:
             // half fill and the needle straight up.
-            float normalized = Mathf.InverseLerp(1f, 5f, Mathf.Max(heat, 1f));
+            float normalized = Mathf.InverseLerp(HeatTile.MinHeat, HeatTile.MaxHeat, Mathf.Max(heat, HeatTile.MinHeat));
             if (heatGaugeFill != null) heatGaugeFill.fillAmount = normalized;
 
             if (heatNeedleRect != null)
@@ -510,17 +510,17 @@ namespace LordaTix.UI
             int graceRemaining = mgr != null ? Mathf.Clamp(mgr.ComboGraceRemaining, 0, comboGracePips.Length) : 0;
             // The grace pips show while grace turns remain or the multiplier is above 1, and hide
             // together once both are gone.
-            bool rankVisible = graceRemaining > 0 || m > 1.001f;
+            bool comboVisible = graceRemaining > 0 || m > 1.001f;
             // Pip state is rewritten only when the remaining grace or visibility changes; placing
             // a tile resets the cached grace to force a redraw.
-            if (graceRemaining == renderedComboGrace && rankVisible == renderedComboVisible) return;
+            if (graceRemaining == renderedComboGrace && comboVisible == renderedComboVisible) return;
             renderedComboGrace = graceRemaining;
-            renderedComboVisible = rankVisible;
+            renderedComboVisible = comboVisible;
             for (int i = 0; i < comboGracePips.Length; i++)
             {
                 if (comboGracePips[i] == null) continue;
                 bool active = i < graceRemaining;
-                comboGracePips[i].gameObject.SetActive(rankVisible);
+                comboGracePips[i].gameObject.SetActive(comboVisible);
                 comboGracePips[i].color = active ? new Color(HotRed.r, HotRed.g, HotRed.b, 0.88f)
                                                  : new Color(SecondaryText.r, SecondaryText.g, SecondaryText.b, 0.22f);
             }
@@ -529,17 +529,17 @@ namespace LordaTix.UI
         float AverageBoardHeat()
         {
             if (mgr == null) return 0f;
-            int sum = 0, depth = 0;
+            int sum = 0, count = 0;
             for (int x = 0; x < mgr.Board.Width; x++)
                 for (int y = 0; y < mgr.Board.Height; y++)
                 {
                     var t = mgr.Board.At(x, y);
                     if (t == null) continue;
-                    sum += t.heat; depth++;
+                    sum += t.heat; count++;
                 }
             // An empty board reports 1, the bottom of the gauge range, rather than 0 from a zero
             // division.
-            return depth > 0 ? sum / (float)depth : 1f;
+            return count > 0 ? sum / (float)count : 1f;
         }
 
         // =====================================================================
@@ -1106,7 +1106,7 @@ namespace LordaTix.UI
             {
                 // The tap sound is optional; the popup opens even when no audio manager exists.
                 FindAnyObjectByType<AudioManager>()?.PlayUITap();
-                settingsPopupLegacy?.Show();
+                settingsPopup?.Show();
             });
         }
 
@@ -1297,7 +1297,7 @@ namespace LordaTix.UI
             rackActiveFill.gameObject.SetActive(false);
 
             // Tiles are indexed by heat value 1 to 5, so slot 0 of the rack arrays stays empty.
-            for (int v = 1; v <= 5; v++)
+            for (int v = HeatTile.MinHeat; v <= HeatTile.MaxHeat; v++)
             {
                 var tileGo = new GameObject($"Tile_{v}", typeof(RectTransform));
                 var tileRect = tileGo.GetComponent<RectTransform>();
@@ -1356,7 +1356,7 @@ namespace LordaTix.UI
         {
             // Any value outside 1 to 5, including 0, means no active tile: the highlight hides and
             // any arrival cue stops.
-            bool activeTile = current >= 1 && current <= 5;
+            bool activeTile = current >= HeatTile.MinHeat && current <= HeatTile.MaxHeat;
             if (rackActiveFill != null && rackActiveFillImage != null)
             {
                 rackActiveFill.gameObject.SetActive(activeTile);
@@ -1376,7 +1376,7 @@ namespace LordaTix.UI
                 ResetRackCueTransforms();
             }
 
-            for (int v = 1; v <= 5; v++)
+            for (int v = HeatTile.MinHeat; v <= HeatTile.MaxHeat; v++)
             {
                 bool isActive = v == current;
                 if (rackTileImages[v] != null)
@@ -1392,7 +1392,7 @@ namespace LordaTix.UI
 
         void SetRackHeartbeat(int heat)
         {
-            bool eligible = heat >= 1 && heat <= 5;
+            bool eligible = heat >= HeatTile.MinHeat && heat <= HeatTile.MaxHeat;
             // Keeps the existing beat running when the same heat is re-highlighted, so the pulse
             // does not restart from rest on every refresh.
             if (eligible && rackBeatRoutine != null && rackBeatingHeat == heat) return;
@@ -1405,7 +1405,7 @@ namespace LordaTix.UI
 
             // The previously beating tile is returned to unit scale, since stopping its coroutine
             // leaves it at whatever scale it had reached.
-            if (rackBeatingHeat >= 1 && rackBeatingHeat <= 5)
+            if (rackBeatingHeat >= HeatTile.MinHeat && rackBeatingHeat <= HeatTile.MaxHeat)
             {
                 RectTransform previous = rackTileRects[rackBeatingHeat];
                 if (previous != null) previous.localScale = Vector3.one;
@@ -1444,7 +1444,7 @@ namespace LordaTix.UI
 
         void PlayRackArrivalCue(int heat)
         {
-            if (heat < 1 || heat > 5 || rackActiveFill == null) return;
+            if (heat < HeatTile.MinHeat || heat > HeatTile.MaxHeat || rackActiveFill == null) return;
             if (rackCueRoutine != null) StopCoroutine(rackCueRoutine);
             // A new cue first resets the scale so an interrupted cue does not leave the fill
             // shrunk.
@@ -1633,7 +1633,7 @@ namespace LordaTix.UI
             clearFeedbackRect.localScale = Vector3.one;
         }
 
-        void ResetHumanFeedbackPresentation()
+        void ResetRunFeedbackPresentation()
         {
             pendingClearTileCount = 0;
             pendingClearDepth = 0;
@@ -1852,13 +1852,13 @@ namespace LordaTix.UI
 
         void UpdateOverheatPips(int streak, int turnsToFail)
         {
-            int turnsPerPip = Mathf.Max(1, turnsToFail);
+            int clampedTurnsToFail = Mathf.Max(1, turnsToFail);
             // Pips light in proportion to how far the streak is toward failure, rounded up and
             // never below one once any streak exists. With turnsToFail 5 and streak 2, ceil(2 * 3
             // / 5) = ceil(1.2) = 2 pips. A turnsToFail of zero or less is treated as 1, which
             // lights all three pips.
             int lit = streak <= 0 ? 0
-                : Mathf.Clamp(Mathf.CeilToInt(streak * overheatPips.Length / (float)turnsPerPip),
+                : Mathf.Clamp(Mathf.CeilToInt(streak * overheatPips.Length / (float)clampedTurnsToFail),
                               1, overheatPips.Length);
 
             for (int i = 0; i < overheatPips.Length; i++)
