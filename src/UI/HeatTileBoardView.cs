@@ -15,7 +15,7 @@ namespace LordaTix.UI
         private ThermostatBoard board;
         private Transform boardRoot;
         private SpriteRenderer[,] cellRenderers;
-        private SpriteRenderer[,] shadowRenderers;
+        private SpriteRenderer[,] underFillRenderers;
         private TextMeshPro[,] cellNumbers;
         private int[,] cellVisualVersions;
         private SpriteRenderer[,] dashRenderers;
@@ -229,7 +229,7 @@ namespace LordaTix.UI
             int w = board.Width;
             int h = board.Height;
             cellRenderers = new SpriteRenderer[w, h];
-            shadowRenderers = new SpriteRenderer[w, h];
+            underFillRenderers = new SpriteRenderer[w, h];
             cellNumbers = new TextMeshPro[w, h];
             cellVisualVersions = new int[w, h];
             dashRenderers = new SpriteRenderer[w, h];
@@ -322,7 +322,7 @@ namespace LordaTix.UI
                     fillSr.color = new Color(1f, 1f, 1f, 0f);
                     fillSr.sortingOrder = 1;
                     fillSr.enabled = false;
-                    shadowRenderers[x, y] = fillSr;
+                    underFillRenderers[x, y] = fillSr;
 
                     float tileWorldSize = cellSize;
                     var dashGo = new GameObject("Dash");
@@ -529,7 +529,7 @@ namespace LordaTix.UI
                 sr.sortingOrder = 2;
             }
 
-            var fill = shadowRenderers[x, y];
+            var fill = underFillRenderers[x, y];
             if (fill != null)
             {
                 fill.enabled = true;
@@ -556,7 +556,7 @@ namespace LordaTix.UI
                 sr.color = new Color(1f, 1f, 1f, 0f);
                 sr.sortingOrder = 2;
             }
-            var fill = shadowRenderers[x, y];
+            var fill = underFillRenderers[x, y];
             if (fill != null)
             {
                 fill.enabled = false;
@@ -736,7 +736,7 @@ namespace LordaTix.UI
             // the final reset is skipped, leaving the new tile visible.
             int version = cellVisualVersions[x, y];
             var sr = cellRenderers[x, y];
-            var fillSr = shadowRenderers[x, y];
+            var fillSr = underFillRenderers[x, y];
             var label = cellNumbers[x, y];
 
             if (sr == null) yield break;
