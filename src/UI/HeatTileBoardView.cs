@@ -78,12 +78,11 @@ namespace LordaTix.UI
             // so the RGB of partially transparent pixels bleeds into the
             // visible border. Rewriting those pixels with the slot colour
             // (alpha untouched) keeps that border from showing as a frame.
-            var src = BuildAlphaBledCopy(source, LordaTixPalette.UiBoardGridColor);
+            var bled = BuildAlphaBledCopy(source, LordaTixPalette.UiBoardGridColor);
 
-            float downshift = ColorTileDownshiftPixels;
-            CachedColorTiles[heat] = Sprite.Create(src,
-                new Rect(0, 0, src.width, src.height),
-                new Vector2(0.5f, 0.5f + downshift / src.height),
+            CachedColorTiles[heat] = Sprite.Create(bled,
+                new Rect(0, 0, bled.width, bled.height),
+                new Vector2(0.5f, 0.5f + ColorTileDownshiftPixels / bled.height),
                 ColorTilePixelsPerUnit);
             return CachedColorTiles[heat];
         }
@@ -324,11 +323,10 @@ namespace LordaTix.UI
                     fillSr.enabled = false;
                     underFillRenderers[x, y] = fillSr;
 
-                    float tileWorldSize = cellSize;
                     var dashGo = new GameObject("Dash");
                     dashGo.transform.SetParent(go.transform, false);
                     dashGo.transform.localPosition = new Vector3(0f, 0f, -0.1f);
-                    dashGo.transform.localScale = Vector3.one * tileWorldSize;
+                    dashGo.transform.localScale = Vector3.one * cellSize;
                     var dashSr = dashGo.AddComponent<SpriteRenderer>();
                     dashSr.sprite = BeveledSpriteFactory.CreateDashedOutlineSprite();
                     dashSr.color = new Color(1f, 1f, 1f, 0f);
@@ -338,7 +336,7 @@ namespace LordaTix.UI
                     var dotGo = new GameObject("Dot");
                     dotGo.transform.SetParent(go.transform, false);
                     dotGo.transform.localPosition = new Vector3(0f, 0f, -0.11f);
-                    dotGo.transform.localScale = Vector3.one * tileWorldSize * 0.22f;
+                    dotGo.transform.localScale = Vector3.one * cellSize * 0.22f;
                     var dotSr = dotGo.AddComponent<SpriteRenderer>();
                     dotSr.sprite = BeveledSpriteFactory.CreateFilledCircleSprite();
                     dotSr.color = new Color(GreenDot.r, GreenDot.g, GreenDot.b, 0f);
