@@ -67,7 +67,7 @@ namespace LordaTix.UI
         {
             // Index 0 of the six-slot cache is never used; heats 1 to 5 map straight to their own
             // slots.
-            if (heat < 1 || heat > 5) return null;
+            if (heat < HeatTile.MinHeat || heat > HeatTile.MaxHeat) return null;
             // A cached sprite whose texture has been destroyed is treated as a miss and rebuilt,
             // not returned as a broken sprite.
             if (CachedColorTiles[heat] != null && CachedColorTiles[heat].texture != null) return CachedColorTiles[heat];

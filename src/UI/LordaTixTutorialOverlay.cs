@@ -207,7 +207,7 @@ namespace LordaTix.UI
             card.raycastTarget = false;
 
             var heatRail = MakeRect("HeatRail", cardRect, new Vector2(.5f, 1f), new Vector2(.5f, 1f), new Vector2(.5f, 1f), new Vector2(520f, 18f), new Vector2(0f, -34f));
-            for (int i = 1; i <= 5; i++)
+            for (int i = HeatTile.MinHeat; i <= HeatTile.MaxHeat; i++)
             {
                 // Centers the five 100-wide segments on the rail: i = 1..5 gives x = -200..200.
                 var segment = MakeRect($"Heat_{i}", heatRail, new Vector2(.5f, .5f), new Vector2(.5f, .5f), new Vector2(.5f, .5f), new Vector2(100f, 12f), new Vector2((i - 3) * 100f, 0f));
@@ -429,7 +429,7 @@ namespace LordaTix.UI
         private void SetDemoTileHeat(DemoTile tile, int heat)
         {
             if (tile == null) return;
-            heat = Mathf.Clamp(heat, 1, 5);
+            heat = Mathf.Clamp(heat, HeatTile.MinHeat, HeatTile.MaxHeat);
             tile.heat = heat;
             var sprite = HeatTileBoardView.GetColorTileSprite(heat);
             if (sprite != null)
