@@ -396,10 +396,10 @@ namespace LordaTix.UI
             }
 
             MakeTag(heatDiagram, "ALL BOARD TILES  +1", new Vector2(0f, -44f), new Vector2(420f, 72f), Ink, Ivory, 25f);
-            var heatities = MakeText("HeatExamples", heatDiagram, "1  →  2       3  →  4       5  =  MAX", 30f, displayFont,
+            var heatExamples = MakeText("HeatExamples", heatDiagram, "1  →  2       3  →  4       5  =  MAX", 30f, displayFont,
                 new Vector2(.5f, 0f), new Vector2(.5f, 0f), new Vector2(.5f, 0f),
                 new Vector2(0f, 24f), new Vector2(660f, 50f));
-            heatities.color = Ink; heatities.fontStyle = FontStyles.Bold;
+            heatExamples.color = Ink; heatExamples.fontStyle = FontStyles.Bold;
         }
 
         private DemoTile BuildDemoTile(RectTransform parent, string name, int heat, Vector2 position, float size)
