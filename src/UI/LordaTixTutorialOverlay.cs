@@ -278,10 +278,10 @@ namespace LordaTix.UI
         private void BuildRackDiagram()
         {
             rackDemoTile = BuildDemoTile(rackDiagram, "CurrentHeat_2", 2, new Vector2(-210f, 12f), 132f);
-            var halo = rackHalo = MakeRect("PulseHalo", rackDiagram, new Vector2(.5f, .5f), new Vector2(.5f, .5f), new Vector2(.5f, .5f), new Vector2(154f, 154f), rackDemoTile.root.anchoredPosition);
+            rackHalo = MakeRect("PulseHalo", rackDiagram, new Vector2(.5f, .5f), new Vector2(.5f, .5f), new Vector2(.5f, .5f), new Vector2(154f, 154f), rackDemoTile.root.anchoredPosition);
             // A child draws over its parent's face, so the halo is the tile's sibling, just behind it.
-            halo.SetSiblingIndex(rackDemoTile.root.GetSiblingIndex());
-            var haloImage = halo.gameObject.AddComponent<Image>();
+            rackHalo.SetSiblingIndex(rackDemoTile.root.GetSiblingIndex());
+            var haloImage = rackHalo.gameObject.AddComponent<Image>();
             haloImage.sprite = BeveledSpriteFactory.CreateSoftGlowSprite();
             var heatColor = HeatTile.HeatColor(2);
             haloImage.color = new Color(heatColor.r, heatColor.g, heatColor.b, .72f);
