@@ -15,7 +15,7 @@ namespace LordaTix.UI
         private ThermostatBoard board;
         private Transform boardRoot;
         private SpriteRenderer[,] cellRenderers;
-        private SpriteRenderer[,] shadowRenderers;
+        private SpriteRenderer[,] underFillRenderers;
         private TextMeshPro[,] cellNumbers;
         private int[,] cellVisualVersions;
         private SpriteRenderer[,] dashRenderers;
@@ -67,7 +67,7 @@ namespace LordaTix.UI
         {
             // Index 0 of the six-slot cache is never used; heats 1 to 5 map straight to their own
             // slots.
-            if (heat < 1 || heat > 5) return null;
+            if (heat < HeatTile.MinHeat || heat > HeatTile.MaxHeat) return null;
             // A cached sprite whose texture has been destroyed is treated as a miss and rebuilt,
             // not returned as a broken sprite.
             if (CachedColorTiles[heat] != null && CachedColorTiles[heat].texture != null) return CachedColorTiles[heat];
@@ -78,12 +78,11 @@ namespace LordaTix.UI
             // so the RGB of partially transparent pixels bleeds into the
             // visible border. Rewriting those pixels with the slot colour
             // (alpha untouched) keeps that border from showing as a frame.
-            var src = BuildAlphaBledCopy(source, LordaTixPalette.UiBoardGridColor);
+            var bled = BuildAlphaBledCopy(source, LordaTixPalette.UiBoardGridColor);
 
-            float downshift = ColorTileDownshiftPixels;
-            CachedColorTiles[heat] = Sprite.Create(src,
-                new Rect(0, 0, src.width, src.height),
-                new Vector2(0.5f, 0.5f + downshift / src.height),
+            CachedColorTiles[heat] = Sprite.Create(bled,
+                new Rect(0, 0, bled.width, bled.height),
+                new Vector2(0.5f, 0.5f + ColorTileDownshiftPixels / bled.height),
                 ColorTilePixelsPerUnit);
             return CachedColorTiles[heat];
         }
@@ -229,7 +228,7 @@ namespace LordaTix.UI
             int w = board.Width;
             int h = board.Height;
             cellRenderers = new SpriteRenderer[w, h];
-            shadowRenderers = new SpriteRenderer[w, h];
+            underFillRenderers = new SpriteRenderer[w, h];
             cellNumbers = new TextMeshPro[w, h];
             cellVisualVersions = new int[w, h];
             dashRenderers = new SpriteRenderer[w, h];
@@ -322,13 +321,12 @@ namespace LordaTix.UI
                     fillSr.color = new Color(1f, 1f, 1f, 0f);
                     fillSr.sortingOrder = 1;
                     fillSr.enabled = false;
-                    shadowRenderers[x, y] = fillSr;
+                    underFillRenderers[x, y] = fillSr;
 
-                    float tileWorldSize = cellSize;
                     var dashGo = new GameObject("Dash");
                     dashGo.transform.SetParent(go.transform, false);
                     dashGo.transform.localPosition = new Vector3(0f, 0f, -0.1f);
-                    dashGo.transform.localScale = Vector3.one * tileWorldSize;
+                    dashGo.transform.localScale = Vector3.one * cellSize;
                     var dashSr = dashGo.AddComponent<SpriteRenderer>();
                     dashSr.sprite = BeveledSpriteFactory.CreateDashedOutlineSprite();
                     dashSr.color = new Color(1f, 1f, 1f, 0f);
@@ -338,7 +336,7 @@ namespace LordaTix.UI
                     var dotGo = new GameObject("Dot");
                     dotGo.transform.SetParent(go.transform, false);
                     dotGo.transform.localPosition = new Vector3(0f, 0f, -0.11f);
-                    dotGo.transform.localScale = Vector3.one * tileWorldSize * 0.22f;
+                    dotGo.transform.localScale = Vector3.one * cellSize * 0.22f;
                     var dotSr = dotGo.AddComponent<SpriteRenderer>();
                     dotSr.sprite = BeveledSpriteFactory.CreateFilledCircleSprite();
                     dotSr.color = new Color(GreenDot.r, GreenDot.g, GreenDot.b, 0f);
@@ -529,7 +527,7 @@ namespace LordaTix.UI
                 sr.sortingOrder = 2;
             }
 
-            var fill = shadowRenderers[x, y];
+            var fill = underFillRenderers[x, y];
             if (fill != null)
             {
                 fill.enabled = true;
@@ -556,7 +554,7 @@ namespace LordaTix.UI
                 sr.color = new Color(1f, 1f, 1f, 0f);
                 sr.sortingOrder = 2;
             }
-            var fill = shadowRenderers[x, y];
+            var fill = underFillRenderers[x, y];
             if (fill != null)
             {
                 fill.enabled = false;
@@ -736,7 +734,7 @@ namespace LordaTix.UI
             // the final reset is skipped, leaving the new tile visible.
             int version = cellVisualVersions[x, y];
             var sr = cellRenderers[x, y];
-            var fillSr = shadowRenderers[x, y];
+            var fillSr = underFillRenderers[x, y];
             var label = cellNumbers[x, y];
 
             if (sr == null) yield break;

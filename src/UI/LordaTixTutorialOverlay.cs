@@ -207,7 +207,7 @@ namespace LordaTix.UI
             card.raycastTarget = false;
 
             var heatRail = MakeRect("HeatRail", cardRect, new Vector2(.5f, 1f), new Vector2(.5f, 1f), new Vector2(.5f, 1f), new Vector2(520f, 18f), new Vector2(0f, -34f));
-            for (int i = 1; i <= 5; i++)
+            for (int i = HeatTile.MinHeat; i <= HeatTile.MaxHeat; i++)
             {
                 // Centers the five 100-wide segments on the rail: i = 1..5 gives x = -200..200.
                 var segment = MakeRect($"Heat_{i}", heatRail, new Vector2(.5f, .5f), new Vector2(.5f, .5f), new Vector2(.5f, .5f), new Vector2(100f, 12f), new Vector2((i - 3) * 100f, 0f));
@@ -278,10 +278,10 @@ namespace LordaTix.UI
         private void BuildRackDiagram()
         {
             rackDemoTile = BuildDemoTile(rackDiagram, "CurrentHeat_2", 2, new Vector2(-210f, 12f), 132f);
-            var halo = rackHalo = MakeRect("PulseHalo", rackDiagram, new Vector2(.5f, .5f), new Vector2(.5f, .5f), new Vector2(.5f, .5f), new Vector2(154f, 154f), rackDemoTile.root.anchoredPosition);
+            rackHalo = MakeRect("PulseHalo", rackDiagram, new Vector2(.5f, .5f), new Vector2(.5f, .5f), new Vector2(.5f, .5f), new Vector2(154f, 154f), rackDemoTile.root.anchoredPosition);
             // A child draws over its parent's face, so the halo is the tile's sibling, just behind it.
-            halo.SetSiblingIndex(rackDemoTile.root.GetSiblingIndex());
-            var haloImage = halo.gameObject.AddComponent<Image>();
+            rackHalo.SetSiblingIndex(rackDemoTile.root.GetSiblingIndex());
+            var haloImage = rackHalo.gameObject.AddComponent<Image>();
             haloImage.sprite = BeveledSpriteFactory.CreateSoftGlowSprite();
             var heatColor = HeatTile.HeatColor(2);
             haloImage.color = new Color(heatColor.r, heatColor.g, heatColor.b, .72f);
@@ -396,10 +396,10 @@ namespace LordaTix.UI
             }
 
             MakeTag(heatDiagram, "ALL BOARD TILES  +1", new Vector2(0f, -44f), new Vector2(420f, 72f), Ink, Ivory, 25f);
-            var heatities = MakeText("HeatExamples", heatDiagram, "1  →  2       3  →  4       5  =  MAX", 30f, displayFont,
+            var heatExamples = MakeText("HeatExamples", heatDiagram, "1  →  2       3  →  4       5  =  MAX", 30f, displayFont,
                 new Vector2(.5f, 0f), new Vector2(.5f, 0f), new Vector2(.5f, 0f),
                 new Vector2(0f, 24f), new Vector2(660f, 50f));
-            heatities.color = Ink; heatities.fontStyle = FontStyles.Bold;
+            heatExamples.color = Ink; heatExamples.fontStyle = FontStyles.Bold;
         }
 
         private DemoTile BuildDemoTile(RectTransform parent, string name, int heat, Vector2 position, float size)
@@ -429,7 +429,7 @@ namespace LordaTix.UI
         private void SetDemoTileHeat(DemoTile tile, int heat)
         {
             if (tile == null) return;
-            heat = Mathf.Clamp(heat, 1, 5);
+            heat = Mathf.Clamp(heat, HeatTile.MinHeat, HeatTile.MaxHeat);
             tile.heat = heat;
             var sprite = HeatTileBoardView.GetColorTileSprite(heat);
             if (sprite != null)
