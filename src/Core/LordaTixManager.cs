@@ -235,7 +235,7 @@ namespace LordaTix.Core
                     }
 
                     populated++;
-                    if (tile.heat == 5)
+                    if (tile.heat == HeatTile.MaxHeat)
                     {
                         hot++;
                     }
@@ -325,7 +325,7 @@ namespace LordaTix.Core
         private int PickHeatForTurn(int selectionTurn)
         {
             var options = new List<LegalHeatOption>(5);
-            for (var heat = 1; heat <= 5; heat++)
+            for (var heat = HeatTile.MinHeat; heat <= HeatTile.MaxHeat; heat++)
             {
                 var legalCells = CountLegalCells(heat);
                 if (legalCells > 0)
@@ -461,7 +461,7 @@ namespace LordaTix.Core
         private void RefillHeatTieBag()
         {
             heatTieBag.Clear();
-            for (var heat = 1; heat <= 5; heat++)
+            for (var heat = HeatTile.MinHeat; heat <= HeatTile.MaxHeat; heat++)
             {
                 heatTieBag.Add(heat);
             }
@@ -597,9 +597,9 @@ namespace LordaTix.Core
                         }
 
                         // Tiles already at heat 5 are skipped and not reported as changed.
-                        if (tile.heat < 5)
+                        if (tile.heat < HeatTile.MaxHeat)
                         {
-                            tile.heat = Mathf.Min(5, tile.heat + 1);
+                            tile.heat = Mathf.Min(HeatTile.MaxHeat, tile.heat + 1);
                             touched.Add(new Vector2Int(nx, ny));
                         }
                     }
