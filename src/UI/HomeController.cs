@@ -206,7 +206,7 @@ namespace LordaTix.UI
                 sfxSource.playOnAwake = false;
                 sfxSource.spatialBlend = 0f;
                 sfxSource.priority = 64;
-                sfxSource.volume = 0.72f;
+                sfxSource.volume = AudioManager.SfxBusVolume;
             }
 
             // Apply the light theme: background artwork or flat fill, glow
@@ -258,12 +258,12 @@ namespace LordaTix.UI
             Object.DontDestroyOnLoad(go);
             AudioSource src = go.AddComponent<AudioSource>();
             src.clip = clip;
-            src.volume = 0.72f;
+            src.volume = AudioManager.SfxBusVolume;
             src.spatialBlend = 0f;
             src.priority = 64;
             // PlayOneShot uses 0.5 volume scale on top of the source volume 0.72, matching
             // PlayUITap.
-            src.PlayOneShot(clip, 0.5f);
+            src.PlayOneShot(clip, AudioManager.UiTapVolumeScale);
             Object.Destroy(go, clip.length + 0.1f);
         }
 
@@ -428,7 +428,7 @@ namespace LordaTix.UI
             // PlayPersistentOneShot.
             if (uiTapClip != null && sfxSource != null && LordaTixSettings.SfxOn)
             {
-                sfxSource.PlayOneShot(uiTapClip, 0.5f);
+                sfxSource.PlayOneShot(uiTapClip, AudioManager.UiTapVolumeScale);
             }
         }
 
