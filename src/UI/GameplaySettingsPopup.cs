@@ -280,9 +280,9 @@ namespace LordaTix.UI
 
             var btn = go.AddComponent<Button>();
 
-            var label2 = MakeText(rect, "Label", label, 26f, font, Vector2.zero, Vector2.one, new Vector2(0.5f,0.5f),
+            var labelText = MakeText(rect, "Label", label, 26f, font, Vector2.zero, Vector2.one, new Vector2(0.5f,0.5f),
                      Vector2.zero, Vector2.zero, Color.white);
-            return (btn, img, label2);
+            return (btn, img, labelText);
         }
 
         // ------------------------------------------------------------------
