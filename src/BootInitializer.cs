@@ -21,7 +21,7 @@ namespace LordaTix
             if (booted)
             {
                 yield return EvriVelOfficialSplash.WaitForCompletion();
-                SceneManager.LoadScene("02_Home");
+                SceneManager.LoadScene(SceneNames.Home);
                 yield break;
             }
 
@@ -35,7 +35,7 @@ namespace LordaTix
             // Home loads only after the splash ends, so the splash is never cut off by the scene
             // change.
             yield return EvriVelOfficialSplash.WaitForCompletion();
-            SceneManager.LoadScene("02_Home");
+            SceneManager.LoadScene(SceneNames.Home);
         }
     }
 }
