@@ -20,7 +20,7 @@ namespace EvriVel.Branding
         public static event Action Completed;
         public static bool HasFinished => hasFinished;
 
-        private float logoScale = 0.96f;
+        private float logoScale = InitialLogoScale;
 
         /// <summary>
         /// Runs before the scene-load hooks, so the static flags and subscribers start clean even
