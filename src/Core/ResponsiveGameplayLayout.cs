@@ -52,8 +52,8 @@ namespace LordaTix.Core
 
             // Portrait aspect is short over long whatever the orientation, e.g. 1080x2400 gives
             // 0.45.
-            float deviceLongOverShort = Mathf.Max(0.0001f, profile.ScreenAspect);
-            float portraitAspect = Mathf.Min(deviceLongOverShort, 1f / deviceLongOverShort);
+            float deviceAspect = Mathf.Max(0.0001f, profile.ScreenAspect);
+            float portraitAspect = Mathf.Min(deviceAspect, 1f / deviceAspect);
             float liftSpan = TallPhoneLiftStartsAtPortraitAspect - TallPhoneLiftIsFullAtPortraitAspect;
             // The lift grows linearly from 0 at aspect 0.56 to full at 0.50; 0.53 gives half, 24
             // points, and anything taller gets the full 48.
@@ -129,10 +129,10 @@ namespace LordaTix.Core
             float heightConstraint = (boardWorldHeight + verticalPadding) / (2f * usableAspect);
             float size = Mathf.Max(widthConstraint, heightConstraint);
             float requestedLiftPoints = CalculatePhoneGameplayClusterLiftPoints(profile);
-            float reason = requestedLiftPoints * CalculateGameplayCanvasScale(profile);
+            float liftPixels = requestedLiftPoints * CalculateGameplayCanvasScale(profile);
             // Converts canvas points to world units: a full screen height spans twice the
             // orthographic size.
-            float lift = reason * (size * 2f / profile.ScreenHeight);
+            float lift = liftPixels * (size * 2f / profile.ScreenHeight);
             return new ResponsiveCameraLayout(
                 size,
                 baseCameraY,
