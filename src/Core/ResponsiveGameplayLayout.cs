@@ -122,11 +122,11 @@ namespace LordaTix.Core
             // Capped at 0.45 so the height constraint divisor stays at least 0.55 of the screen.
             float bottomReserved = Mathf.Clamp(bottomReservedScreenFraction, 0f, 0.45f);
             float deviceAspect = Mathf.Max(0.0001f, profile.ScreenAspect);
-            float usableAspect = 1f - bottomReserved;
+            float usableHeightFraction = 1f - bottomReserved;
             // Half the board width over the aspect gives the orthographic size that fits width;
             // the larger of the two constraints wins so the board fits both ways.
             float widthConstraint = (boardWorldWidth + horizontalPadding) / (2f * deviceAspect);
-            float heightConstraint = (boardWorldHeight + verticalPadding) / (2f * usableAspect);
+            float heightConstraint = (boardWorldHeight + verticalPadding) / (2f * usableHeightFraction);
             float size = Mathf.Max(widthConstraint, heightConstraint);
             float requestedLiftPoints = CalculatePhoneGameplayClusterLiftPoints(profile);
             float liftPixels = requestedLiftPoints * CalculateGameplayCanvasScale(profile);
@@ -152,10 +152,10 @@ namespace LordaTix.Core
         {
             Rect usable = CalculateUsableScreenPixels(profile, bottomReservedScreenFraction);
             float deviceAspect = Mathf.Max(0.0001f, profile.SafeAreaPixels.width / profile.ScreenHeight);
-            float usableAspect = Mathf.Max(0.0001f, usable.height / profile.ScreenHeight);
+            float usableHeightFraction = Mathf.Max(0.0001f, usable.height / profile.ScreenHeight);
             float widthConstraint = (outerBoardWidth + horizontalPadding) / (2f * deviceAspect);
             // Sizes the camera so the board fills TabletBoardHeightOfUsable of the usable height.
-            float heightConstraint = outerBoardHeight / (2f * TabletBoardHeightOfUsable * usableAspect);
+            float heightConstraint = outerBoardHeight / (2f * TabletBoardHeightOfUsable * usableHeightFraction);
             float size = Mathf.Clamp(Mathf.Max(widthConstraint, heightConstraint),
                 minimumOrthographicSize, maximumOrthographicSize);
             // Normalised board centre height placed 0.62705 of the usable height down from its
