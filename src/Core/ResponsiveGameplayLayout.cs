@@ -161,9 +161,9 @@ namespace LordaTix.Core
             // Normalised board centre height placed 0.62705 of the usable height down from its
             // top, then mapped from the 0.5 screen centre into world units.
             float targetBoardY = (usable.yMax - usable.height * TabletBoardCenterFromUsableTop) / profile.ScreenHeight;
-            float cameraY = baseCameraY + (targetBoardY - 0.5f) * (size * 2f);
+            float boardY = baseCameraY + (targetBoardY - 0.5f) * (size * 2f);
             // The offset is returned as the board position, while the camera stays at baseCameraY.
-            return new ResponsiveCameraLayout(size, baseCameraY, cameraY, usable);
+            return new ResponsiveCameraLayout(size, baseCameraY, boardY, usable);
         }
 
         public static float CalculateGameplayUiScale(bool isTablet, float usableCanvasHeight)
