@@ -43,10 +43,8 @@ namespace LordaTix.Core
             var results = new List<CrossPromoEntry>();
             // With fewer eligible entries than count, fewer results are returned; a count of 0 or
             // less gives an empty list.
-            int targetCount = count;
-
-            // Weighted random sampling without replacement until we have targetCount or exhaust eligible entries
-            for (int i = 0; i < targetCount && eligible.Count > 0; i++)
+            // Weighted random sampling without replacement until we have count or exhaust eligible entries
+            for (int i = 0; i < count && eligible.Count > 0; i++)
             {
                 int idx = WeightedRandomIndex(eligible);
                 results.Add(eligible[idx]);
