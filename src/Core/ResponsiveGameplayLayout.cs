@@ -52,8 +52,8 @@ namespace LordaTix.Core
 
             // Portrait aspect is short over long whatever the orientation, e.g. 1080x2400 gives
             // 0.45.
-            float deviceLongOverShort = Mathf.Max(0.0001f, profile.ScreenAspect);
-            float portraitAspect = Mathf.Min(deviceLongOverShort, 1f / deviceLongOverShort);
+            float deviceAspect = Mathf.Max(0.0001f, profile.ScreenAspect);
+            float portraitAspect = Mathf.Min(deviceAspect, 1f / deviceAspect);
             float liftSpan = TallPhoneLiftStartsAtPortraitAspect - TallPhoneLiftIsFullAtPortraitAspect;
             // The lift grows linearly from 0 at aspect 0.56 to full at 0.50; 0.53 gives half, 24
             // points, and anything taller gets the full 48.
@@ -122,17 +122,17 @@ namespace LordaTix.Core
             // Capped at 0.45 so the height constraint divisor stays at least 0.55 of the screen.
             float bottomReserved = Mathf.Clamp(bottomReservedScreenFraction, 0f, 0.45f);
             float deviceAspect = Mathf.Max(0.0001f, profile.ScreenAspect);
-            float usableAspect = 1f - bottomReserved;
+            float usableHeightFraction = 1f - bottomReserved;
             // Half the board width over the aspect gives the orthographic size that fits width;
             // the larger of the two constraints wins so the board fits both ways.
             float widthConstraint = (boardWorldWidth + horizontalPadding) / (2f * deviceAspect);
-            float heightConstraint = (boardWorldHeight + verticalPadding) / (2f * usableAspect);
+            float heightConstraint = (boardWorldHeight + verticalPadding) / (2f * usableHeightFraction);
             float size = Mathf.Max(widthConstraint, heightConstraint);
             float requestedLiftPoints = CalculatePhoneGameplayClusterLiftPoints(profile);
-            float reason = requestedLiftPoints * CalculateGameplayCanvasScale(profile);
+            float liftPixels = requestedLiftPoints * CalculateGameplayCanvasScale(profile);
             // Converts canvas points to world units: a full screen height spans twice the
             // orthographic size.
-            float lift = reason * (size * 2f / profile.ScreenHeight);
+            float lift = liftPixels * (size * 2f / profile.ScreenHeight);
             return new ResponsiveCameraLayout(
                 size,
                 baseCameraY,
@@ -152,18 +152,18 @@ namespace LordaTix.Core
         {
             Rect usable = CalculateUsableScreenPixels(profile, bottomReservedScreenFraction);
             float deviceAspect = Mathf.Max(0.0001f, profile.SafeAreaPixels.width / profile.ScreenHeight);
-            float usableAspect = Mathf.Max(0.0001f, usable.height / profile.ScreenHeight);
+            float usableHeightFraction = Mathf.Max(0.0001f, usable.height / profile.ScreenHeight);
             float widthConstraint = (outerBoardWidth + horizontalPadding) / (2f * deviceAspect);
             // Sizes the camera so the board fills TabletBoardHeightOfUsable of the usable height.
-            float heightConstraint = outerBoardHeight / (2f * TabletBoardHeightOfUsable * usableAspect);
+            float heightConstraint = outerBoardHeight / (2f * TabletBoardHeightOfUsable * usableHeightFraction);
             float size = Mathf.Clamp(Mathf.Max(widthConstraint, heightConstraint),
                 minimumOrthographicSize, maximumOrthographicSize);
             // Normalised board centre height placed 0.62705 of the usable height down from its
             // top, then mapped from the 0.5 screen centre into world units.
             float targetBoardY = (usable.yMax - usable.height * TabletBoardCenterFromUsableTop) / profile.ScreenHeight;
-            float cameraY = baseCameraY + (targetBoardY - 0.5f) * (size * 2f);
+            float boardY = baseCameraY + (targetBoardY - 0.5f) * (size * 2f);
             // The offset is returned as the board position, while the camera stays at baseCameraY.
-            return new ResponsiveCameraLayout(size, baseCameraY, cameraY, usable);
+            return new ResponsiveCameraLayout(size, baseCameraY, boardY, usable);
         }
 
         public static float CalculateGameplayUiScale(bool isTablet, float usableCanvasHeight)
