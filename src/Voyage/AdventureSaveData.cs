@@ -9,7 +9,7 @@ namespace LordaTix.Voyage
         /// Fields added or changed later can be told apart from saves written under an older
         /// format.
         /// </summary>
-        public int Version = 2;
+        public int Version = AdventureProgress.SaveVersion;
         public int StopIndex;
         public int StepIndex;
         public int MaxReachedStopIndex;

@@ -100,7 +100,7 @@ namespace LordaTix.Voyage
             progress = new AdventureProgress(save);
             // Any other version is still handed to AdventureProgress, but the game opens as not
             // started, which shows the welcome and "New journey".
-            started = save != null && save.Version == 2;
+            started = save != null && save.Version == AdventureProgress.SaveVersion;
             soundOn = LordaTix.Core.SecurePrefs.GetBool("northbound.narration.v1", true);
             voice = gameObject.AddComponent<AudioSource>();
             voice.playOnAwake = false;

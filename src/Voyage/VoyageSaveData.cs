@@ -9,7 +9,7 @@ namespace LordaTix.Voyage
     [Serializable]
     public sealed class VoyageSaveData
     {
-        public int Version = 1;
+        public int Version = VoyageProgress.SaveVersion;
         public int ChapterIndex;
         public int BeatIndex;
         public int QuestionIndex;
