@@ -750,11 +750,10 @@ namespace LordaTix.Voyage
         {
             busy = true; Render();
             Vector2 source = target == AdventureTarget.Food ? new Vector2(.16f, .43f) : target == AdventureTarget.Fruit ? new Vector2(.82f, .56f) : new Vector2(.78f, .43f);
-            string label = "•";
             RectTransform pickup = VoyageUi.Rect("Supplies aboard", hotspots);
             Center(pickup, source, 154, 60);
             VoyageUi.Background(pickup, VoyageUi.Paper, true);
-            TextMeshProUGUI text = VoyageUi.Label(pickup, label, 27, VoyageUi.Teal, false, -1);
+            TextMeshProUGUI text = VoyageUi.Label(pickup, "•", 27, VoyageUi.Teal, false, -1);
             VoyageUi.Fill(text.rectTransform, 0, 0, 0, 0); text.alignment = TextAlignmentOptions.Center;
             float elapsed = 0;
             while (elapsed < 1.25f)
