@@ -809,8 +809,8 @@ namespace LordaTix.Voyage
             seeWords.onClick.AddListener(() => OpenSentence(step.Sentence, "Wena-Tera"));
             bubbleRoot.name = "See words";
             TextMeshProUGUI text = VoyageUi.Label(bubbleRoot, step.Sentence.Ipa.Trim('/'), 42, VoyageUi.Ink);
-            Rect about = bubbleGraphic.BodyBoundsNormalized;
-            Box(text.rectTransform, about.xMin, about.yMin, about.xMax, about.yMax, 12, 5, -12, -5);
+            Rect bodyBounds = bubbleGraphic.BodyBoundsNormalized;
+            Box(text.rectTransform, bodyBounds.xMin, bodyBounds.yMin, bodyBounds.xMax, bodyBounds.yMax, 12, 5, -12, -5);
             text.alignment = TextAlignmentOptions.Center;
             text.enableAutoSizing = true; text.fontSizeMin = 30; text.fontSizeMax = 42;
             text.lineSpacing = 1f;
@@ -848,13 +848,13 @@ namespace LordaTix.Voyage
             float bw = Mathf.Min(720, w * .64f), bh = Mathf.Min(225, h * .4f);
             // Keeps the bubble 12 units inside the sides. At w=1000 the width is 640, so the
             // centre x is held between 332 and 668.
-            float left = Mathf.Clamp(focus.x * w + bw * (step.Shot == AdventureShot.Wide ? .4f : .59f), bw / 2 + 12, w - bw / 2 - 12);
-            float top = Mathf.Min(focus.y * h + bh * .44f + 18, h - bh / 2 - 8);
-            Center(bubbleRoot, new Vector2(left / w, top / h), bw, bh);
+            float centerX = Mathf.Clamp(focus.x * w + bw * (step.Shot == AdventureShot.Wide ? .4f : .59f), bw / 2 + 12, w - bw / 2 - 12);
+            float centerY = Mathf.Min(focus.y * h + bh * .44f + 18, h - bh / 2 - 8);
+            Center(bubbleRoot, new Vector2(centerX / w, centerY / h), bw, bh);
             // The tail tip is given in bubble-local 0..1. Its height is limited to .02-.18 so the
             // tail stays near the bottom edge.
-            bubbleGraphic.TailTip = new Vector2(Mathf.Clamp01((focus.x * w - left + bw / 2) / bw),
-                Mathf.Clamp((focus.y * h + 14 - top + bh / 2) / bh, .02f, .18f));
+            bubbleGraphic.TailTip = new Vector2(Mathf.Clamp01((focus.x * w - centerX + bw / 2) / bw),
+                Mathf.Clamp((focus.y * h + 14 - centerY + bh / 2) / bh, .02f, .18f));
         }
         IEnumerator FocusIn(int generation, bool focused)
         {
