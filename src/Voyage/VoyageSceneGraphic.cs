@@ -67,7 +67,7 @@ namespace LordaTix.Voyage
             for (var i = 0; i <= segments; i++)
             {
                 // The negated angle walks the rim clockwise so the fan triangles keep one winding.
-                var angle = -(float)i * Mathf.PI * 2f / segments;
+                var angle = -i * Mathf.PI * 2f / segments;
                 Vertex(x + Mathf.Cos(angle) * rx, y + Mathf.Sin(angle) * ry, tint);
             }
             for (var i = 0; i < segments; i++) mesh.AddTriangle(first, first + i + 1, first + i + 2);
