@@ -156,20 +156,20 @@ namespace LordaTix.Voyage
 
         private void DrawCharacter()
         {
-            bool alex = speaker == "Alex", friday = speaker == "Alfredo";
-            Color shirt = C(alex ? 0x009183A2 : friday ? 0x00D9B36A : 0x00C66F53, 1f), shield = C(alex ? 0x00756783 : friday ? 0x00B18D4D : 0x00A65542, 1f);
-            Color ear = C(alex ? 0x00AF7B58 : friday ? 0x00CA956D : 0x00946546, 1f), teal2 = C(alex ? 0x00956247 : friday ? 0x00AA7755 : 0x00795038, 1f);
-            Color skin = C(0x00364137, 1f);
+            bool alex = speaker == "Alex", alfredo = speaker == "Alfredo";
+            Color shirt = C(alex ? 0x009183A2 : alfredo ? 0x00D9B36A : 0x00C66F53, 1f), shirtShade = C(alex ? 0x00756783 : alfredo ? 0x00B18D4D : 0x00A65542, 1f);
+            Color skin = C(alex ? 0x00AF7B58 : alfredo ? 0x00CA956D : 0x00946546, 1f), skinShade = C(alex ? 0x00956247 : alfredo ? 0x00AA7755 : 0x00795038, 1f);
+            Color hair = C(0x00364137, 1f);
             // Horizontal offsets and widths are multiplied by Aspect and heights are not, which
             // keeps round parts round when the panel is stretched.
             float x = .22f, a = Aspect;
             Quad(x - .12f * a, -.15f, x - .15f * a, .30f, x + .14f * a, .30f, x + .13f * a, -.15f, C(0x00425A50, 1f));
             Line(x + .01f * a, -.15f, x, .26f, .009f, C(0x0032483F, 1f));
-            Ellipse(x, .369f, .177f * a, .093f, shield, 32);
+            Ellipse(x, .369f, .177f * a, .093f, shirtShade, 32);
             Quad(x - .16f * a, .17f, x - .16f * a, .38f, x + .16f * a, .38f, x + .14f * a, .17f, shirt);
             Ellipse(x, .38f, .16f * a, .075f, shirt, 30);
-            Capsule(x - .143f * a, .377f, x - .170f * a, .235f, .059f, shield); Capsule(x - .170f * a, .236f, x - .125f * a, .200f, .038f, ear);
-            Ellipse(x - .116f * a, .202f, .027f * a, .026f, ear, 20);
+            Capsule(x - .143f * a, .377f, x - .170f * a, .235f, .059f, shirtShade); Capsule(x - .170f * a, .236f, x - .125f * a, .200f, .038f, skin);
+            Ellipse(x - .116f * a, .202f, .027f * a, .026f, skin, 20);
             Vector2 hand = FocusAnchor;
             // The hand is held at least .12 left of the focus point and never right of .58. For
             // the unspoiled food the focus is at .72, so lx = .58. For the spoiled food it is at
@@ -178,23 +178,23 @@ namespace LordaTix.Voyage
             // The elbow is raised only while the compass is shown, because the compass sits lower
             // than the other props.
             float right = shot == VoyageShot.Lookout && !turtleVisible ? .42f : .345f;
-            Capsule(x + .135f * a, .405f, .365f, right, .067f, shield);
-            Capsule(.365f, right, lx - .079f, ly - .015f, .041f, ear);
-            Ellipse(lx - .061f, ly - .012f, .031f * a, .025f, ear, 22);
-            Capsule(lx - .064f, ly + .002f, lx, ly, .014f, ear);
-            Capsule(lx - .056f, ly - .016f, lx - .036f, ly - .025f, .014f, teal2);
-            Capsule(lx - .072f, ly - .006f, lx - .048f, ly - .015f, .014f, ear);
-            Box(x - .031f * a, .431f, .062f * a, .073f, teal2);
-            Ellipse(x, .446f, .037f * a, .023f, ear, 20);
-            Ellipse(x, .636f, .109f * a, .140f, skin, 34);
-            Ellipse(x - .100f * a, .609f, .017f * a, .030f, ear, 20);
-            Ellipse(x + .100f * a, .609f, .017f * a, .030f, teal2, 20);
-            Ellipse(x, .608f, .095f * a, .126f, ear, 40);
-            Ellipse(x + .067f * a, .586f, .023f * a, .053f, teal2, 20);
-            Ellipse(x - .066f * a, .614f, .02f * a, .05f, C(alex ? 0x00BB8962 : friday ? 0x00D9A57A : 0x00A57551, 1f), 20);
+            Capsule(x + .135f * a, .405f, .365f, right, .067f, shirtShade);
+            Capsule(.365f, right, lx - .079f, ly - .015f, .041f, skin);
+            Ellipse(lx - .061f, ly - .012f, .031f * a, .025f, skin, 22);
+            Capsule(lx - .064f, ly + .002f, lx, ly, .014f, skin);
+            Capsule(lx - .056f, ly - .016f, lx - .036f, ly - .025f, .014f, skinShade);
+            Capsule(lx - .072f, ly - .006f, lx - .048f, ly - .015f, .014f, skin);
+            Box(x - .031f * a, .431f, .062f * a, .073f, skinShade);
+            Ellipse(x, .446f, .037f * a, .023f, skin, 20);
+            Ellipse(x, .636f, .109f * a, .140f, hair, 34);
+            Ellipse(x - .100f * a, .609f, .017f * a, .030f, skin, 20);
+            Ellipse(x + .100f * a, .609f, .017f * a, .030f, skinShade, 20);
+            Ellipse(x, .608f, .095f * a, .126f, skin, 40);
+            Ellipse(x + .067f * a, .586f, .023f * a, .053f, skinShade, 20);
+            Ellipse(x - .066f * a, .614f, .02f * a, .05f, C(alex ? 0x00BB8962 : alfredo ? 0x00D9A57A : 0x00A57551, 1f), 20);
             // Only an exact "Alfredo" takes this branch. "Alex" takes the other branch, and every
             // other string is drawn with the third palette.
-            if (friday)
+            if (alfredo)
             {
                 Ellipse(x, .715f, .109f * a, .065f, C(0x006F7952, 1f), 30); Box(x - .106f * a, .689f, .212f * a, .034f, C(0x00879163, 1f));
                 for (int i = 0; i < 8; i++) { float xx = x + (-.086f + i * .024f) * a; Line(xx, .696f, xx, .719f, .003f, C(0x00A5AC7B, 1f)); }
@@ -203,16 +203,16 @@ namespace LordaTix.Voyage
             }
             else
             {
-                Ellipse(x - .005f * a, .721f, .101f * a, .055f, skin, 28);
+                Ellipse(x - .005f * a, .721f, .101f * a, .055f, hair, 28);
                 if (alex)
                 {
-                    Triangle(x - .1f * a, .715f, x + .01f * a, .752f, x + .09f * a, .687f, skin);
+                    Triangle(x - .1f * a, .715f, x + .01f * a, .752f, x + .09f * a, .687f, hair);
                     Box(x - .054f * a, .423f, .116f * a, .027f, C(0x004D7771, 1f));
                     Triangle(x + .022f * a, .427f, x + .064f * a, .425f, x + .058f * a, .358f, C(0x003D6560, 1f));
                 }
                 else
                 {
-                    for (int i = 0; i < 5; i++) Circle(x + (-.071f + i * .036f) * a, .731f, .025f, skin);
+                    for (int i = 0; i < 5; i++) Circle(x + (-.071f + i * .036f) * a, .731f, .025f, hair);
                     Triangle(x - .057f * a, .438f, x, .406f, x - .034f * a, .384f, C(0x00F0DEC1, 1f));
                     Triangle(x + .057f * a, .438f, x, .406f, x + .034f * a, .384f, C(0x00DAC4A5, 1f));
                 }
@@ -221,10 +221,10 @@ namespace LordaTix.Voyage
                 Line(x, .397f, x, .173f, .006f, C(0x00E7D1B1, 1f));
             }
             // The brows, eyes and mouth follow both branches so they are drawn over any hair.
-            Line(x - .058f * a, .647f, x - .024f * a, .654f, .008f, skin); Line(x + .024f * a, .654f, x + .058f * a, .647f, .008f, skin);
+            Line(x - .058f * a, .647f, x - .024f * a, .654f, .008f, hair); Line(x + .024f * a, .654f, x + .058f * a, .647f, .008f, hair);
             Circle(x - .039f * a, .626f, .009f, C(0x0031463B, 1f)); Circle(x + .039f * a, .626f, .009f, C(0x0031463B, 1f));
             Circle(x - .036f * a, .630f, .0026f, C(0x00F6E8CB, 1f)); Circle(x + .042f * a, .630f, .0026f, C(0x00F6E8CB, 1f));
-            Line(x + .003f * a, .610f, x - .004f * a, .578f, .006f, teal2); Line(x - .004f * a, .578f, x + .012f * a, .575f, .006f, teal2);
+            Line(x + .003f * a, .610f, x - .004f * a, .578f, .006f, skinShade); Line(x - .004f * a, .578f, x + .012f * a, .575f, .006f, skinShade);
             for (int i = 0; i < 8; i++)
             {
                 // The eight segments each cover 17° and run from 202° to 338°, tracing the lower
