@@ -170,16 +170,16 @@ namespace LordaTix.Voyage
             Ellipse(x, .38f, .16f * a, .075f, shirt, 30);
             Capsule(x - .143f * a, .377f, x - .170f * a, .235f, .059f, shirtShade); Capsule(x - .170f * a, .236f, x - .125f * a, .200f, .038f, skin);
             Ellipse(x - .116f * a, .202f, .027f * a, .026f, skin, 20);
-            Vector2 hand = FocusAnchor;
+            Vector2 focus = FocusAnchor;
             // The hand is held at least .12 left of the focus point and never right of .58. For
             // the unspoiled food the focus is at .72, so lx = .58. For the spoiled food it is at
             // .64, so lx = .52.
-            float lx = Mathf.Min(.58f, hand.x - .12f), ly = hand.y + .018f;
+            float lx = Mathf.Min(.58f, focus.x - .12f), ly = focus.y + .018f;
             // The elbow is raised only while the compass is shown, because the compass sits lower
             // than the other props.
-            float right = shot == VoyageShot.Lookout && !turtleVisible ? .42f : .345f;
-            Capsule(x + .135f * a, .405f, .365f, right, .067f, shirtShade);
-            Capsule(.365f, right, lx - .079f, ly - .015f, .041f, skin);
+            float elbowY = shot == VoyageShot.Lookout && !turtleVisible ? .42f : .345f;
+            Capsule(x + .135f * a, .405f, .365f, elbowY, .067f, shirtShade);
+            Capsule(.365f, elbowY, lx - .079f, ly - .015f, .041f, skin);
             Ellipse(lx - .061f, ly - .012f, .031f * a, .025f, skin, 22);
             Capsule(lx - .064f, ly + .002f, lx, ly, .014f, skin);
             Capsule(lx - .056f, ly - .016f, lx - .036f, ly - .025f, .014f, skinShade);
@@ -255,8 +255,8 @@ namespace LordaTix.Voyage
             Quad(left, y, left, top, left + width, top + .025f, left + width, y + .018f, C(0x00A47747, 1f));
             Quad(left, top, left + .028f, top + .055f, left + width + .018f, top + .070f, left + width, top + .025f, C(0x00665C3F, 1f));
             Box(left + .024f, top + .055f, width * .97f, .012f, C(0x00CDA26B, 1f));
-            Color spec = spoiled ? C(0x0092916C, 1f) : C(0x00C87950, 1f); Color goodA = spoiled ? C(0x00747F65, 1f) : C(0x00E5B25C, 1f); Color goodB = spoiled ? C(0x009B9B78, 1f) : C(0x00BE6E46, 1f);
-            Apple(left + width * .25f, top + .055f, .036f, spec); Apple(left + width * .48f, top + .071f, .041f, goodA); Apple(left + width * .71f, top + .067f, .036f, goodB);
+            Color appleA = spoiled ? C(0x0092916C, 1f) : C(0x00C87950, 1f); Color appleB = spoiled ? C(0x00747F65, 1f) : C(0x00E5B25C, 1f); Color appleC = spoiled ? C(0x009B9B78, 1f) : C(0x00BE6E46, 1f);
+            Apple(left + width * .25f, top + .055f, .036f, appleA); Apple(left + width * .48f, top + .071f, .041f, appleB); Apple(left + width * .71f, top + .067f, .036f, appleC);
             Circle(left + width * .85f, top + .074f, .043f, spoiled ? C(0x006B785E, 1f) : C(0x00729957, 1f));
             Circle(left + width * .86f, top + .089f, .027f, spoiled ? C(0x00969D7A, 1f) : C(0x0097B46A, 1f));
             Triangle(left + width * .57f, top + .045f, left + width * .62f, top + .115f, left + width * .68f, top + .103f, spoiled ? C(0x00A28A60, 1f) : C(0x00D79346, 1f));
