@@ -756,9 +756,9 @@ namespace LordaTix.Core
             float[] starIntensity = { 0.62f, 0.46f, 0.58f, 0.44f, 0.65f, 0.50f, 0.42f, 0.67f };
 
             // Directional light from the upper left.
-            Vector3 lightL            = new Vector3(-0.55f, 0.72f, 0.42f).normalized;
+            Vector3 lightL  = new Vector3(-0.55f, 0.72f, 0.42f).normalized;
             Vector3 broadHighlightDir = new Vector3( 0.6f,  -0.5f, 0.28f).normalized;
-            Vector3 halfVector        = (lightL + Vector3.forward).normalized;
+            Vector3 halfVector = (lightL + Vector3.forward).normalized;
 
             for (int y = 0; y < size; y++)
             {

@@ -1,5 +1,6 @@
 using System.Collections;
 using EvriVel.Branding;
+using LordaTix.Core;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 
@@ -20,7 +21,7 @@ namespace LordaTix.UI
 
             // Runs only after the splash coroutine finishes, so the Home scene never loads over
             // the branding sequence.
-            SceneManager.LoadScene("02_Home");
+            SceneManager.LoadScene(SceneNames.Home);
         }
     }
 }

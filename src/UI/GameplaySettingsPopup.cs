@@ -321,7 +321,7 @@ namespace LordaTix.UI
             if (gameManager != null)
                 gameManager.Retry();
             else
-                SceneManager.LoadScene("03_Gameplay");
+                SceneManager.LoadScene(SceneNames.Gameplay);
         }
 
         private void OnHome()
@@ -331,7 +331,7 @@ namespace LordaTix.UI
             // Cleared before leaving the scene, so Home does not treat the abandoned game as still
             // in progress.
             LordaTixSettings.SetGameInProgress(false);
-            SceneManager.LoadScene("02_Home");
+            SceneManager.LoadScene(SceneNames.Home);
         }
 
         private void OnSfxToggle()

@@ -241,7 +241,7 @@ namespace LordaTix.UI
             PlayPersistentOneShot(uiTapClip);
             // The tap is started on a persistent object first, because loading the scene destroys
             // sfxSource.
-            SceneManager.LoadScene("03_Gameplay");
+            SceneManager.LoadScene(SceneNames.Gameplay);
         }
 
         /// <summary>

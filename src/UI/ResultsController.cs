@@ -102,7 +102,7 @@ namespace LordaTix.UI
 
         private void OnRetryPressed()
         {
-            SceneManager.LoadScene("03_Gameplay");
+            SceneManager.LoadScene(SceneNames.Gameplay);
         }
 
         private void OnHomePressed()
@@ -110,7 +110,7 @@ namespace LordaTix.UI
             // Only Home clears the in-progress flag; Retry goes straight back to gameplay with it
             // unchanged.
             LordaTixSettings.SetGameInProgress(false);
-            SceneManager.LoadScene("02_Home");
+            SceneManager.LoadScene(SceneNames.Home);
         }
 
         private void OnDestroy()

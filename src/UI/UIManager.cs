@@ -1718,7 +1718,7 @@ namespace LordaTix.UI
                     // does not appear after a normal back-button quit. The run
                     // is over anyway (RunOver is true when the overlay shows).
                     Core.LordaTixSettings.SetGameInProgress(false);
-                    SceneManager.LoadScene("02_Home");
+                    SceneManager.LoadScene(SceneNames.Home);
                 });
         }
 
